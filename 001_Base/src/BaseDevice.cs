@@ -1,0 +1,72 @@
+using System;
+using System.Globalization;
+
+namespace Base
+{
+    /// <summary>
+    /// Only Success_Winner is set explicitly, to 0; the rest follow as 1 to 5 in order.
+    /// </summary>
+    public enum ConxResult
+    {
+        Success_Winner = 0,
+        Success_Loser_Too_Slow,
+        Fail_Host_Not_Found,
+        Fail_Timeout,
+        Fail_Invalid_Cert,
+        Fail_No_RoundTrip
+    }
+
+    public enum DialogBoxType { Ok, OkCancel, YesNo }
+    public delegate bool DialogButtonSelected(int btnNo);
+
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+        void SetLocale(CultureInfo ci);
+    }
+    
+    public interface IDevice
+    {
+        void onStartUp();
+
+        string GetStorageDir();
+        string GetPermIniFilePath();
+
+        string GetPNSToken();
+        string GetManufacturer();
+        string GetModel();
+        string GetArchitecture();
+        string GetVersion();
+        string GetVersionRelease();
+        string CreateDeviceId();
+        string GetOLDSerialNumber();
+
+        int GetCameraMaxZoom(ref int maxZoomLevel);
+        /// <summary>
+        /// The ref parameters let the implementation write several results back to the caller.
+        /// </summary>
+        void GetCameraDetails(ref bool hasBackCamera, ref int backCameraMaxZoomFactor, ref bool hasFrontCamera, ref bool hasTorch);
+        void GetStatusBarDetails(ref bool isVisible, ref double width, ref double height);
+        bool IsCodecSupported(Util.MediaCodec codec, bool encodeOrDecode);
+        bool IsIos();
+        void TimedDialog(string title, string text, int seconds);
+        /// <summary>
+        /// Both overloads return an untyped object; CloseDialogBox takes an object parameter.
+        /// </summary>
+        object DisplayDialogBox(string title, string text, bool showCloseBtn, string acceptText, string cancelText, DialogButtonSelected func);
+        object DisplayDialogBox(DialogBoxType type, string title, string text, bool showCloseBtn, DialogButtonSelected func);
+        void CloseDialogBox(object dlg);
+        void PlayRingtone();
+        void CopyToClipboard(string desc, string data);
+	    void LaunchEmailApp(string to, string subject, string body);
+    }
+
+    public static class BaseDevice
+    {
+        /// <summary>
+        /// Each platform assigns this factory; it is null until then, and invoking it unassigned
+        /// throws NullReferenceException.
+        /// </summary>
+        public static Func<IDevice> CreateNewInstance;
+    }
+}
