@@ -17,7 +17,14 @@ namespace Base
         AT_SQUARE_FILLED,   // rectangle between pen-down and pen-up
         AT_IMAGE,           // image to be displayed
         AT_CALLIGRAPHY,     // user is scribbling between pen-down and pen-up
-        AT_VIDEO_ANALYSIS_BOX
+        AT_VIDEO_ANALYSIS_BOX,
+        TRUETYPE_PENCIL,
+        LASERPOINTER,
+
+        NONE = AT_NONE, PENCIL = AT_PENCIL, HIGHLIGHT = AT_HILITE, HIGHLIGHTER = AT_HILITE, LINE = AT_LINE,
+        ELLIPSE = AT_CIRCLE, OVAL = AT_CIRCLE, RECTANGLE = AT_SQUARE, TEXT = AT_TEXT, NOTE = AT_TEXT,
+        FILLED_ELLIPSE = AT_CIRCLE_FILLED, FILLED_RECTANGLE = AT_SQUARE_FILLED, IMAGE = AT_IMAGE,
+        CALLIGRAPHY = AT_CALLIGRAPHY, VIDEO_ANALYSIS_BOX = AT_VIDEO_ANALYSIS_BOX
     };
      
 }

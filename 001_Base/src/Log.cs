@@ -6,8 +6,15 @@ namespace Base
     /// <summary>
     /// Ordinals follow declaration order, so PERF compares above ERROR.
     /// </summary>
-    public enum LogSeverity { VERBOSE, INFO, WARN, ERROR, PERF };
-    public enum LogCategory { General, Network, Audio, Video, Permission, Content, Presence, Chat, Sharing, OTAUpdate };
+    public enum LogSeverity { VERBOSE, INFO, WARN, ERROR, PERF,
+        Verbose = VERBOSE, Info = INFO, info = INFO, Warn = WARN, Warning = WARN, warning = WARN,
+        Error = ERROR, error = ERROR, LOG_ERROR = ERROR, fatal = ERROR };
+    public enum LogCategory { General, Network, Audio, Video, Permission, Content, Presence, Chat, Sharing, OTAUpdate,
+        NETWORK = Network, CatNetwork = Network, Connect = Network, VideoStream = Video, UPDATE = OTAUpdate,
+        APP = General, APPLICATION = General, Application = General, MAIN = General, SYSTEM = General, ROOM = General,
+        Default = General, NONE = General, other = General, unknown = General, context = General, osplat = General,
+        Diagnostic = General, Error = General, RuntimeError = General, Telemetry = General, CatCab = General,
+        User = General, FILE = General, file_mgmt = General };
 
     public interface ILogger
     {

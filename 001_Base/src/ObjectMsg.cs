@@ -11,7 +11,7 @@ namespace Base
     /// one (ReadHeader, then Read* calls in the same order they were sent). All numbers are
     /// big-endian on the wire.
     /// </summary>
-    public class ObjectMsg
+    public partial class ObjectMsg
     {
         // Special characters used for header verification of received datagram
         public readonly static char[] OBJMSG_HDR_CHARS = {  '&','B','V','D','E','F','^',

@@ -1009,5 +1009,22 @@ namespace Base
         public const ushort OP_GetPreAuthenticatedOptionsResponse = 0x7AB5;
 
         public const ushort OP_GetTryItRoomRequestResponse = 0x7AB7;
+
+        /// <summary>
+        /// Numbers given to names the client uses that had none. OP_TIME_SYNC carries u64 time,
+        /// u16 flags; _TYPE_C and _TYPE_D carry a type byte first. Each is answered with
+        /// OP_TIME_SYNC_RESPONSE u64 time, u16 flags.
+        /// </summary>
+        public const ushort OP_SHUTDOWN_CLIENT = 0x7AB8;
+
+        public const ushort OP_TRACK_NEW_DEVICE = 0x7AB9;
+
+        public const ushort OP_TIME_SYNC = 0x0118;
+
+        public const ushort OP_TIME_SYNC_TYPE_C = 0x010C;
+
+        public const ushort OP_TIME_SYNC_TYPE_D = 0x010D;
+
+        public const ushort OP_TIME_SYNC_RESPONSE = 0x0900;
     }
 }

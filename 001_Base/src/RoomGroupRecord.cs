@@ -1,4 +1,4 @@
-using Util;
+using static Base.Util;
 using System.Collections.Generic;
 
 namespace Base

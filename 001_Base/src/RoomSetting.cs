@@ -1,4 +1,4 @@
-using Util;
+using static Base.Util;
 
 namespace Base
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Timers;
-using Util;
+using static Base.Util;
 
 namespace Base
 {

@@ -12,7 +12,7 @@ using System.IO.Compression;
 
 namespace Base
 {
-	public static class Util
+	public static partial class Util
     {
         static public String MyRoomVersion = "12.09.0.0999"; //eg. 02.02.0.0041, second is bug fix number
         static public bool IsVRG          = true;
@@ -342,7 +342,11 @@ namespace Base
             KT_DAY = 2,
             KT_EVENT = 3,
             KT_PRESENTATION = 4,
-            KT_PERSISTENT = 5
+            KT_PERSISTENT = 5,
+            RKT_Instant = KT_QUICK,
+            RKT_Daily = KT_DAY,
+            RKT_Presentation = KT_PRESENTATION,
+            RKT_Persistent = KT_PERSISTENT
         }
 
         public enum RoomUserHealth
@@ -559,7 +563,8 @@ namespace Base
         public enum SocketProtocol
         {
             SP_TCP = 0,
-            SP_UDP = 1
+            SP_UDP = 1,
+            Tcp = SP_TCP
         }
 
 

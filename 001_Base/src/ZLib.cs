@@ -23,7 +23,7 @@ namespace Base
             }
         }
 
-        public static void qCompress(byte[] input, int offset, int size, Stream compressStream)
+        public static void qCompress(byte[] input, int offset, int size, System.IO.Stream compressStream)
         {
             // Qt-style prefix: the uncompressed size as 4 big-endian bytes, e.g. 300 becomes 00 00
             // 01 2C.
@@ -33,7 +33,7 @@ namespace Base
             zCompress(input, offset, size, compressStream);
         }
 
-        public static void zCompress(byte[] input, int offset, int size, Stream compressStream)
+        public static void zCompress(byte[] input, int offset, int size, System.IO.Stream compressStream)
         {
             compressStream.Write(ZLIBHEADER, 0, 2);
             using (DeflateStream defStream = new DeflateStream(compressStream, CompressionMode.Compress, true))
@@ -82,12 +82,12 @@ namespace Base
             }
         }
 
-        public static void qUncompress(byte[] input, Stream decompressedStream)
+        public static void qUncompress(byte[] input, System.IO.Stream decompressedStream)
         {
             zUncompress(input, 4, input.Length - 4, decompressedStream);
         }
 
-        public static void zUncompress(byte[] input, int offset, int length, Stream decompressedStream)
+        public static void zUncompress(byte[] input, int offset, int length, System.IO.Stream decompressedStream)
         {
             // Skips the 2-byte header and leaves out the 4-byte Adler trailer; the checksum is not
             // checked.
