@@ -13,7 +13,12 @@ namespace Base
         Fail_Host_Not_Found,
         Fail_Timeout,
         Fail_Invalid_Cert,
-        Fail_No_RoundTrip
+        Fail_No_RoundTrip,
+        Winner = Success_Winner,
+        Abandoned = Success_Loser_Too_Slow,
+        FailConnection = Fail_Host_Not_Found,
+        FailSSL = Fail_Invalid_Cert,
+        ClosedByClient = Fail_No_RoundTrip
     }
 
     public enum DialogBoxType { Ok, OkCancel, YesNo }

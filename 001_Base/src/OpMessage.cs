@@ -1026,5 +1026,18 @@ namespace Base
         public const ushort OP_TIME_SYNC_TYPE_D = 0x010D;
 
         public const ushort OP_TIME_SYNC_RESPONSE = 0x0900;
+
+        /// <summary>
+        /// Numbers given to the room link's own codes (Vclient.OpCodes): the client stopping UDP
+        /// (empty), the cipher link's verify request (u64 roomId, u64 userId, string entry token),
+        /// and the two stream message kinds that may go peer to peer.
+        /// </summary>
+        public const ushort OP_UDP_REJECTED = 0x7ABA;
+
+        public const ushort OP_CRYPTO_SEQ_VERIFY = 0x7ABB;
+
+        public const ushort OP_MESSAGE_STREAM_FROM_CLIENT = 0x7ABC;
+
+        public const ushort OP_MESSAGE_STREAM_FROM_SERVER = 0x7ABD;
     }
 }

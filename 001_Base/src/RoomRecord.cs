@@ -29,7 +29,8 @@ namespace Base
             RAowned = 0,
             RAoffered,
             RAaccepted,
-            RAtemp
+            RAtemp,
+            RRAS_OfferedAccess = RAoffered
         }
 
         public ulong                rid;

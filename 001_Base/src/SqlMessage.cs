@@ -113,6 +113,11 @@ namespace Base
 
         public const ushort SQL_getThumbNail_Result = 113;
 
+        /// <summary>
+        /// Number given here: the client reads it as a DBSubItem, like SQL_modifySubItem_Result.
+        /// </summary>
+        public const ushort SQL_modifyItemSubItem_Result = 114;
+
         public const ushort SQL_delAllContent_Result = 115;
 
         public const ushort SQL_delItemList_Result = 116;

@@ -165,7 +165,11 @@ namespace Base
             LogonTypeKey = 4,
             LogonTypeDevice = 5,
             LogonTypeServerSideLogon = 6,
-            LogonTypeDirectSAML = 7
+            LogonTypeDirectSAML = 7,
+            VROOM = LogonTypeEmail,
+            LOGONKEY = LogonTypeKey,
+            DEVICE_TOKEN = LogonTypeOpaque,
+            DEVICE_KEY = LogonTypeDevice
         }
 
         public enum ClientType
@@ -191,7 +195,10 @@ namespace Base
             BrowserClient = 18,
             HybridServer = 19,
             MiroBexR = 20,
-            MyRoomSDKTestClient = 100
+            MyRoomSDKTestClient = 100,
+            CLIENTTYPE_ADMINCLIENT = AdminTool,
+            CLIENTTYPE_VSTAT = VRGanalytics,
+            CLIENTTYPE_VPORTAL = BrowserClient
         }
 
         /// <summary>Gets the IP address on the local machine</summary>
@@ -331,7 +338,8 @@ namespace Base
         public enum ContactImageType
         {
             ProfileImageType = 0,
-            PresenceImageType = 1
+            PresenceImageType = 1,
+            SIZE_SMALL = ProfileImageType
         }
 
         // deprecated
@@ -356,7 +364,11 @@ namespace Base
             Marginal = 2,
             Adequate = 3,
             Good = 4,
-            Excellent = 5
+            Excellent = 5,
+            RUH_NotAvailable = Unknown,
+            RUH_Bad = Bad,
+            Poor = Marginal,
+            Ok = Adequate
         }
 
         public enum RoomSettings
@@ -379,7 +391,11 @@ namespace Base
             DemoThreeRoomType = 43,
             DemoFourRoomType = 44,
             instantMsgRoomType = 77,
-            deletedRoomType = 111
+            deletedRoomType = 111,
+            ROOM_MEETING = StdVroomType,
+            EXPERIENCE = StdVroomType,
+            CHAT = instantMsgRoomType,
+            MEDIA_ROOM = instantMsgRoomType
         }
 
         public enum RoomExitCode
@@ -404,7 +420,15 @@ namespace Base
             RoomEnterPulledIn = 5,
             RoomEnterMoved = 6,
             RoomEnterBreakout = 7,
-            RoomEnterPrivateChat = 8
+            RoomEnterPrivateChat = 8,
+            ENTER_ROOM_BY_CLICK = RoomEnterRoomList,
+            ENTER_ROOM_BY_QUICK_INVITE = RoomEnterKeyType,
+            INVITE_KEY = RoomEnterKeyType,
+            INVITE = RoomEnterContactList,
+            INVITE_NO_DIALOG = RoomEnterPulledIn,
+            ENTER_ROOM_BY_ACCEPT_MEDIA_INVITE = RoomEnterChatRecipient,
+            ENTER_ROOM_BY_MEDIA_INVITE = RoomEnterPrivateChat,
+            ENTER_ROOM_BY_APP_INVITE = RoomEnterPrivateChat
         }
 
         // single bit version of UserRoles
@@ -519,7 +543,9 @@ namespace Base
             RPcanDeleteContentTags = 108,
             RPcanViewContentTags = 109,
             RPallowFacialBlurring = 114,
-            RPallowVisionAR = 115
+            RPallowVisionAR = 115,
+            RP_VIDEO_STATE = RPuseVideoCamera,
+            RP_AUDIO_STATE = RPuseMicrophone
         }
 
         public enum UserRole
@@ -671,7 +697,11 @@ namespace Base
             MC_H264 = 2, //for encoder
             MC_BLADE = 3,
             MC_SOFTVP8 = 4,
-            MC_H265 = 5 //for decoder
+            MC_H265 = 5, //for decoder
+            Rtv = MC_VP8,
+            V2 = MC_H264,
+            Dct = MC_H265,
+            h264 = MC_H264
         }
 
         public static string CodecToString(this MediaCodec codec)
@@ -703,7 +733,8 @@ namespace Base
             NO_SSL = 0,
             FULL_SSL_VALIDATION = 1, //this VRoom app compares the server cert for us before allowing connection    
             CA_VALIDATION_ONLY = 2, //allows security domain authority servers with untrusted certs to work, as we dont fail the connection if server does not send a cert that is in our local cert store
-            NO_VALIDATION = 3
+            NO_VALIDATION = 3,
+            TLS12 = FULL_SSL_VALIDATION
         }
 
 
@@ -803,7 +834,9 @@ namespace Base
             MovedMeetingRole = 4,
             DemotedToParticipantMeetingRole = 5,
             HeadCollaboratorMeetingRole = 6,
-            CollaboratorMeetingRole = 7
+            CollaboratorMeetingRole = 7,
+            participant = ParticipantMeetingRole,
+            coparticipant = DemotedToParticipantMeetingRole
         }
 
         public enum PermState
@@ -820,7 +853,10 @@ namespace Base
             PendingAsked = 2,
             PendingRejection = 3,
             PendingDelete = 4,
-            PendingConversation = 5
+            PendingConversation = 5,
+            BUDDY_PENDING_APPROVAL = PendingAsked,
+            BUDDY_PENDING_DECLINED = PendingRejection,
+            BUDDY_PENDING_DELETE = PendingDelete
         }
 
         public enum Rotation

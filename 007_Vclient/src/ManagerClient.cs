@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Timers;
 
 using Base;
+using Metrics = Base.Metrics;
 
 namespace Vclient
 {
@@ -2521,8 +2522,8 @@ namespace Vclient
             ThreadMessage tmsg = new ThreadMessage(ThreadMessage.TOAST_MOVE_TO_ROOM);
             tmsg.Append(initiatingUserId);
             tmsg.Append(initiatorName);
-            tmsg.Append(roomId);
             tmsg.Append(xraUserId);
+            tmsg.Append(roomId);
             tmsg.Append(roomName);
             tmsg.Append(assignedRoomRole);
             Util.SendNonThreadMessage(tmsg, listener, this);
@@ -3079,7 +3080,7 @@ namespace Vclient
             IEnumerable<UserSetting> setting = m_userRecord.userSettings.Where(u => u.m_settingId == 5003);
             if (setting != null && setting.Count() > 0)
             {
-                roomsAllowed = setting.ElementAt(0).m_settingValue;
+                roomsAllowed = Convert.ToInt32(setting.ElementAt(0).m_settingValue);
             }
             return roomsAllowed;
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using Base;
 using static Base.Util;
 using Base.Metrics;
+using Vclient.Messages;
 using System.IO;
 
 

@@ -418,10 +418,10 @@ namespace Vclient
         void Rcv_OP_EJECT(ObjectMsg msg)
         {
             ulong ejectVictimUserId = 0;
-            msg.TryReadUInt64(ref ejectVictimUserId);
+            msg.TryReadUInt64(out ejectVictimUserId);
 
             ulong ejectorUserId = 0;
-            msg.TryReadUInt64(ref ejectorUserId);
+            msg.TryReadUInt64(out ejectorUserId);
 
             vclientApi.OnEjected(ejectVictimUserId, ejectorUserId);
         }
@@ -429,7 +429,7 @@ namespace Vclient
         void Rcv_OP_EJECT_ALL(ObjectMsg msg)
         {
             ulong ejectorUserId = 0;
-            msg.TryReadUInt64(ref ejectorUserId);
+            msg.TryReadUInt64(out ejectorUserId);
 
             vclientApi.OnEjected(m_userRecord.userId, ejectorUserId);
 
@@ -439,7 +439,7 @@ namespace Vclient
         void Rcv_OP_EJECT_PARTICIPANTS(ObjectMsg msg)
         {
             ulong ejectorUserId = 0;
-            msg.TryReadUInt64(ref ejectorUserId);
+            msg.TryReadUInt64(out ejectorUserId);
 
             if (isParticipant())
             {
@@ -459,7 +459,7 @@ namespace Vclient
             ulong token = msg.ReadUInt64();                  // token and adminEmail used to join this meeting
             string adminEmail = msg.ReadString();
             Base.Util.MeetingRoleType role = (Base.Util.MeetingRoleType)msg.ReadByte();
-            vclientApi.OnMoveToRoom( roomId,  roomName, userId, token, adminEmail, role);       // pass roomname down to GUI clients
+            vclientApi.OnMoveToRoom(userId, adminEmail, this.roomId, roomId, roomName, role);       // pass roomname down to GUI clients
         }
 
         void Rcv_OP_TEXT_NOTES(ObjectMsg msg)

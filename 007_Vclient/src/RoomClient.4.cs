@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using static Base.Content;
+using Base.Content;
 using static Base.Util;
 using Base.Metrics;
 
@@ -666,7 +666,7 @@ namespace Vclient
             GetData(Guid _dataID, CONTENT_TYPE _type, bool _askServerOnFail = true)
         {
             // ImmutableObject(_type) is passed to the cache lookup for this type.
-            DBData data = cache.GetData(_dataID, _type, Base.Content.ImmutableObject(_type));
+            DBData data = cache.GetData(_dataID, _type, DBData.ImmutableObject(_type));
             if(data != null)
             {
                 return data;

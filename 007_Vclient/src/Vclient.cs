@@ -286,7 +286,13 @@ namespace Vclient
         RM_ALPHA2 = 4,
         RM_DEVBOX = 5,
         RM_ONPREMISE = 6,
-        RM_JalvaviaPOC = 7
+        RM_JalvaviaPOC = 7,
+        ALPHA = RM_ALPHA1,
+        ALPHA2 = RM_ALPHA2,
+        BETA = RM_BETA,
+        BETA2 = RM_BETA2,
+        POC = RM_JalvaviaPOC,
+        SANDBOX = RM_DEVBOX
     }
     /// <summary>
     /// YesNoOff is 0, so it is also default(YesNoState) and the state of any field that was never

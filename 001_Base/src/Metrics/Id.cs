@@ -106,6 +106,16 @@ namespace Base.Metrics
         /// <summary>
         /// The average latency to the server from each client in a room.
         /// </summary>
-        AvgPingTime = 1016
+        AvgPingTime = 1016,
+
+        LogOnResponse = LogonResponseTime,
+        ECD_VCLI_ENTER_ROOM_RESPONSE_TIME = EnterRoomResponseTime,
+        OutputAudioGapsCount = AudioGaps,
+        BytesPerSecAudioRx = audioBytesReceived,
+        BytesPerSecVideoRx = videoBytesReceived,
+        BytesPerSecRx = totalBytesReceived,
+        LostTCPcxn = RoomTcpConnectionsLost,
+        LostUDPcxn = RoomUdpConnectionsLost,
+        AverageTcpPingMs = AvgPingTime
     }
 }
