@@ -21,7 +21,12 @@ namespace Base
         ClosedByClient = Fail_No_RoundTrip
     }
 
-    public enum DialogBoxType { Ok, OkCancel, YesNo }
+    public enum DialogBoxType { Ok, OkCancel, YesNo, OK = Ok, OK_CANCEL = OkCancel, YES_NO = YesNo, SELNO = YesNo, BtnType_OK = Ok, BtnType_CancelOK = OkCancel, BtnType_YesNo = YesNo }
+    /// <summary>
+    /// The btnNo a DialogButtonSelected gets: the first (accept) button 1, the second 2, close 0.
+    /// </summary>
+    public enum DialogBoxBtn { CLICKED_YES = 1, CLICKED_NO = 2 }
+    public enum SnapshotUploadType { ContentChange }
     public delegate bool DialogButtonSelected(int btnNo);
 
     public interface ILocalize
@@ -64,6 +69,12 @@ namespace Base
         void PlayRingtone();
         void CopyToClipboard(string desc, string data);
 	    void LaunchEmailApp(string to, string subject, string body);
+        /// <summary>
+        /// Saves a picture of the named page to the file and calls back with its path; null where
+        /// the platform cannot.
+        /// </summary>
+        Action<string, string, Action<string>> OnScreenDeviceSaveFile { get; }
+        void updateSnap2Portal(string path, SnapshotUploadType type, int continuousSeconds);
     }
 
     public static class BaseDevice
@@ -73,5 +84,7 @@ namespace Base
         /// throws NullReferenceException.
         /// </summary>
         public static Func<IDevice> CreateNewInstance;
+
+        public enum DialogBoxResultCode { Ok = (int)DialogBoxBtn.CLICKED_YES, Cancel = (int)DialogBoxBtn.CLICKED_NO }
     }
 }

@@ -4,6 +4,15 @@ namespace Base
 {
     public class ImageInfo
     {
+        /// <summary>
+        /// What m_type names; the room sends these with its theme images.
+        /// </summary>
+        public enum ImageType : byte
+        {
+            LOGO = 1,
+            ROOMBACKGROUND_MOBILE = 2
+        }
+
         public string m_imageId;
         public ulong m_timestamp;
         public byte m_type;
@@ -88,6 +97,15 @@ namespace Base
 
     public class ColorInfo
     {
+        /// <summary>
+        /// What m_lightOrDark holds.
+        /// </summary>
+        public enum ColorMode : byte
+        {
+            LIGHT = 0,
+            DARK = 1
+        }
+
         public byte m_areaId;
         public byte m_lightOrDark;
         public byte m_red;

@@ -154,6 +154,19 @@ namespace Base
         RoomAtMaxUsers,
         ContentServiceOffline,
 
-        HybridServerUnavailable = 0x3fc
+        HybridServerUnavailable = 0x3fc,
+
+        OC_SUCCESS = Success,
+        OC_ACCOUNT_NOT_PREREGISTERED = UserNotFound,
+        OC_PASSWORD_INVALID = LogOnFailed,
+        INVITE_NOT_YET_VALID = KeyIsNotYetValid,
+        INVITE_EXPIRED = KeyExpired,
+        INVITE_INVALID = KeyInvalid,
+        SESSION_FAILURE = NotAuthenticated,
+        USER_HAS_NO_ROOM_ACCESS = UserHasNoRoomAccess,
+        OC_FEDERATED_IDENTITY_SERVER_TIMED_OUT = IdentityProviderNotAvailable,
+        OC_FEDERATED_IDENTITY_ACCESS_DENIED = IdentityProviderLogonUnsuccessful,
+        OC_FEDERATED_IDENTITY_TIMED_OUT = FederatedLogInTimeout,
+        OC_THIRD_PARTY_SETUP_PORTAL_LOGON_FAILED = InvalidAuthenticationURL
     }
 }

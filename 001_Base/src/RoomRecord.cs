@@ -17,7 +17,8 @@ namespace Base
         public enum VREnterRoomType
         {
             ByRoomId = 0,
-            ByKey
+            ByKey,
+            ROOMS = ByRoomId
         }
 
         //

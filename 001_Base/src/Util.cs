@@ -169,7 +169,20 @@ namespace Base
             VROOM = LogonTypeEmail,
             LOGONKEY = LogonTypeKey,
             DEVICE_TOKEN = LogonTypeOpaque,
-            DEVICE_KEY = LogonTypeDevice
+            DEVICE_KEY = LogonTypeDevice,
+            Unknown = LogonTypeUnknown,
+            Email = LogonTypeEmail,
+            ManualEmail = LogonTypeEmail,
+            FormSignIn = LogonTypeEmail,
+            UsernameAndPassword = LogonTypeUnknown,
+            Attendee = LogonTypeKey,
+            QuickOrTryKey = LogonTypeKey,
+            Key_Login = LogonTypeKey,
+            Device = LogonTypeOpaque,
+            DeviceSignIn = LogonTypeOpaque,
+            Corporate = LogonTypeServerSideLogon,
+            GuestEmailPassword = 8,
+            MassGuest = 9
         }
 
         public enum ClientType
@@ -198,7 +211,10 @@ namespace Base
             MyRoomSDKTestClient = 100,
             CLIENTTYPE_ADMINCLIENT = AdminTool,
             CLIENTTYPE_VSTAT = VRGanalytics,
-            CLIENTTYPE_VPORTAL = BrowserClient
+            CLIENTTYPE_VPORTAL = BrowserClient,
+            GlassVRG_Android = VisualRemoteGuidance,
+            GlassVRG_MyRoom = VRGanalytics,
+            MobileMyRoom = MyRoomClient
         }
 
         /// <summary>Gets the IP address on the local machine</summary>
@@ -332,7 +348,10 @@ namespace Base
             ST_VIDEO = 0,
             ST_SHARE = 1,
             ST_WHITEBOARD = 2,
-            ST_ANY = 3
+            ST_ANY = 3,
+            Video = ST_VIDEO,
+            PRIMARY = ST_VIDEO,
+            STREAM_TYPE_SHARE = ST_SHARE
         }
 
         public enum ContactImageType
@@ -368,7 +387,10 @@ namespace Base
             RUH_NotAvailable = Unknown,
             RUH_Bad = Bad,
             Poor = Marginal,
-            Ok = Adequate
+            Ok = Adequate,
+            Fair = Adequate,
+            VeryGood = 6,
+            Tip = 7
         }
 
         public enum RoomSettings
@@ -395,7 +417,16 @@ namespace Base
             ROOM_MEETING = StdVroomType,
             EXPERIENCE = StdVroomType,
             CHAT = instantMsgRoomType,
-            MEDIA_ROOM = instantMsgRoomType
+            MEDIA_ROOM = instantMsgRoomType,
+            SES = StdVroomType,
+            RT_PERSONAL = StdVroomType,
+            Chat = instantMsgRoomType,
+            IM = instantMsgRoomType,
+            Messaging1To1 = instantMsgRoomType,
+            MY_ROOM_REGULAR_IM = instantMsgRoomType,
+            TemporaryChatRoom = instantMsgRoomType,
+            VROOM_TYPE_PRIVATE = instantMsgRoomType,
+            EndPoint = instantMsgRoomType
         }
 
         public enum RoomExitCode
@@ -407,7 +438,18 @@ namespace Base
             RoomExitAtCapacity = 5,
             RoomExitMoved = 6,
             RoomExitUpgrade = 7,
-            RoomExitSwitchRoles = 8
+            RoomExitSwitchRoles = 8,
+            LogonElsewhere = 9,
+            ManagerCommand = 10,
+            EXIT_LOGOUT = 11,
+            Unkonwn = RoomExitNormal,
+            RE_NONE = RoomExitNormal,
+            UserInitiated = RoomExitNormal,
+            LostNetwork = RoomExitLostConnection,
+            LOST_CONNECTION = RoomExitLostConnection,
+            EventExit = RoomExitEventOver,
+            ROOM_EXIT_CODE_REMOVED_BY_OWNER = RoomExitEjected,
+            MAX_CAPACITY_EXCEEDED = RoomExitAtCapacity
         }
 
         public enum RoomEnterType
@@ -428,7 +470,17 @@ namespace Base
             INVITE_NO_DIALOG = RoomEnterPulledIn,
             ENTER_ROOM_BY_ACCEPT_MEDIA_INVITE = RoomEnterChatRecipient,
             ENTER_ROOM_BY_MEDIA_INVITE = RoomEnterPrivateChat,
-            ENTER_ROOM_BY_APP_INVITE = RoomEnterPrivateChat
+            ENTER_ROOM_BY_APP_INVITE = RoomEnterPrivateChat,
+            Normal = RoomEnterRoomList,
+            VROOM_ENTER_NORMAL = RoomEnterRoomList,
+            RESERVE = RoomEnterRoomList,
+            KEY_ENTER = RoomEnterKeyType,
+            ENTERKEY = RoomEnterKeyType,
+            PulledIn = RoomEnterPulledIn,
+            AttemptNormalRoomFirst = RoomEnterChatRecipient,
+            ROOMENTER_VOIP_CHAT = RoomEnterChatRecipient,
+            CHAT = RoomEnterPrivateChat,
+            ROOMENTER_TEXT_CHAT = RoomEnterPrivateChat
         }
 
         // single bit version of UserRoles
@@ -545,7 +597,64 @@ namespace Base
             RPallowFacialBlurring = 114,
             RPallowVisionAR = 115,
             RP_VIDEO_STATE = RPuseVideoCamera,
-            RP_AUDIO_STATE = RPuseMicrophone
+            RP_AUDIO_STATE = RPuseMicrophone,
+            CON = RPaddContent,
+            CONTENT = RPseeContent,
+            FileShareRead = RPseeContent,
+            INVITE = RPinviteUsers,
+            ROOM_INVITATION = RPinviteUsers,
+            BROADCAST_INVITE_EMAIL = RPinviteUsers,
+            FileShareWrite = RPinviteUsers,
+            ManageMembers = RPmanageUserAccess,
+            KEYQUICK = RPcreateQuickKeys,
+            ROOM_PERMISSION_ROOM_INFO = RPcreateQuickKeys,
+            VideoFileShareWrite = RPcreateQuickKeys,
+            SNAPSHOT = RPsnap,
+            Core_SendSnapshot = RPsnap,
+            CHAT = RPseeRoomChat,
+            ChatText = RPseeRoomChat,
+            CAM_ON = RPuseVideoCamera,
+            CAMERA = RPuseVideoCamera,
+            HEAR = RPhearRoomAudio,
+            SPEAK = RPuseMicrophone,
+            SCREENSHARE = RPappShare,
+            ScreenSharing = RPappShare,
+            RAISEHAND = RPraiseHand,
+            ROSTER = RPseePeopleList,
+            ReadUserList = RPseePeopleList,
+            Annotate = RPcreateAnnotations,
+            ANNOTATIONS_ON_OWN_WHITEBOARD = RPcreateAnnotations,
+            ANNOTATIONS_ON_ALL_WHITEBOARD = RPdeleteAnnotations,
+            ClearMyAnnoPerm = RPdeleteAnnotations,
+            CDOC = RPcontrolCenterStage,
+            CONTENTS_CLOSE = RPcontrolCenterStage,
+            CANCLOSE = RPcontrolCenterStage,
+            OPENCONTENT = RPcontrolCenterStage,
+            MANAGE_CONTENT = RPcontrolCenterStage,
+            MANAGE_ROOMVIEW_TOOLS = RPcontrolCenterStage,
+            PERM_ROOM_CHANGE_CONTENTS = RPcontrolCenterStage,
+            ShareContent = RPcontrolCenterStage,
+            PERMISSION_DRAW = RPcontrolCenterStage,
+            wbpMarkup = RPcontrolCenterStage,
+            ModifyTaskList = RPeditList,
+            MANAGE_ROOMVIEWCONTENTS = RPeditList,
+            PERM_WRTABLE = RPeditTable,
+            TRANSLATE = RPtextTranslation,
+            ReceiveTranslatedChatMessages = RPtextTranslation,
+            CAMERA_ALLOWED = RPcanUseVideoCamera,
+            PRESENT_ANY = RPviewHandsUpPanel,
+            CRRECORD = RPserverSideRecording,
+            REC = RPserverSideRecording,
+            CoreMedia_Record = RPserverSideRecording,
+            ViewRecordings = RPserverSideRecording,
+            QueryUserStatus = RPissueResolution,
+            ADD_CONTENT_TAGS = RPcanAddContentTags,
+            MODIFY_CONTENT_TAGS = RPcanModifyContentTags,
+            DELETE_CONTENT_TAGS = RPcanDeleteContentTags,
+            wbpGroupItem = RPcanViewContentTags,
+            CoreMedia_FaceDetection = RPallowFacialBlurring,
+            VISIONAR_ALLOWED = RPallowVisionAR,
+            VisionAR = RPallowVisionAR
         }
 
         public enum UserRole
@@ -608,7 +717,10 @@ namespace Base
             PlatformGoogleGlass = 10,
             LinuxDebian = 11,
             LinuxRPM = 12,
-            Oculus = 14
+            Oculus = 14,
+            Apple = PlatformMac,
+            iOS = PlatformIOS,
+            GlassOther = PlatformGoogleGlass
         }
 
         public static PlatformCode platformStringToPlatform(string platformString)
@@ -687,7 +799,10 @@ namespace Base
         public enum CameraFacing
         {
             Rear = 0,
-            Front = 1
+            Front = 1,
+            BACK = Rear,
+            FRONT = Front,
+            CameraFacing_Front = Front
         }
 
         public enum MediaCodec
@@ -701,7 +816,12 @@ namespace Base
             Rtv = MC_VP8,
             V2 = MC_H264,
             Dct = MC_H265,
-            h264 = MC_H264
+            h264 = MC_H264,
+            NOT_SET = MC_NONE,
+            MediaJPEG1MJPEG = MC_NONE,
+            SOFTWARE = MC_SOFTVP8,
+            SOFTWARE_TO_HW_ENCODER = 6,
+            HW_ENCODER_TO_SOFTWARE = 7
         }
 
         public static string CodecToString(this MediaCodec codec)
@@ -725,7 +845,10 @@ namespace Base
             ServerFederatedIdentity = 1,
             ClientFederatedIdentity = 2,
             NoAcctCanCreate = 3,
-            NoAcctCanRequestAdminCreate = 4
+            NoAcctCanRequestAdminCreate = 4,
+            UserNameWithPassword = AskForPassword,
+            ServerSide = ServerFederatedIdentity,
+            NotFound = NoAcctCanCreate
         }
 
         public enum SslStrategy
@@ -801,7 +924,11 @@ namespace Base
         {
             PresentState = 0,
             AFKstate = 1,
-            OfflineState = 2
+            OfflineState = 2,
+            VPRESENCE_ONLINE = PresentState,
+            VISIBLE = PresentState,
+            Offline = OfflineState,
+            ofline = OfflineState
         }
 
         public enum UserMode
@@ -811,7 +938,18 @@ namespace Base
             DoNotDisturbMode = 2,
             OfflineMode = 3,
             UnknownIfMyRoomUser = 100,
-            NotAMyRoomUser = 101
+            NotAMyRoomUser = 101,
+            Available = AvailableMode,
+            available = AvailableMode,
+            USERMODE_ONLINE = AvailableMode,
+            Away = AwayMode,
+            busy = AwayMode,
+            USERMODE_AWAY = AwayMode,
+            DoNotDisturb = DoNotDisturbMode,
+            doNotDisturb = DoNotDisturbMode,
+            USERMODE_DND = DoNotDisturbMode,
+            appearOffline = OfflineMode,
+            USERMODE_OFFLINE = OfflineMode
         }
 
         public enum UserInfoChangedType
@@ -836,7 +974,8 @@ namespace Base
             HeadCollaboratorMeetingRole = 6,
             CollaboratorMeetingRole = 7,
             participant = ParticipantMeetingRole,
-            coparticipant = DemotedToParticipantMeetingRole
+            coparticipant = DemotedToParticipantMeetingRole,
+            Member = ParticipantMeetingRole
         }
 
         public enum PermState
@@ -856,7 +995,9 @@ namespace Base
             PendingConversation = 5,
             BUDDY_PENDING_APPROVAL = PendingAsked,
             BUDDY_PENDING_DECLINED = PendingRejection,
-            BUDDY_PENDING_DELETE = PendingDelete
+            BUDDY_PENDING_DELETE = PendingDelete,
+            VPEND_NONE = NotPending,
+            VPEND_PENDING = PendingAsking
         }
 
         public enum Rotation
@@ -864,7 +1005,10 @@ namespace Base
             ROTATION_0 = 0,
             ROTATION_90 = 1,
             ROTATION_180 = 2,
-            ROTATION_270 = 3
+            ROTATION_270 = 3,
+            None = ROTATION_0,
+            Rotate90 = ROTATION_90,
+            Rotate270 = ROTATION_270
         }
 
         public enum EncodeType
@@ -886,7 +1030,12 @@ namespace Base
             EventEndingNoExtend = 2,
             EventExtended = 3,
             EventMoved = 4,
-            EventEndingCanExtend = 5
+            EventEndingCanExtend = 5,
+            Delete = EventDeleted,
+            Grace = EventIsOver,
+            Timer = EventEndingNoExtend,
+            Cancel = EventExtended,
+            Reschedule = EventMoved
         }
 
         /// <summary>

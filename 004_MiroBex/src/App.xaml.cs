@@ -69,6 +69,7 @@ namespace MiroBex
 		private bool m_logAudioDetails;
         public static bool m_isUSBCameraAttached = false;
         public static bool m_isVisionARServiceActive = false;
+        public static string m_contentAppearingPageName;
         public static bool m_isUsingUSBCameraQRCode = false;
         public static string m_USBCameraQRCodeText = null;
         public static bool m_isUSBListernerActive = false;
@@ -131,7 +132,8 @@ namespace MiroBex
 		{
 			ShowCheckForUpgrade,
 			ShowMyRoomUpgrade,
-			DoNotShow
+			DoNotShow,
+			ShowGoogleUpdateCheckLink = ShowCheckForUpgrade
 		}
 
 		private CompleteRegistrationDialog m_completeRegistrationDlg;

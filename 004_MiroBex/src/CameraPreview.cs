@@ -1,11 +1,9 @@
 using System;
 
-using DalviRexUtil;
 using Xamarin.Forms;
 using Base;
 
 using Vclient;
-using Vclient.PlatformUtilities;
 
 namespace MiroBex
 {

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using MiroBex.Resx;
-using Base.Util;
+using static Base.Util;
 
 namespace MiroBex
 {

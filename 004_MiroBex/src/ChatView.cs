@@ -7,7 +7,6 @@ using Xamarin.Forms;
 
 using Base;
 
-using UtilLib;
 using Vclient;
 using Resx = MiroBex.Resx;
 
@@ -89,9 +88,9 @@ namespace MiroBex
             chatHistory.ItemTapped += ChatHistory_ItemTapped;
 
             var chatBarFontSize = DeviceUtils.OnPlatform(
-                iOS: Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                Android: Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
-                UWP: Device.GetNamedSize(NamedSize.Medium, typeof(Label))
+                Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
+                Device.GetNamedSize(NamedSize.Medium, typeof(Label))
                 );
 
             inputEntry = new Entry

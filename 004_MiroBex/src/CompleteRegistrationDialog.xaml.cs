@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 
 using MiroBex.Resx;
-using UtilLib;
 using Base;
 
 namespace MiroBex

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using DalviRexUtil;
 
 namespace MiroBex
 {

@@ -1254,7 +1254,7 @@ namespace MiroBex
                 IDevice currentDevice = Xamarin.Forms.DependencyService.Get<IDevice>();
                 if (currentDevice != null)
                 {
-                    currentDevice.GetStatusBarDetails(out isTablet, out StatusBarHeightInPortrait, out StatusBarHeightInLandscape);
+                    currentDevice.GetStatusBarDetails(ref isTablet, ref StatusBarHeightInPortrait, ref StatusBarHeightInLandscape);
                     
                     if (isTablet == true)
                     {

@@ -250,7 +250,7 @@ namespace MiroBex
                 {
                     // The item is shown in the room with an unknown type, so the room client has
                     // to resolve the type from the item.
-                    roomClient.SetCurrentContentItem(model.Item.itemID, Base.Content.CONTENT_TYPE.UNKNOWN, true);
+                    roomClient.SetCurrentContentItem(model.Item.itemID, (byte)Base.Content.CONTENT_TYPE.UNKNOWN, true);
                 }
                 ((Xamarin.Forms.ListView)sender).SelectedItem = null;
             };
@@ -492,7 +492,7 @@ namespace MiroBex
             Vclient.ContentViewModel model = (Vclient.ContentViewModel)((Xamarin.Forms.ListView)sender).SelectedItem;
             if (model != null)
             {
-                roomClient.SetCurrentContentItem(model.Item.itemID, Base.Content.CONTENT_TYPE.UNKNOWN, true);
+                roomClient.SetCurrentContentItem(model.Item.itemID, (byte)Base.Content.CONTENT_TYPE.UNKNOWN, true);
             }
             ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }

@@ -6,8 +6,6 @@ using Xamarin.Essentials;
 
 using Base;
 using Vclient;
-using Vclient.PlatformUtilities;
-using DalviRexUtil;
 
 namespace MiroBex
 {

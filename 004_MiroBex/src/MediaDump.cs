@@ -2,8 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
-using Base.Event;
-using Base.Util;
+using static Base.Util;
 
 namespace MiroBex
 {

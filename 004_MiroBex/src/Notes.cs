@@ -8,8 +8,6 @@ using Base;
 
 using Vclient;
 
-using MiroBex.Abstractions;
-using Base.ImageFrame;
 using Xamarin.Essentials;
 using Base.Content;
 using Xamarin.Forms.Shapes;

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Vclient;
 
 using Base;
-using Base.Util;
+using static Base.Util;
 using Whiteboard;
 
 namespace MiroBex
@@ -36,7 +36,7 @@ namespace MiroBex
             w = aWidth;
             h = aHeight;
             streamType = aStreamType;
-            rotation = Rotation.None;
+            rotation = Base.Util.Rotation.None;
             // A new view starts in the foreground with no rotation.
             m_isInForeground = true;
         }

@@ -10,8 +10,7 @@ using Whiteboard;
 using MyRoomUtil;
 
 using Base;
-using Base.Data;
-using Base.Util;
+using static Base.Util;
 using Xamarin.Essentials;
 using Uri = System.Uri;
 using System.Security.Cryptography;
@@ -33,7 +32,7 @@ namespace MiroBex
                 return;
             }
 
-			RoomState.CameraState = videoOn ? RoomState.MediaState.On : RoomState.MediaState.Off;
+			RoomState.CameraState = videoOn ? RoomState.MediaState.ON : RoomState.MediaState.OFF;
 			var vSettings = VSettings.load(false);
 			bool USBCameraOnly = vSettings.IsUSBVideoEnabled;
 
@@ -723,7 +722,7 @@ namespace MiroBex
 									fsView.HeightRequest = vView.h;
 									// A frame rotated by 90 or 270 degrees is shown in portrait,
 									// so the longer side becomes the height.
-									if (vView.rotation == Rotation.Rotate90|| vView.rotation == Rotation.Rotate270)
+									if (vView.rotation == Base.Util.Rotation.Rotate90|| vView.rotation == Base.Util.Rotation.Rotate270)
                                     {
 										fsView.HeightRequest = Math.Max(vView.h, vView.w);
 										fsView.WidthRequest = Math.Min(vView.h, vView.w);

@@ -3,7 +3,7 @@ namespace MiroBex
 	using System;
 	using System.Linq;
 	using Base;
-	using Base.Util;
+	using static Base.Util;
 	using Base.Content;
 	using Xamarin.Forms;
 	using Vclient;
@@ -964,7 +964,7 @@ namespace MiroBex
 
             // A running camera is turned off and on again so that the new snapshot resolution
             // takes effect. A stopped camera picks it up the next time it starts.
-            MessagingCenterX.Subscribe<View>(this, "ToggleSnapshotSize", (s) => { m_settings.toggleSnapshotResolution(); if (this.RoomState.IsCameraOn) { turnCameraOnOff(false); turnCameraOnOff(true); }; });
+            MessagingCenterX.Subscribe<View>(this, "ToggleSnapshotSize", (s) => { m_settings.toggleSnapshotResolution(); if (RoomState.IsCameraOn) { turnCameraOnOff(false); turnCameraOnOff(true); }; });
             MessagingCenterX.Subscribe<View>(this, "CameraFlashClicked", (sender) => {
                 // Disable Flash/Flight Toggle if camerea/VideoChat is off.
                 if (!RoomState.IsCameraOn)
@@ -987,7 +987,7 @@ namespace MiroBex
 			// Camera Zoom
 			MessagingCenterX.Subscribe<View, int>(this, "ZoomValueChanged", ((sender, value) => {
 					// Zoom changes are ignored while the camera is off.
-					if (!this.RoomState.IsCameraOn)
+					if (!RoomState.IsCameraOn)
 						return;
 					this.OnCameraZoomChanged(value); 
                     if (roomClient!=null && roomClient.m_AVRC_ControllerId > 0)
@@ -1018,7 +1018,7 @@ namespace MiroBex
 
             // Voice activated zoom command - value will range from 0 - 100 for a percentage.
             MessagingCenterX.Subscribe<RoomToolbar, int>(this, "ZoomVoiceCmd", ((sender, value) => {
-                        if (!this.RoomState.IsCameraOn)
+                        if (!RoomState.IsCameraOn)
                             return;
                                                                                     int minZoom = value;
                                                                                     if (value < 0) {
@@ -1110,7 +1110,7 @@ namespace MiroBex
                 Device.BeginInvokeOnMainThread(() => {
                     // The camera is turned off through the same path as the button, so the video
                     // is stopped only if it is currently on.
-                    if (this.RoomState.IsCameraOn)
+                    if (RoomState.IsCameraOn)
                         this.OnVideoButtonClicked();
                 });
             }

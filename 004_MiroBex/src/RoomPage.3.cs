@@ -453,7 +453,7 @@ namespace MiroBex
             // the invitee id is reset so the dialog is not closed twice.
             if (m_inviteeUserId == user.userId && m_myRoomInviteSentDlg != null)
             {
-                IBaseDevice aDevice = BaseDevice.CreateNewInstance();
+                IDevice aDevice = BaseDevice.CreateNewInstance();
                 aDevice.CloseDialogBox(m_myRoomInviteSentDlg);
                 m_myRoomInviteSentDlg = null;
                 m_inviteeUserId = 0;

@@ -3,25 +3,17 @@ using MyRoomUtil;
 using System;
 using Vclient;
 using Xamarin.Forms;
-using Base.Util;
+using static Base.Util;
 using Whiteboard;
-using Base.Abstract;
 using System.Timers;
 using MiroBex.Resx;
-using static MyRoomUtil.RoomViewLayout;
 using static Vclient.VSettings;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SkiaSharp;
 using Xamarin.Essentials;
-using Util.RestApiUtils;
-using Base.Web.Json;
-using Base.Web.Abstract;
-using CQRS.Bundle;
 using System.Threading;
 using System.Linq;
 using System.Runtime.InteropServices;
-using static MyRoomUtil.IOSVideoScreenClass;
 using System.Collections.ObjectModel;
 
 namespace MiroBex
@@ -50,7 +42,7 @@ namespace MiroBex
         bool m_isUDPEnabled;
         bool m_isP2PEnabled;
         bool m_isShowEditButtonEnabled;
-        int M_SNAPSHOT_TIMER_INTERVAL_SECONDS;
+        int M_SNAPSHOT_TIMER_INTERVAL_SECONDS = 30;
         #endregion
 
         private static string AudioModeToString(AudioOutputMode mode)
@@ -261,7 +253,7 @@ namespace MiroBex
 
         private void ReLayout()
         {
-            Content.ForceLayout();
+            ((Layout)Content).ForceLayout();
         }
 
         private void OnRequestQuickKey()

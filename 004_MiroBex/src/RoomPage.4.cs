@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Utility.Xamarin.Forms;
 using Base;
 using Vclient;
 
@@ -1097,7 +1096,7 @@ namespace MiroBex
 			// Cleared first, so a remote stream never takes fullscreen through this flag.
 			m_wasFullScreenView = false;
 			// Streams with an unsupported codec are dropped without a window.
-			if (!BaseDevice.CreateNewInstance().IsCodecSupported(codecType))
+			if (!BaseDevice.CreateNewInstance().IsCodecSupported(codecType, false))
 			{
 				return;
 			}

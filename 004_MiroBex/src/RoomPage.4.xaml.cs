@@ -3,14 +3,13 @@ namespace MiroBex
     using System.Collections.Generic;
     using System;
     using Base;
-    using DalviRexUtil; //for gesture/keys
+    using MyRoomUtil; //for gesture/keys
     using Vclient;
     using Whiteboard;
     using Xamarin.Forms;
     using System.Timers;
     using static Base.Util; //for MediaType
     using static Base.BaseDevice;
-    using static Base.Globals;
     public partial class RoomPage : ContentPage, IVclientRoomInterface, IKeysGesturesHandler, IDisposable
     {
         public void OnRecordingStatus(int status, ulong id, string name)

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Base;
 using static Base.Util;
-using Base.Network;
 using Base.Content;
 using Vclient;
 using MyRoomUtil;
@@ -851,23 +850,6 @@ namespace MiroBex
             // action is defined for hardware Back button. Otherwise a user
             // is rudely removed without any indication.
             return true;
-        }
-
-        public async void ShowInfoMsg(string msg, bool log = true)
-        {
-            if(log)
-                Logger.DLog("showInfoMsg with slide-up animation");
-            m_labelPopup.IsVisible = true;
-            m_labelPopup.Text = msg;
-            await m_labelPopup.FadeTo(1, 100);
-            // The toast hides after 2 seconds. Returning false makes the timer fire only once.
-            Device.StartTimer(
-                new TimeSpan(0, 0, 2),
-                delegate
-                {
-                    ToastHideCloseAsync();
-                    return false; // true runs again, false stops
-                });
         }
 
         public string getFileTypeAsString(string aItemName, CONTENT_TYPE aItemType)

@@ -5,17 +5,13 @@ using System.Timers;
 using Xamarin.Forms;
 using System.Net.Http;
 using Xamarin.Essentials;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 
 using Base;
 using Base.Content;
-using Base.Util;
+using static Base.Util;
 
 using MyRoomUtil;
 using Vclient;
-using GSMvxCsApi;
-using GSMvxCsApi.videohosting;
 using Whiteboard;
 using MiroBex.Resx;
 

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 
 using Base;
 using Vclient;
-using Vclient.Sparkle;
 using WBrd = Whiteboard;
 
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using System.Collections.Specialized;
 
 using MyRoomUtil;
 
-using CS;
 
 namespace MiroBex
 {
@@ -110,7 +108,7 @@ namespace MiroBex
         /// async void: callers cannot await it, and each call shows its own notice independently of
         /// earlier ones.
         /// </summary>
-        public async void ShowInfoMsg(string msg, bool log)
+        public async void ShowInfoMsg(string msg, bool log = true)
         {
               if (log) Logger.DLog("ShowInfoMsg: {0}",msg);
               var infoMsg = new Frame { HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center,

@@ -8,7 +8,6 @@ using Vclient;
 using Whiteboard;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static MyRoomUtil.KeyGestureLib;
 
 
 using Util = Base.Util;

@@ -6,7 +6,7 @@ using MyRoomUtil;
 using Xamarin.Forms;
 using Base;
 using Base.Content;
-using Base.Util;
+using static Base.Util;
 
 namespace MiroBex
 {

@@ -11,10 +11,8 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
 using Base;
-using Base.Util;
+using static Base.Util;
 using Vclient;
-using TouchTracking;
-using Base64Tools;
 using MyRoomUtil;
 using MiroBex.Resx;
 using System.Runtime.CompilerServices;

@@ -2,13 +2,11 @@ using System;
 using Xamarin.Forms;
 using Vclient;
 using Base;
-using Base.Room;
 using System.Collections.Generic;
-using Base.Room.Tasks;
 using System.Linq;
 using Whiteboard;
 using Xamarin.Essentials;
-using Base.Util;
+using static Base.Util;
 using MyRoomUtil;
 using static Whiteboard.Whiteboard;
 

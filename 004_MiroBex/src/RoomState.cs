@@ -4,8 +4,20 @@ namespace MiroBex
     /// Used by both the ToolbarPage and the RoomPage to easily track the
     /// state of various items throughout the room session.
     /// </summary>
-    public static class RoomState
+    public class RoomState
     {
+        public static readonly RoomState Instance = new RoomState();
+
+        /// <summary>
+        /// Seconds between the snapshots the portal takes of shown content; 0 asks for one.
+        /// </summary>
+        public int m_continuousSnapshotTimerSeconds;
+
+        public string InternalStoragePath()
+        {
+            return Base.BaseDevice.CreateNewInstance().GetStorageDir();
+        }
+
         /// <summary>
         /// UNDEFINED means the state has not been set during this session; it is neither on nor
         /// off.

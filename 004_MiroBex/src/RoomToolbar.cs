@@ -1,5 +1,5 @@
 using Base;
-using Base.Util;
+using static Base.Util;
 using MyRoomUtil;
 using System;
 using System.Collections.Generic;

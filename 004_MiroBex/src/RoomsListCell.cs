@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Vclient;
-using MyRoom.Utilities;
 using Base;
 
 namespace MiroBex

@@ -14,7 +14,6 @@ namespace MiroBex
 
     using Base;
     using Xamarin.Forms;
-    using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
     using Application = Xamarin.Forms.Application;
     using Button = Xamarin.Forms.Button;

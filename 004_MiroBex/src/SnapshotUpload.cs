@@ -1,6 +1,7 @@
 using Base;
 using System;
 using Vclient;
+using Content = Base.Content;
 
 namespace MiroBex
 {

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using MiroBex.Resx;
 using Vclient;
 using Base;
-using Base.Util;
+using static Base.Util;
 
 namespace MiroBex
 {

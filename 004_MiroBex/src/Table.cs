@@ -7,7 +7,6 @@ using Base;
 
 using Vclient;
 using Base.Content;
-using DalviRexUtil;
 
 namespace MiroBex
 {

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using static Base.Util;
 using MiroBex.Resx;
 using MiroBex;
-using MiroBex.Misc;
 using System.Timers;
 
 namespace MiroBex

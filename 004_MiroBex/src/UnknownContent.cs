@@ -1,7 +1,6 @@
 using System;
 using Base;
 using Base.Content;
-using Base.Exceptions;
 using System.Xml.Serialization;
 using static Base.Util;
 using Vclient;

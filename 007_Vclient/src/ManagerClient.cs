@@ -455,7 +455,9 @@ namespace Vclient
             CAMERA_SNAP = 5,
             CAMERA_VIDEO = 6,
             FILE_TRANSFER = 7,
-            BREAKOUT_ROOMS = 8
+            BREAKOUT_ROOMS = 8,
+            TTFU_Selected_SnapCamera = CAMERA_SNAP,
+            MYROOM_SMARTPHONE_CAMERA = CAMERA_VIDEO
         };
 
         public class FeatureInfo

@@ -261,4 +261,31 @@ namespace Vclient.Messages
 		ESIGN_REJECT = (ushort)ResponseCode.DeviceDisabled,
 		FEATURE_NOT_AVAILABLE = (ushort)ResponseCode.NoUserPrivilege
 	}
+
+	/// <summary>
+	/// The manager replies that carry an error for the app's error text.
+	/// </summary>
+	public enum OperationCode : ushort
+	{
+		PRE_AUTH_ERROR = OpMessage.OP_PRE_AUTH_RESPONSE,
+		RESPONSE_ERROR = OpMessage.OP_RESPONSE
+	}
+
+	/// <summary>
+	/// The command code of such a reply: the client request it answers.
+	/// </summary>
+	public static class C2S
+	{
+		public enum Command : ushort
+		{
+			clientESign = OpMessage.OP_LOGON_EMAIL_V2,
+			initSessionInvite = OpMessage.OP_LOGON_KEY,
+			clientGetParameters = OpMessage.OP_LOGON_OPAQUE,
+			clientSessionInit = OpMessage.OP_DEVICE_REGKEY_REQUEST,
+			enterRoom = OpMessage.OP_ENTER_ROOM_BY_ROOMID,
+			joinRoom = OpMessage.OP_ENTER_BY_QUICK_KEY,
+			setSessionParameters = OpMessage.OP_ENTER_ROOM_PULLED_IN_V2,
+			setParameter = OpMessage.OP_MOVED_ENTER_ROOM
+		}
+	}
 }

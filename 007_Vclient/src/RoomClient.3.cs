@@ -137,7 +137,7 @@ namespace Vclient
 
             for (int i = 0; i < userCount; i++)
             {
-                UserRecord rec = new UserRecord();
+                RoomUser rec = new RoomUser();
                 rec.userId = msg.ReadUInt64();
                 UserLeftRoom(rec.userId);
                 rec.displayName = msg.ReadString();
@@ -239,16 +239,16 @@ namespace Vclient
 
         // map client ID to an active user record.
 
-        public UserRecord FindUser (ulong userId)
+        public RoomUser FindUser (ulong userId)
         {
             foreach (UserRecord x in this.users)
             {
                 if (x.userId == userId)
                 {
-                    return x;
+                    return (RoomUser)x;
                 }
             }
-            return (UserRecord) null;
+            return (RoomUser) null;
         }
 
         void Rcv_OP_USER_NAME_CHANGED(ObjectMsg msg)

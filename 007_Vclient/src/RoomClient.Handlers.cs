@@ -75,6 +75,10 @@ namespace Vclient
 			ushort requestCode = msg.ReadUInt16();
 			ushort errorCode = msg.ReadUInt16();
 			string errorMsg = msg.ReadString();
+			if (requestCode == SqlMessage.SQL_addItemAndData && m_uploadingContentId != Guid.Empty)
+			{
+				EndUpload(errorCode == (ushort)Messages.ResultCode.Ok);
+			}
 			if (errorCode != (ushort)Messages.ResultCode.Ok)
 			{
 				vclientApi.OnContentOperationError(requestCode, errorCode, errorMsg);
@@ -339,7 +343,7 @@ namespace Vclient
 		}
 
 		// a timer or survey was removed: its area shows nothing
-		void OnCloseCID(Guid cid)
+		public void OnCloseCID(Guid cid)
 		{
 			if (centerContentID == cid)
 			{
@@ -389,31 +393,31 @@ namespace Vclient
 		}
 
 		// as rcv_OP_SURVEY_STOP reads it: Guid cid, u64 serverId, u16 port, Guid surveyId, bool remove
-		void SendSurveyStop(Guid itemId)
+		public void SendSurveyStop(Guid itemId, bool remove = false)
 		{
-			ObjectMsg msg = new ObjectMsg(OpMessage.OP_SURVEY_STOP);
-			msg.SendGuid(itemId);
-			msg.SendUInt64(0);
-			msg.SendUInt16(0);
-			msg.SendGuid(itemId);
-			msg.SendBool(false);
+			ObjectMsg msg = SurveyMessage(OpMessage.OP_SURVEY_STOP, itemId);
+			msg.SendBool(remove);
 			SendNetworkMessage(msg);
 		}
 
-		// Guid itemId
-		void SendTimerStop(Guid itemId)
+		// Guid itemId, bool remove
+		public void SendTimerStop(Guid itemId, bool remove = false)
 		{
 			ObjectMsg msg = new ObjectMsg(OpMessage.OP_TIMER_STOP);
 			msg.SendGuid(itemId);
+			msg.SendBool(remove);
 			SendNetworkMessage(msg);
 		}
 
 		/// <summary>
-		/// A stream has room again. Senders here check hasSpace before they stream, so nothing
-		/// waits on this yet.
+		/// A stream has room again: a content upload sends its next piece.
 		/// </summary>
 		public void readyForMore(ushort aStreamId)
 		{
+			if (aStreamId == m_userRecord.contentStreamId)
+			{
+				SendUploadChunk();
+			}
 		}
 	}
 }

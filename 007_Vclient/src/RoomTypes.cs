@@ -106,4 +106,18 @@ namespace Vclient
 		public MenuType Type { get; set; }
 		public Dictionary<string, object> Parameters { get; set; }
 	}
+
+	/// <summary>
+	/// The request code and error code of OP_CONTENT_OPERATION_RESPONSE.
+	/// </summary>
+	public enum ContentRequestCodes : ushort
+	{
+		eGET_SEARCH_TAGS = SqlMessage.SQL_getSearchTags,
+		eMODIFY_SEARCH_TAG = SqlMessage.SQL_modifySearchTags
+	}
+
+	public enum ErrorMessages : ushort
+	{
+		eNO_ITEM_PERMISSION = (ushort)Util.ErrorCode.ERR_NO_PERMISSION
+	}
 }

@@ -302,6 +302,8 @@ namespace Vclient
     {
         YesNoOff = 0,
         YesOn = 1,
-        NoOn = 2
+        NoOn = 2,
+        YESNO_YES = YesOn,
+        YESNO_NO = NoOn
     }
 }

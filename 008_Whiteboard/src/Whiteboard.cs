@@ -89,7 +89,13 @@ namespace Whiteboard  {
             Pencil,
             Highlighter,
             Rectangle,
-            Oval
+            Oval,
+            NONE = None,
+            SELECT = Select,
+            PENCIL = Pencil,
+            HIGHLIGHTER = Highlighter,
+            RECTANGLE = Rectangle,
+            OVAL = Oval
         }
 
         public event EventHandler<ThreadMessage> listener;
@@ -923,11 +929,11 @@ namespace Whiteboard  {
             if (m_dbitem == null) {
                 m_roomClient.SendVideoAnnotation(annotation, m_videoRoutingUserId, m_videoRoutingStreamId);
             } else {
-                var msg = new ObjectMsg();
+                var msg = new ObjectMsg(OpMessage.OP_VIDEO_ANNOTATION);
                 annotation.send(msg);
                 msg.FinishSend();
                 int msg_length = 0;
-                byte[] blob = msg.ToByteArray(ref msg_length);
+                byte[] blob = msg.ToByteArray(out msg_length);
                 DBSubItem subitem = new DBSubItem(annotation.m_subitemId, m_dbitem.itemID, m_roomClient.roomId,
                     CONTENT_TYPE.ANNOTATION, blob, msg_length, annotation.dataId, annotation.dataSize);
                 m_roomClient.ModifySubItem(subitem, storeit);
@@ -1145,11 +1151,11 @@ namespace Whiteboard  {
             } else {
             
                 // server item
-                var msg = new ObjectMsg ();
+                var msg = new ObjectMsg (OpMessage.OP_VIDEO_ANNOTATION);
                 annotation.send (msg);
                 msg.FinishSend ();
                 int msg_length = 0;
-                byte[] blob = msg.ToByteArray (ref msg_length);
+                byte[] blob = msg.ToByteArray (out msg_length);
                 DBSubItem subitem = new DBSubItem(annotation.m_subitemId, m_dbitem.itemID, m_roomClient.roomId, 
                         CONTENT_TYPE.ANNOTATION, blob, msg_length, annotation.dataId, annotation.dataSize);
 
@@ -1174,7 +1180,7 @@ namespace Whiteboard  {
                 }
             }
             if (zList.Count > 1) {
-                var msg = new ObjectMsg();
+                var msg = new ObjectMsg(OpMessage.OP_VIDEO_ZORDER);
                 msg.SendInt32(zList.Count);
 
                 foreach (var item in zList) {
@@ -1182,7 +1188,7 @@ namespace Whiteboard  {
                 }
                 msg.FinishSend();
                 int msg_length = 0;
-                byte[] blob = msg.ToByteArray(ref msg_length);
+                byte[] blob = msg.ToByteArray(out msg_length);
 
                 if (m_dbitem == null) {
 

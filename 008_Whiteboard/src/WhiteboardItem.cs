@@ -8,6 +8,7 @@ using System.Threading;
 using Base;
 using Color = NGraphics.Color;
 using Point = NGraphics.Point;
+using Rect = NGraphics.Rect;
 
 namespace Whiteboard
 {
@@ -411,7 +412,7 @@ namespace Whiteboard
                 Xamarin.Forms.Font font = new Xamarin.Forms.Font().WithSize( ((Label)(this.Content)).FontSize );
                 double maxWidth = m_whiteboard.m_surface.Width - minXY.X - 2;
                 
-                SizeRequest sizeRequest = DependencyService.Get<ITextBounds>().GetSize( m_annotation.plainText, font, maxWidth );
+                Size sizeRequest = DependencyService.Get<ITextBounds>().GetSize( m_annotation.plainText, font, maxWidth );
 
                 AbsoluteLayout.SetLayoutBounds(this, new Rectangle(minXY.X, minXY.Y, sizeRequest.Width, sizeRequest.Height));
                 // Layout finishes here, and the text is then scaled over 250 ms. The method is

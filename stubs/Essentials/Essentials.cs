@@ -11,6 +11,7 @@ namespace Xamarin.Essentials
 	{
 		public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
 		public static Task OpenAsync(Uri uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
+		public static Task<bool> OpenAsync(string uri, BrowserLaunchMode launchMode) => OpenAsync(new Uri(uri), launchMode);
 
 		public static Task<bool> OpenAsync(Uri uri, BrowserLaunchMode launchMode)
 		{
