@@ -351,7 +351,8 @@ namespace Base
             ST_ANY = 3,
             Video = ST_VIDEO,
             PRIMARY = ST_VIDEO,
-            STREAM_TYPE_SHARE = ST_SHARE
+            STREAM_TYPE_SHARE = ST_SHARE,
+            Screen = ST_SHARE
         }
 
         public enum ContactImageType
@@ -416,7 +417,7 @@ namespace Base
             deletedRoomType = 111,
             ROOM_MEETING = StdVroomType,
             EXPERIENCE = StdVroomType,
-            CHAT = instantMsgRoomType,
+            CHAT = StdVroomType,
             MEDIA_ROOM = instantMsgRoomType,
             SES = StdVroomType,
             RT_PERSONAL = StdVroomType,
@@ -836,7 +837,8 @@ namespace Base
             FT_D = 0,
             FT_P = 1,
             FT_K = 2,
-            FT_A = 3
+            FT_A = 3,
+            FRAME_TYPE_UNKNOWN = FT_D, FRAME_TYPE_KEY = FT_K, IDR = FT_K
         }
 
         public enum AuthenticationStrategy
@@ -1008,7 +1010,12 @@ namespace Base
             ROTATION_270 = 3,
             None = ROTATION_0,
             Rotate90 = ROTATION_90,
-            Rotate270 = ROTATION_270
+            Rotate270 = ROTATION_270,
+            R0 = ROTATION_0, R90 = ROTATION_90, R180 = ROTATION_180, R270 = ROTATION_270,
+            NONE = ROTATION_0, CCW_90 = ROTATION_90, FLIP = ROTATION_180, CCW_270 = ROTATION_270,
+            rotation_0 = ROTATION_0, rotation_90 = ROTATION_90, rotation_180 = ROTATION_180, rotation_270 = ROTATION_270,
+            Rotation0 = ROTATION_0, Rotation_0 = ROTATION_0, Rotation90 = ROTATION_90, Rotation270 = ROTATION_270,
+            DEGREES_0 = ROTATION_0, _90 = ROTATION_90, _180 = ROTATION_180, _270 = ROTATION_270
         }
 
         public enum EncodeType
@@ -1020,7 +1027,8 @@ namespace Base
             ET_spx62 = 4,
             ET_spx106 = 5,
             ET_SPX_VBR_16 = 6,
-            ET_OPUS_VBR_16 = 7
+            ET_OPUS_VBR_16 = 7,
+            ENCODE_OPUS = ET_OPUS_VBR_16, OPUS = ET_OPUS_VBR_16
         }
 
         public enum EndEventMsgType

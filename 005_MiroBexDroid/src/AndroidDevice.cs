@@ -22,14 +22,14 @@ using Android.Systems;
 using Android.Views;
 using Android.Widget;
 using Base;
-using Base.Util;
+using static Base.Util;
 using Java.Lang.Reflect;
 using Java.Util.Concurrent;
 using MyRoomUtil;
 using UVCCameraCommon;
 using Vclient;
-using Vclient.Capturing;
 using Xamarin.Essentials;
+using CameraFacing = Android.Hardware.CameraFacing;
 
 namespace MiroBex.Droid
 {
@@ -316,6 +316,11 @@ namespace MiroBex.Droid
 
         public bool IsCodecSupported(Base.Util.MediaCodec codec, bool encodeOrDecode) { return DroidEncoder.isCodecSupported(codec, encodeOrDecode); }
 
+        // MainActivity captures the screen for VisionAR itself (VisionARScreenCapture), so there is
+        // no page capture here and updateSnap2Portal, reached only through it, has nothing to do.
+        public Action<string, string, Action<string>> OnScreenDeviceSaveFile => null;
+        public void updateSnap2Portal(string path, SnapshotUploadType type, int continuousSeconds) { }
+
         /// <summary>
         /// The OK button and the timer share one lock and one null check. Whichever comes first
         /// dismisses the dialog and sends "TimerDlgDismissed", and the other then does nothing.
@@ -451,7 +456,7 @@ namespace MiroBex.Droid
             try
             {
                 // Create returns null when the sound cannot be prepared, and then nothing plays.
-                MediaPlayer player = MediaPlayer.Create(Android.App.Application.Context, Settings.System.DefaultNotificationUri);
+                MediaPlayer player = MediaPlayer.Create(Android.App.Application.Context, Android.Provider.Settings.System.DefaultNotificationUri);
                 if (player != null)
                 {
                     player.SetVolume(s_useRingtoneVol, s_useRingtoneVol);

@@ -498,7 +498,7 @@ namespace MiroBex.Droid
                 for (int i = 0; i < userStreams.Count; i++)
                 {
                     byte[] buff = null;
-                    userStreams[i].TakeFirstDecodedSample(ref buff);
+                    userStreams[i].TakeFirstDecodedSample(out buff);
                     if (buff != null)
                     {
                         if (mixBuffer == null)

@@ -18,12 +18,12 @@ using Xamarin.Forms;
 
 using Vclient;
 using Base;
-using Base.Util;
+using static Base.Util;
 using MiroBex.Resx;
-using MiroBex.Droid.Util;
 using System.IO;
 
 using Camera = Android.Hardware.Camera;
+using CameraFacing = Android.Hardware.CameraFacing;
 using Color = Android.Graphics.Color;
 using Element = Android.Renderscripts.Element;
 using Matrix = Android.Graphics.Matrix;
@@ -1119,7 +1119,7 @@ namespace MiroBex.Droid
             {
                 // The codec is chosen once and reused for every restart. Without a room client it
                 // is AVC.
-                if (m_codec == Base.Util.MediaCodec.invalid)
+                if (m_codec == Base.Util.MediaCodec.MC_NONE)
                 {
                     if( roomClient != null )
                     {
@@ -1127,7 +1127,7 @@ namespace MiroBex.Droid
                     }
                     else
                     {
-                        m_codec = Base.Util.MediaCodec.AVC;
+                        m_codec = Base.Util.MediaCodec.MC_H264;
                     }
                 }
                 if (roomClient != null)

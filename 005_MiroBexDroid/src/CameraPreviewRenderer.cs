@@ -171,7 +171,7 @@ namespace MiroBex.Droid
                     // roomClient, facing and face detection must be copied before OpenCamera,
                     // which may rely on them.
                     cameraPreview.roomClient = e.NewElement.roomClient;
-                    cameraPreview.cameraFacing = e.NewElement.cameraFacing;
+                    cameraPreview.cameraFacing = (Android.Hardware.CameraFacing)e.NewElement.cameraFacing;
                     cameraPreview.m_faceDetectionMode = e.NewElement.faceDetectionMode;
                     cameraPreview.OpenCamera();
                 }

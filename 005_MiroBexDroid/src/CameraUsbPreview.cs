@@ -25,7 +25,7 @@ using ZXing;
 using Android.App;
 
 using Base;
-using Base.Util;
+using static Base.Util;
 using Vclient;
 using MiroBex;
 
@@ -1301,14 +1301,14 @@ namespace MiroBex.Droid
                 {
                 // The codec is picked only while m_codec is INVALID, so later restarts reuse the
                 // same codec.
-                if (m_codec == MediaCodec.INVALID)
+                if (m_codec == MediaCodec.MC_NONE)
                 {
                     if (roomClient != null)
                     {
                         m_codec = roomClient.getBestCompatibleEncoder();
                     }
                     else
-                        m_codec = MediaCodec.Intel;
+                        m_codec = MediaCodec.MC_H264;
 
                 }
                 if (roomClient != null)

@@ -1,6 +1,6 @@
 using System;
 using Base;
-using Base.Util;
+using static Base.Util;
 
 /// <summary>
 /// Logs one summary after the first 300 frames since start. Later frames are ignored until start is

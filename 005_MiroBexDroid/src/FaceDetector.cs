@@ -12,7 +12,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Base;
-using Vclient.Capturing;
 
 namespace MiroBex.Droid
 {
@@ -160,7 +159,7 @@ namespace MiroBex.Droid
 
             Frame frame = new Frame.Builder()
                 .SetImageData(buf, w, h, 17)
-                .SetRotation(rotation)
+                .SetRotation((int)rotation)
                 .Build();
 
             SparseArray array = m_gms_faceDetector.Detect(frame);

@@ -6,7 +6,6 @@ using Android.Text;
 using Android.Text.Method;
 using Android.Views;
 using Base;
-using VideoPlayer;
 
 namespace MiroBex.Droid
 {

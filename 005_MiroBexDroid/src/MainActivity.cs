@@ -42,6 +42,7 @@ using System.Timers;
 using Vclient;
 using System.Threading;
 using Base;
+using Content = Base.Content;
 
 namespace MiroBex.Droid
 {

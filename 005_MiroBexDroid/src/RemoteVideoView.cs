@@ -15,7 +15,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Java.Nio;
 using Base;
-using Base.Util;
+using static Base.Util;
 
 namespace MiroBex.Droid
 {
@@ -213,7 +213,7 @@ namespace MiroBex.Droid
 
             int spsSize = 0;
 
-            if (mediaCodec == MediaCodec.H264 || mediaCodec == MediaCodec.H264_MP)
+            if (mediaCodec == MediaCodec.MC_H264 || mediaCodec == MediaCodec.MC_H265)
             {
                 spsSize = msg.ReadByte();
                 byte[] sps = msg.ReadBytes(spsSize);
@@ -242,7 +242,7 @@ namespace MiroBex.Droid
                 return;
             }
 
-            if (mediaCodec == MediaCodec.VP8)
+            if (mediaCodec == MediaCodec.MC_VP8)
             {
                 DecodeVp8(msg, version, (int)width, (int)height, r, isBGR);
             }
@@ -257,7 +257,7 @@ namespace MiroBex.Droid
             UInt16 w = msg.ReadUInt16();
             UInt16 h = msg.ReadUInt16();
 
-            if (mediacodec == MediaCodec.H264 || mediacodec == MediaCodec.H264_MP)
+            if (mediacodec == MediaCodec.MC_H264 || mediacodec == MediaCodec.MC_H265)
             {
                 DecodeH26x(msg, 1, (int)w, (int)h, null, 0, kf, Rotation.DEGREES_0, false);
                 return;

@@ -219,7 +219,7 @@ namespace MiroBex.Droid
         {
             if (this.mEncoder == null)
             {
-                this.mEncoder = new DroidEncoder(mRoomClient, Base.Util.MediaCodec.H264);
+                this.mEncoder = new DroidEncoder(mRoomClient, Base.Util.MediaCodec.MC_H264);
                 this.mEncoder.m_isRestart = false;
                 this.mEncoder.m_faceDetectionMode = false;
                 this.mEncoder.mStreamType = Base.Util.StreamType.Screen;

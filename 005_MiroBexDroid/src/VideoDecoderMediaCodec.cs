@@ -31,7 +31,7 @@ namespace MiroBex.Droid
         /// <summary>
 		/// The type of the codec.
 		/// </summary>
-        private Util.MediaCodec codecType = Util.MediaCodec.OPENH265;
+        private Util.MediaCodec codecType = Util.MediaCodec.MC_H265;
 
         /// <summary>
         /// The media codec setup for encoding and decoding
@@ -110,10 +110,10 @@ namespace MiroBex.Droid
 
             // Any codec type other than H.265 or H.264 is decoded as VP8.
             switch (codecType) {
-                case Util.MediaCodec.OPENH265:
+                case Util.MediaCodec.MC_H265:
                     MIME_TYPE = "video/hevc";
                     break;
-                case Util.MediaCodec.OPENH264:
+                case Util.MediaCodec.MC_H264:
                     MIME_TYPE = "video/avc";
                     break;
                 default:

@@ -10,7 +10,6 @@ using Android.Widget;
 using Base;
 using Java.Lang;
 using Java.Nio;
-using VideoPlayer;
 
 namespace MiroBex.Droid
 {

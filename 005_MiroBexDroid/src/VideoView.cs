@@ -8,7 +8,7 @@ using Android.Renderscripts;
 using Android.Runtime;
 using Android.Views;
 using Base;
-using Base.Util;
+using static Base.Util;
 using Java.Util.Regex;
 
 namespace MiroBex.Droid

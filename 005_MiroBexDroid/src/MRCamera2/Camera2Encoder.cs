@@ -13,7 +13,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Base;
-using Base.Util;
+using static Base.Util;
 using Java.Lang;
 using Java.Nio;
 using MiroBex.Integration;
@@ -23,6 +23,7 @@ using MediaCodec = Android.Media.MediaCodec;
 using Rect = Android.Graphics.Rect;
 using Size = Android.Util.Size;
 using Surface = Android.Views.Surface;
+using Type = MiroBex.Integration.Type;
 
 namespace MiroBex.Droid.MRCamera2
 {
@@ -86,10 +87,10 @@ namespace MiroBex.Droid.MRCamera2
 				case Base.Util.MediaCodec.h264:
 					mimeType = MediaFormat.MimetypeVideoAvc;
 					break;
-				case Base.Util.MediaCodec.h265:
+				case Base.Util.MediaCodec.MC_H265:
 					mimeType = MediaFormat.MimetypeVideoHevc;
 					break;
-				case Base.Util.MediaCodec.vp8:
+				case Base.Util.MediaCodec.MC_VP8:
 					mimeType = MediaFormat.MimetypeVideoVp8;
 					break;
 				default:
@@ -215,7 +216,7 @@ namespace MiroBex.Droid.MRCamera2
 			}
 			Base.Logger.DLog("send OP_START_VIDEO streamId: {0}", m_streamId);
 
-			Base.Util.MediaCodec codecType = m_codecType == Base.Util.MediaCodec.vp8 || m_codecType == Base.Util.MediaCodec.vp8_frame ? Base.Util.MediaCodec.vp8 : m_codecType;
+			Base.Util.MediaCodec codecType = m_codecType == Base.Util.MediaCodec.MC_VP8 || m_codecType == Base.Util.MediaCodec.MC_SOFTVP8 ? Base.Util.MediaCodec.MC_VP8 : m_codecType;
 
 			if (m_roomClient != null)
 			{
@@ -238,7 +239,7 @@ namespace MiroBex.Droid.MRCamera2
 			// receiver can decode starting from any key frame.
 			if (m_sps == null)
 			{
-				if (m_codecType == Base.Util.MediaCodec.h264 || m_codecType == Base.Util.MediaCodec.h265)
+				if (m_codecType == Base.Util.MediaCodec.h264 || m_codecType == Base.Util.MediaCodec.MC_H265)
 				{
 					m_sps = new byte[m_bufferInfo.Size];
 					outputBuffer.Get(m_sps, 0, m_bufferInfo.Size);
@@ -262,7 +263,7 @@ namespace MiroBex.Droid.MRCamera2
 			FrameType frameType = keyFrame ? FrameType.FRAME_TYPE_KEY : FrameType.FRAME_TYPE_UNKNOWN;
 
             // vp8_frame goes on the wire as plain vp8, the same as in the start message.
-            Base.Util.MediaCodec codecType = m_codecType == Base.Util.MediaCodec.vp8 || m_codecType == Base.Util.MediaCodec.vp8_frame ? Base.Util.MediaCodec.vp8 : m_codecType;
+            Base.Util.MediaCodec codecType = m_codecType == Base.Util.MediaCodec.MC_VP8 || m_codecType == Base.Util.MediaCodec.MC_SOFTVP8 ? Base.Util.MediaCodec.MC_VP8 : m_codecType;
             int framerate = (int)m_currentFPSRange.Lower;
 
 			// The 64 extra bytes cover the fixed header fields written below. The configuration
@@ -297,7 +298,7 @@ namespace MiroBex.Droid.MRCamera2
 			msg.SendByte((byte)framerate);
 			msg.SendBool(IsBGR);
 
-			if (codecType == Base.Util.MediaCodec.h264 || codecType == Base.Util.MediaCodec.h265)
+			if (codecType == Base.Util.MediaCodec.h264 || codecType == Base.Util.MediaCodec.MC_H265)
 			{
 				msg.SendByte((byte)m_sps.Length);
 				msg.SendBytes(m_sps, m_sps.Length);
@@ -345,6 +346,7 @@ namespace MiroBex.Droid.MRCamera2
 			});
 
 			m_totframes++;
+			RoomClient.IncrementTotalVideoFramesSent();
 
 			if (flush)
 			{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
-using System.Json;
 using System.Threading.Tasks;
 using System.IO;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Android.Util;
+using Range = Android.Util.Range;
 
 namespace MiroBex.Droid.MRCamera2
 {
