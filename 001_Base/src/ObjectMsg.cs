@@ -364,15 +364,11 @@ namespace Base
                 // Reset Buffers
                 _buffer = null;
                 _buffer = buf;
-                // The header length covers the header plus the cipher output only, without the 4
-                // extra bytes added just below.
+                // The header length covers the header plus the cipher output, and that is what is sent.
                 _dataSize = (HeaderLength + len);
                 _buffer[HeaderCheckBytePosition] = GetCheckByte(this.OpCode, _dataSize);
                 SendUInt32ToBuffer((UInt32)_dataSize, _buffer, HeaderMessageLengthPosition);
 
-                // The amount reported for sending is 4 bytes longer than the length stored in the
-                // header.
-                _dataSize = (HeaderLength + len + 4);
                 _buildState = BuildState.MessageComplete;
 
                 return;                

@@ -215,8 +215,8 @@ namespace Base
 
                 // Uses m_port, which Connect set from the same value as port.
                 m_targetEndPoint = new IPEndPoint(targetAddr, m_port);
-                // Binds the local port to the same number as the remote port.
-                client = new UdpClient(port);
+                // Any free local port: the server answers to the port a datagram came from.
+                client = new UdpClient(0);
                 m_readState.u = client;
 
             }

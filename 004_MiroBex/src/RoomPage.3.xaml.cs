@@ -30,8 +30,8 @@ namespace MiroBex
         Color buttonColor;//dialog button color
         Color buttonHiLiteColor;//dialog button high light color
         Guid m_openedFromIdentifiedItemMenuCID;
-        ObservableCollection<View> floatingViews;
-        Dictionary<ulong, ushort> m_pausedVideo;
+        ObservableCollection<View> floatingViews = new ObservableCollection<View>();
+        Dictionary<ulong, ushort> m_pausedVideo = new Dictionary<ulong, ushort>();
         string m_eventName;
         public string m_recordingTitle;
         public string m_recordingDescription;

@@ -21,6 +21,7 @@ using Xamarin.Essentials;
 using Action = System.Action;
 using Color = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MiroBex.Droid.Agora))]
 namespace MiroBex.Droid
 {
     /// <summary>

@@ -31,6 +31,7 @@ using Vclient;
 using Xamarin.Essentials;
 using CameraFacing = Android.Hardware.CameraFacing;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MiroBex.Droid.AndroidDevice))]
 namespace MiroBex.Droid
 {
     /// <summary>

@@ -15,6 +15,7 @@ using Base;
 
 using Vclient;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MiroBex.Droid.Audio))]
 namespace MiroBex.Droid
 {
 	/// <summary>

@@ -5,6 +5,7 @@ using MiroBex;
 using Xamarin.Forms.Platform.Android;
 using Base;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MiroBex.CameraPreview), typeof(MiroBex.Droid.CameraPreviewRenderer))]
 namespace MiroBex.Droid
 {
     public class CameraPreviewRenderer : ViewRenderer<MiroBex.CameraPreview, CameraPreviewBase>

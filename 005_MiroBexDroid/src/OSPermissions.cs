@@ -8,6 +8,7 @@ using AndroidX.Core.Content;
 using Android.Runtime;
 using Base;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MiroBex.Droid.OSPermissions))]
 namespace MiroBex.Droid
 {
     public class OSPermissions : ISystemPermissions

@@ -13,6 +13,7 @@ using ZXing.Common;
 using ZXing.Mobile;
 using Base;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MiroBex.Droid.QrScanningService))]
 namespace MiroBex.Droid
 {
     public class QrScanningService : IQrScanningService

@@ -8,6 +8,7 @@ using Base;
 using Xamarin.Forms;
 using Rectangle = Xamarin.Forms.Rectangle;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MiroBex.Droid.TextBounds))]
 namespace MiroBex.Droid
 {
     public class TextBounds : ITextBounds

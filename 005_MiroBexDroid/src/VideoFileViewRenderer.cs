@@ -15,6 +15,7 @@ using MediaController = Android.Widget.MediaController;
 using Uri = Android.Net.Uri;
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MiroBex.VideoFileView), typeof(MiroBex.Droid.VideoFileViewRenderer))]
 namespace MiroBex.Droid
 {
 	public class VideoFileViewRenderer : ViewRenderer<global::MiroBex.VideoFileView, Droid.VideoFileView>

@@ -27,6 +27,7 @@ using Java.Util.Concurrent.Locks;
 using Camera = Android.Hardware.Camera;
 using CameraFacing = Android.Hardware.CameraFacing;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MiroBex.VideoWhiteboard), typeof(MiroBex.Droid.VideoWhiteboardRenderer))]
 namespace MiroBex.Droid
 {
     internal class VideoWhiteboardRenderer : ViewRenderer<VideoWhiteboard, global::Android.Views.View>

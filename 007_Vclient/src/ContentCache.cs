@@ -19,6 +19,7 @@ namespace Vclient
 		private Dictionary<Guid, int> m_subItemSizes = new Dictionary<Guid, int>();
 		public ulong contentLimit;
 		public long contentSize;
+		public bool treeReceived;
 
 		public void AddItem(DBItem item)
 		{
@@ -134,6 +135,7 @@ namespace Vclient
 			m_subItems.Clear();
 			m_data.Clear();
 			m_subItemSizes.Clear();
+			treeReceived = false;
 		}
 
 		public void setContentLimit(ulong limit)

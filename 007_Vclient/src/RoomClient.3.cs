@@ -665,6 +665,7 @@ namespace Vclient
                 // client decoder
                 OnAddContentItem(dbItem);
             }
+            cache.treeReceived = true;
             vclientApi.OnEndContentTreeReceived();
             OnContentModelChanged();        // required
 

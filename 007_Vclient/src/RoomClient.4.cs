@@ -1181,10 +1181,10 @@ namespace Vclient
 
         private bool getRoomTree(out List<DBItem> list)
         {
-            // A non-empty cached tree is returned at once; an empty one starts the startup timer
-            // and asks the server, returning false with the empty list.
+            // A received tree (an empty room's too) is returned at once; before one arrives this
+            // starts the startup timer and asks the server, returning false with the empty list.
             list = cache.GetRoomTree();
-            if (list.Count > 0)
+            if (list.Count > 0 || cache.treeReceived)
             {
                 return true;
             }

@@ -39,6 +39,7 @@ namespace Android.Content
 		public const string AudioService = "audio";
 		public const string CameraService = "camera";
 		public const string ClipboardService = "clipboard";
+		public const string ConnectivityService = "connectivity";
 		public const string LocationService = "location";
 		public const string MediaProjectionService = "media_projection";
 		public const string NotificationService = "notification";
@@ -76,6 +77,7 @@ namespace Android.Content
 						AudioService => new Android.Media.AudioManager(),
 						CameraService => new Android.Hardware.Camera2.CameraManager(),
 						ClipboardService => new ClipboardManager(),
+						ConnectivityService => new Android.Net.ConnectivityManager(),
 						LocationService => new Android.Locations.LocationManager(),
 						MediaProjectionService => new Android.Media.Projection.MediaProjectionManager(),
 						NotificationService => new Android.App.NotificationManager(),

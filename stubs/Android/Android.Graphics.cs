@@ -215,6 +215,23 @@ namespace Android.Graphics
 		public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
 			=> new Bitmap(src.Sk.Resize(Info(dstWidth, dstHeight, src.config), filter ? SKFilterQuality.Low : SKFilterQuality.None), src.config);
 
+		// What the native library reads through Handle (native.h's MRBitmap): int32 width, height, stride, format (1 RGBA_8888, 4 RGB_565), then the pixels' address.
+		readonly long[] native = GC.AllocateArray<long>(3, true);
+
+		public new unsafe IntPtr Handle
+		{
+			get
+			{
+				int* p = (int*)Marshal.UnsafeAddrOfPinnedArrayElement(native, 0);
+				p[0] = Width;
+				p[1] = Height;
+				p[2] = RowBytes;
+				p[3] = config == Config.Rgb565 ? 4 : 1;
+				*(IntPtr*)(p + 4) = Sk.GetPixels();
+				return (IntPtr)p;
+			}
+		}
+
 		public int Width => Sk.Width;
 		public int Height => Sk.Height;
 		public int RowBytes => Sk.RowBytes;
@@ -278,6 +295,8 @@ namespace Android.Graphics
 		{
 			public bool InMutable;
 			public int InSampleSize;
+			public bool InJustDecodeBounds;
+			public int OutWidth, OutHeight;
 			public Bitmap.Config InPreferredConfig = Bitmap.Config.Argb8888;
 		}
 
@@ -287,6 +306,13 @@ namespace Android.Graphics
 		{
 			if (data == null || length <= 0)
 				return null;
+			if (opts != null && opts.InJustDecodeBounds)
+			{
+				var info = SKBitmap.DecodeBounds(new ReadOnlySpan<byte>(data, offset, length));
+				opts.OutWidth = info.Width;
+				opts.OutHeight = info.Height;
+				return null;
+			}
 			var b = Bitmap.From(SKBitmap.Decode(new ReadOnlySpan<byte>(data, offset, length)), opts?.InPreferredConfig ?? Bitmap.Config.Argb8888);
 			if (b != null && opts != null && opts.InSampleSize > 1)
 				b = Bitmap.CreateScaledBitmap(b, Math.Max(1, b.Width / opts.InSampleSize), Math.Max(1, b.Height / opts.InSampleSize), true);

@@ -308,6 +308,17 @@ namespace Android.Net
 		public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
 		public override string ToString() => text;
 	}
+
+	// The stand-in device is always on a network: this machine's, which the stand-in server shares.
+	public class ConnectivityManager : Java.Lang.Object
+	{
+		public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
+	}
+
+	public class NetworkInfo : Java.Lang.Object
+	{
+		public bool IsConnected => true;
+	}
 }
 
 namespace Android.Provider

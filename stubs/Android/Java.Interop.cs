@@ -539,51 +539,10 @@ namespace Android.Runtime
 		public static IList<T> FromJniHandle(IntPtr handle, JniHandleOwnership transfer) => Java.Interop.JavaVM.PeerOf(handle) as T[];
 	}
 
-	// The JNI environment. Handle points at a table the native library can call to reach a bitmap's pixels:
-	// int getInfo(env, bitmap, AndroidBitmapInfo*), int lockPixels(env, bitmap, void**), int unlockPixels(env, bitmap), as the NDK's AndroidBitmap_* take them.
+	// The JNI environment. Off-device the native library reaches a bitmap through the bitmap's own Handle, so there is no table behind this one.
 	public static unsafe class JNIEnv
 	{
-		static readonly IntPtr table = MakeTable();
-
-		public static IntPtr Handle => table;
-
-		static IntPtr MakeTable()
-		{
-			IntPtr* t = (IntPtr*)NativeMemory.AllocZeroed((nuint)(3 * IntPtr.Size));
-			t[0] = (IntPtr)(delegate* unmanaged<IntPtr, IntPtr, uint*, int>)&GetInfo;
-			t[1] = (IntPtr)(delegate* unmanaged<IntPtr, IntPtr, IntPtr*, int>)&LockPixels;
-			t[2] = (IntPtr)(delegate* unmanaged<IntPtr, IntPtr, int>)&UnlockPixels;
-			return (IntPtr)t;
-		}
-
-		[UnmanagedCallersOnly]
-		static int GetInfo(IntPtr env, IntPtr bitmap, uint* info)
-		{
-			if (!(Java.Interop.JavaVM.PeerOf(bitmap) is Android.Graphics.Bitmap b))
-				return -1;
-			info[0] = (uint)b.Width;
-			info[1] = (uint)b.Height;
-			info[2] = (uint)b.RowBytes;
-			info[3] = (uint)(b.GetConfig() == Android.Graphics.Bitmap.Config.Rgb565 ? 4 : 1);
-			info[4] = 0;
-			return 0;
-		}
-
-		[UnmanagedCallersOnly]
-		static int LockPixels(IntPtr env, IntPtr bitmap, IntPtr* pixels)
-		{
-			if (!(Java.Interop.JavaVM.PeerOf(bitmap) is Android.Graphics.Bitmap b))
-				return -1;
-			*pixels = b.LockPixels();
-			return 0;
-		}
-
-		[UnmanagedCallersOnly]
-		static int UnlockPixels(IntPtr env, IntPtr bitmap)
-		{
-			(Java.Interop.JavaVM.PeerOf(bitmap) as Android.Graphics.Bitmap)?.UnlockPixels();
-			return 0;
-		}
+		public static IntPtr Handle => IntPtr.Zero;
 
 		public static string GetJniName(Type type)
 		{

@@ -28,7 +28,8 @@ namespace RoomServer
 					break;
 				case SqlMessage.SQL_getItem:
 				{
-					DBItem item = room.items.Find(i => i.itemID == m.ReadGuid());
+					Guid id = m.ReadGuid();
+					DBItem item = room.items.Find(i => i.itemID == id);
 					if (item == null)
 					{
 						ContentError(u, request, ResponseCode.ItemNotFound);

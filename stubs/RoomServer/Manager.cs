@@ -29,6 +29,7 @@ namespace RoomServer
 		public ulong room;
 		public byte role;
 		public byte[] permissions;
+		public byte[] key;
 	}
 
 	public class PendingRegistration
@@ -247,7 +248,8 @@ namespace RoomServer
 				case ObjectMsg.OP_REQUEST_FOR_DEV_ORGS:
 				{
 					m.ReadString();
-					Device self = data.devices.Find(d => d.token == m.ReadString());
+					string selfToken = m.ReadString();
+					Device self = data.devices.Find(d => d.token == selfToken);
 					List<Device> list = data.devices.Where(d => self != null && (d == self || d.via == self.token
 						|| (self.deviceId.Length > 0 && d.deviceId == self.deviceId))).ToList();
 					Reply(link, ObjectMsg.OP_GET_DEVICE_ORGANIZATIONS_RESPONSE, r =>
@@ -675,7 +677,8 @@ namespace RoomServer
 				}
 				case ObjectMsg.OP_RENAME_BUDDY_GROUP:
 				{
-					ContactGroup group = data.contactGroups.Find(g => g.id == m.ReadUInt64() && g.owner == me.id);
+					ulong groupId = m.ReadUInt64();
+					ContactGroup group = data.contactGroups.Find(g => g.id == groupId && g.owner == me.id);
 					string name = m.ReadString();
 					if (group == null)
 					{
@@ -710,7 +713,8 @@ namespace RoomServer
 				case ObjectMsg.OP_REQUEST_FOR_ADDL_DEV_REG_KEY:
 				{
 					string deviceId = m.ReadString();
-					Device device = data.devices.Find(d => d.token == m.ReadString());
+					string token = m.ReadString();
+					Device device = data.devices.Find(d => d.token == token);
 					if (device == null)
 					{
 						Response(link, me.id, seq, m.OpCode, ResponseCode.DeviceNotRegistered);
@@ -807,7 +811,8 @@ namespace RoomServer
 		{
 			string ticket = Guid.NewGuid().ToString("N");
 			byte[] permissions = Permissions(role);
-			m_tickets[ticket] = new Ticket { user = s.user, room = room.id, role = (byte)role, permissions = permissions };
+			byte[] key = RandomNumberGenerator.GetBytes(32);
+			m_tickets[ticket] = new Ticket { user = s.user, room = room.id, role = (byte)role, permissions = permissions, key = key };
 			Reply(s.link, ObjectMsg.OP_MS_ENTER_ROOM_RES, r =>
 			{
 				r.SendUInt64(s.user.id);
@@ -815,7 +820,7 @@ namespace RoomServer
 				r.SendUInt32(win);
 				r.SendUInt64(room.id);
 				r.SendUInt64(0);
-				r.SendBytes(RandomNumberGenerator.GetBytes(32), 32);
+				r.SendBytes(key, key.Length);
 				r.SendString(room.name);
 				r.SendByte(0);
 				r.SendByte((byte)role);
@@ -852,7 +857,8 @@ namespace RoomServer
 
 		private static byte[] Permissions(MeetingRoleType role)
 		{
-			byte[] bits = Enumerable.Repeat((byte)0xFF, 8).ToArray();
+			// one bit for each RoomPermissions number; the highest is 115
+			byte[] bits = Enumerable.Repeat((byte)0xFF, 16).ToArray();
 			if (role != MeetingRoleType.PresenterMeetingRole && role != MeetingRoleType.HeadCollaboratorMeetingRole)
 			{
 				foreach (RoomPermissions p in ParticipantDenied)

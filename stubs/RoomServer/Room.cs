@@ -27,6 +27,8 @@ namespace RoomServer
 		public Blobs blobs;
 		public ushort blobStream;
 		public ObjectMsg codecs;
+		public UdpCipher cipher = new UdpCipher();
+		public System.Net.IPEndPoint udp;
 	}
 
 	public class RoomState
@@ -359,6 +361,10 @@ namespace RoomServer
 					Print("room {0}: {1} identifiable items", room.room.id, list.Count);
 					break;
 				}
+				case OpMessage.OP_UDP_REJECTED:
+					u.udp = null;
+					Print("room {0}: {1} has no UDP link any more", room.room.id, u.user.id);
+					break;
 				case OpMessage.OP_ROOM_EXIT_V2:
 					Print("room {0}: {1} leaves", room.room.id, u.user.id);
 					LeaveRoom(u);
@@ -404,9 +410,10 @@ namespace RoomServer
 			RoomUser u = new RoomUser { link = link, user = ticket.user, name = name, email = email, platform = platform, version = version,
 				lang = lang, timezone = timezone, role = ticket.role, permissions = ticket.permissions, room = room };
 			u.blobs = new Blobs(this, u);
+			u.cipher.Create(ticket.key);
 			m_roomUsers[link] = u;
 			room.users.Add(u);
-			Reply(link, OpMessage.OP_ENTER_ROOM, r => { r.SendUInt64(roomId); r.SendString(room.room.name); r.SendUInt16(0); r.SendGuid(Guid.NewGuid()); r.SendString("MiroBex stand-in room server"); });
+			Reply(link, OpMessage.OP_ENTER_ROOM, r => { r.SendUInt64(roomId); r.SendString(room.room.name); r.SendUInt16((ushort)RoomPort); r.SendGuid(Guid.NewGuid()); r.SendString("MiroBex stand-in room server"); });
 			Reply(link, OpMessage.OP_ROOM_SETTINGS, r =>
 			{
 				r.SendString("");
@@ -666,6 +673,14 @@ namespace RoomServer
 			if (stream != 0)
 			{
 				to.blobs.AddMessage(stream, m);
+			}
+			else if (to.udp != null && m.OpCode == OpMessage.OP_AUDIO)
+			{
+				int len;
+				byte[] bytes = m.ToByteArray(out len);
+				ObjectMsg datagram = new ObjectMsg(m.OpCode);
+				datagram.SendBytes(bytes, ObjectMsg.HeaderLength, len - ObjectMsg.HeaderLength);
+				SendUdp(to, datagram);
 			}
 			else
 			{

@@ -47,13 +47,15 @@ namespace RoomServer
 			m_cert = Certificates.ServerCertificate(m_caDir, host);
 			m_managerListener = Listen(ref ManagerPort, false);
 			m_roomListener = Listen(ref RoomPort, true);
-			Print("manager on {0}:{1}, room server on {0}:{2}", host, ManagerPort, RoomPort);
+			ListenUdp();
+			Print("manager on {0}:{1}, room server on {0}:{2} (TCP and UDP)", host, ManagerPort, RoomPort);
 		}
 
 		public void Stop()
 		{
 			m_managerListener.Stop();
 			m_roomListener.Stop();
+			m_udp.Close();
 			List<Link> links;
 			lock (Sync)
 			{
