@@ -35,7 +35,6 @@ namespace Android.Content
 {
 	public abstract class Context : Java.Lang.Object
 	{
-		public const string ActivityService = "activity";
 		public const string AudioService = "audio";
 		public const string CameraService = "camera";
 		public const string ClipboardService = "clipboard";
@@ -44,7 +43,6 @@ namespace Android.Content
 		public const string MediaProjectionService = "media_projection";
 		public const string NotificationService = "notification";
 		public const string TelephonyService = "phone";
-		public const string UsbService = "usb";
 		public const string WindowService = "window";
 
 		static readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();
@@ -180,9 +178,7 @@ namespace Android.Content
 
 	public sealed class ComponentName : Java.Lang.Object
 	{
-		public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
-		public string PackageName { get; }
-		public string ClassName { get; }
+		public ComponentName(string pkg, string cls) { }
 	}
 
 	public sealed class ContentResolver : Java.Lang.Object
@@ -210,7 +206,6 @@ namespace Android.Content
 	{
 		internal readonly List<string> Actions = new List<string>();
 		public IntentFilter() { }
-		public IntentFilter(string action) { Actions.Add(action); }
 		public void AddAction(string action) => Actions.Add(action);
 	}
 
@@ -262,10 +257,7 @@ namespace Android.Content
 			.Concat(extras.Values.Select(p => p.Key + "=" + (p.Value is System.Collections.IEnumerable e && !(p.Value is string) ? string.Join(",", e.Cast<object>()) : p.Value))));
 	}
 
-	public interface IDialogInterface : IJavaObject
-	{
-		void Dismiss();
-	}
+	public interface IDialogInterface : IJavaObject { }
 
 	public interface IDialogInterfaceOnCancelListener : IJavaObject
 	{
@@ -274,8 +266,7 @@ namespace Android.Content
 
 	public class DialogClickEventArgs : EventArgs
 	{
-		public DialogClickEventArgs(int which) { Which = which; }
-		public int Which { get; }
+		public DialogClickEventArgs(int which) { }
 	}
 
 	public class ClipData : Java.Lang.Object
@@ -303,14 +294,13 @@ namespace Android.Content.PM
 	public enum Permission { Granted = 0, Denied = -1 }
 	[Flags]
 	public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
-	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, FullSensor = 10 }
+	public enum LaunchMode { SingleInstance = 3 }
+	public enum ScreenOrientation { Unspecified = -1, FullSensor = 10 }
 	[Flags]
 	public enum ForegroundService { TypeMediaProjection = 32 }
 
 	public class PackageInfo : Java.Lang.Object
 	{
-		public string PackageName;
 		public string VersionName;
 	}
 
@@ -325,7 +315,7 @@ namespace Android.Content.PM
 		public static readonly HashSet<string> Features = new HashSet<string> { FeatureTouchscreen, "android.hardware.camera", "android.hardware.camera.flash", "android.hardware.microphone" };
 
 		public PackageInfo GetPackageInfo(string packageName, int flags)
-			=> new PackageInfo { PackageName = packageName, VersionName = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version?.ToString(3) ?? "1.0.0" };
+			=> new PackageInfo { VersionName = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version?.ToString(3) ?? "1.0.0" };
 
 		public bool HasSystemFeature(string name) => Features.Contains(name);
 
@@ -363,10 +353,10 @@ namespace Android.Content.PM
 namespace Android.App
 {
 	public enum Result { Canceled = 0, Ok = -1 }
-	public enum StartCommandResult { NotSticky = 2, Sticky = 1 }
+	public enum StartCommandResult { Sticky = 1 }
 	[Flags]
-	public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
-	public enum NotificationImportance { Low = 2, Default = 3, High = 4 }
+	public enum StartCommandFlags { }
+	public enum NotificationImportance { Low = 2, Default = 3 }
 	[Flags]
 	public enum PendingIntentFlags { OneShot = 0x40000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000 }
 	public enum Importance { Foreground = 100, Background = 400 }
@@ -379,8 +369,6 @@ namespace Android.App
 		public bool MainLauncher { get; set; }
 		public ScreenOrientation ScreenOrientation { get; set; }
 		public string Theme { get; set; }
-		public string Label { get; set; }
-		public string Icon { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -388,14 +376,12 @@ namespace Android.App
 	{
 		public bool Exported { get; set; }
 		public ForegroundService ForegroundServiceType { get; set; }
-		public string Name { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class IntentFilterAttribute : Attribute
 	{
-		public IntentFilterAttribute(string[] actions) { Actions = actions; }
-		public string[] Actions { get; }
+		public IntentFilterAttribute(string[] actions) { }
 		public string[] Categories { get; set; }
 		public string DataHost { get; set; }
 		public string DataPathPrefix { get; set; }
@@ -461,14 +447,6 @@ namespace Android.App
 
 		internal void DispatchNewIntent(Intent intent) => OnNewIntent(intent);
 		internal void DispatchActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
-
-		public void RunOnUiThread(Action action)
-		{
-			if (Looper.MainLooper.IsCurrentThread)
-				action();
-			else
-				new Handler(Looper.MainLooper).Post(action);
-		}
 
 		public void RequestPermissions(string[] permissions, int requestCode) => PackageManager.Request(this, permissions, requestCode);
 
@@ -541,9 +519,8 @@ namespace Android.App
 
 	public class NotificationChannel : Java.Lang.Object
 	{
-		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; }
+		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
 		public string Id { get; }
-		public string Name { get; }
 		public string Description { get; set; }
 	}
 
@@ -555,9 +532,8 @@ namespace Android.App
 
 	public sealed class PendingIntent : Java.Lang.Object
 	{
-		PendingIntent(Intent intent) { Intent = intent; }
-		internal Intent Intent { get; }
-		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+		PendingIntent() { }
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent();
 	}
 
 	public class ActivityManager : Java.Lang.Object

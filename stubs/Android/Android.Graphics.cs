@@ -9,7 +9,7 @@ using SkiaSharp;
 namespace Android.Graphics
 {
 	public enum Format { Transparent = -2, Opaque = -1, Rgba8888 = 1 }
-	public enum ImageFormatType { Unknown = 0, Rgb565 = 4, Nv21 = 17, Yuv420888 = 35, Jpeg = 256 }
+	public enum ImageFormatType { Rgb565 = 4, Nv21 = 17, Yuv420888 = 35, Jpeg = 256 }
 	public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2 }
 	[Flags]
 	public enum PaintFlags { AntiAlias = 1 }
@@ -25,12 +25,7 @@ namespace Android.Graphics
 		public Color(int argb) { this.argb = argb; }
 		public Color(int r, int g, int b) : this(r, g, b, 255) { }
 		public Color(int r, int g, int b, int a) { argb = (a & 255) << 24 | (r & 255) << 16 | (g & 255) << 8 | (b & 255); }
-		public byte A => (byte)(argb >> 24);
-		public byte R => (byte)(argb >> 16);
-		public byte G => (byte)(argb >> 8);
-		public byte B => (byte)argb;
 		public int ToArgb() => argb;
-		public static implicit operator int(Color c) => c.argb;
 		internal SKColor Sk => new SKColor((uint)argb);
 		public static Color Black => new Color(unchecked((int)0xFF000000));
 		public static Color White => new Color(unchecked((int)0xFFFFFFFF));
@@ -39,22 +34,15 @@ namespace Android.Graphics
 		public static Color DeepSkyBlue => new Color(unchecked((int)0xFF00BFFF));
 	}
 
-	public class Point : Java.Lang.Object
-	{
-		public int X, Y;
-	}
-
 	public class PointF : Java.Lang.Object
 	{
 		public PointF() { }
-		public PointF(float x, float y) { X = x; Y = y; }
 		public float X { get; set; }
 		public float Y { get; set; }
 	}
 
 	public class Rect : Java.Lang.Object
 	{
-		public Rect() { }
 		public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
 		public int Left { get; set; }
 		public int Top { get; set; }
@@ -62,8 +50,6 @@ namespace Android.Graphics
 		public int Bottom { get; set; }
 		public int Width() => Right - Left;
 		public int Height() => Bottom - Top;
-		public int CenterX() => (Left + Right) >> 1;
-		public int CenterY() => (Top + Bottom) >> 1;
 		public float ExactCenterX() => (Left + Right) * 0.5f;
 		public float ExactCenterY() => (Top + Bottom) * 0.5f;
 		internal SKRect Sk => new SKRect(Left, Top, Right, Bottom);
@@ -72,7 +58,6 @@ namespace Android.Graphics
 
 	public class RectF : Java.Lang.Object
 	{
-		public RectF() { }
 		public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
 		public RectF(Rect r) : this(r.Left, r.Top, r.Right, r.Bottom) { }
 		public float Left { get; set; }
@@ -89,12 +74,10 @@ namespace Android.Graphics
 
 	public class Matrix : Java.Lang.Object
 	{
-		public enum ScaleToFit { Fill = 0, Start = 1, Center = 2, End = 3 }
+		public enum ScaleToFit { Fill = 0 }
 		internal SKMatrix M = SKMatrix.Identity;
 
-		public void Reset() => M = SKMatrix.Identity;
 		public void SetRotate(float degrees) => M = SKMatrix.CreateRotationDegrees(degrees);
-		public void SetRotate(float degrees, float px, float py) => M = SKMatrix.CreateRotationDegrees(degrees, px, py);
 		public void SetScale(float sx, float sy) => M = SKMatrix.CreateScale(sx, sy);
 		public bool PostRotate(float degrees) { M = M.PostConcat(SKMatrix.CreateRotationDegrees(degrees)); return true; }
 		public bool PostRotate(float degrees, float px, float py) { M = M.PostConcat(SKMatrix.CreateRotationDegrees(degrees, px, py)); return true; }
@@ -125,7 +108,7 @@ namespace Android.Graphics
 
 	public class PorterDuff : Java.Lang.Object
 	{
-		public enum Mode { Clear = 0, Src = 1, SrcOver = 3 }
+		public enum Mode { Clear = 0, Src = 1 }
 	}
 
 	public class Typeface : Java.Lang.Object
@@ -140,7 +123,7 @@ namespace Android.Graphics
 
 	public class Paint : Java.Lang.Object
 	{
-		public enum Style { Fill = 0, Stroke = 1, FillAndStroke = 2 }
+		public enum Style { Fill = 0, Stroke = 1 }
 		internal Style PaintStyle = Style.Fill;
 		internal Typeface Face = Typeface.Default;
 		public Paint() { }
@@ -157,7 +140,7 @@ namespace Android.Graphics
 			Color = Color.Sk,
 			IsAntialias = AntiAlias,
 			StrokeWidth = StrokeWidth,
-			Style = PaintStyle == Style.Stroke ? SKPaintStyle.Stroke : PaintStyle == Style.Fill ? SKPaintStyle.Fill : SKPaintStyle.StrokeAndFill,
+			Style = PaintStyle == Style.Stroke ? SKPaintStyle.Stroke : SKPaintStyle.Fill,
 		};
 
 		internal SKFont Font => new SKFont(Face.Sk, TextSize);
@@ -165,15 +148,14 @@ namespace Android.Graphics
 
 	public class SurfaceTexture : Java.Lang.Object
 	{
-		internal int Width = 640, Height = 480;
 		public SurfaceTexture(int texName) { }
-		public void SetDefaultBufferSize(int width, int height) { Width = width; Height = height; }
+		public void SetDefaultBufferSize(int width, int height) { }
 	}
 
 	// A bitmap over native pixel memory in Android's layouts: ARGB_8888 stored as R,G,B,A bytes, RGB_565 as 16-bit words.
 	public sealed class Bitmap : Java.Lang.Object
 	{
-		public enum Config { Alpha8 = 1, Rgb565 = 3, Argb8888 = 5 }
+		public enum Config { Rgb565 = 3, Argb8888 = 5 }
 		public enum CompressFormat { Jpeg = 0, Png = 1, Webp = 2 }
 
 		internal SKBitmap Sk;
@@ -323,10 +305,7 @@ namespace Android.Graphics
 	public class Canvas : Java.Lang.Object
 	{
 		internal readonly SKCanvas Sk;
-		readonly int width, height;
-		public Canvas(Bitmap bitmap) { Sk = new SKCanvas(bitmap.Sk); width = bitmap.Width; height = bitmap.Height; }
-		public int Width => width;
-		public int Height => height;
+		public Canvas(Bitmap bitmap) { Sk = new SKCanvas(bitmap.Sk); }
 
 		public Rect ClipBounds
 		{
@@ -341,7 +320,6 @@ namespace Android.Graphics
 		public void DrawColor(Color color, PorterDuff.Mode mode) => Sk.DrawColor(color.Sk, mode == PorterDuff.Mode.Clear ? SKBlendMode.Clear : mode == PorterDuff.Mode.Src ? SKBlendMode.Src : SKBlendMode.SrcOver);
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { using (var p = paint?.Sk) Sk.DrawBitmap(bitmap.Sk, left, top, p); }
 		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { using (var p = paint?.Sk) Sk.DrawBitmap(bitmap.Sk, src?.Sk ?? new SKRect(0, 0, bitmap.Width, bitmap.Height), dst.Sk, p); }
-		public void DrawBitmap(Bitmap bitmap, Rect src, RectF dst, Paint paint) { using (var p = paint?.Sk) Sk.DrawBitmap(bitmap.Sk, src?.Sk ?? new SKRect(0, 0, bitmap.Width, bitmap.Height), dst.Sk, p); }
 
 		public void DrawBitmap(Bitmap bitmap, Matrix matrix, Paint paint)
 		{
@@ -355,7 +333,6 @@ namespace Android.Graphics
 		public void DrawCircle(float cx, float cy, float radius, Paint paint) { using (var p = paint.Sk) Sk.DrawCircle(cx, cy, radius, p); }
 		public void DrawOval(RectF oval, Paint paint) { using (var p = paint.Sk) Sk.DrawOval(oval.Sk, p); }
 		public void DrawRect(Rect r, Paint paint) { using (var p = paint.Sk) Sk.DrawRect(r.Sk, p); }
-		public void DrawRect(RectF r, Paint paint) { using (var p = paint.Sk) Sk.DrawRect(r.Sk, p); }
 		public void DrawText(string text, float x, float y, Paint paint) { using (var p = paint.Sk) using (var f = paint.Font) Sk.DrawText(text, x, y, f, p); }
 		public int Save() => Sk.Save();
 		public void Restore() => Sk.Restore();
@@ -553,8 +530,6 @@ namespace Android.Renderscripts
 		}
 
 		public void CopyFrom(byte[] d) => Array.Copy(d, Data, Math.Min(d.Length, Data.Length));
-		public void CopyFrom(Bitmap b) { Marshal.Copy(b.LockPixels(), Data, 0, Math.Min(b.ByteCount, Data.Length)); }
-		public void CopyTo(byte[] d) => Array.Copy(Data, d, Math.Min(d.Length, Data.Length));
 		public void CopyTo(Bitmap b) { Marshal.Copy(Data, 0, b.LockPixels(), Math.Min(b.ByteCount, Data.Length)); b.UnlockPixels(); }
 		public void Destroy() { }
 	}

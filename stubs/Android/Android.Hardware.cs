@@ -142,7 +142,7 @@ namespace Android.Hardware
 			public const string FlashModeOff = "off";
 			public const string FlashModeTorch = "torch";
 			public const string FocusModeContinuousPicture = "continuous-picture";
-			internal int fpsMin = 15000, fpsMax = 30000;
+			internal int fpsMax = 30000;
 			readonly Camera camera;
 
 			internal Parameters(Camera camera)
@@ -168,7 +168,7 @@ namespace Android.Hardware
 			public IList<int[]> SupportedPreviewFpsRange => new List<int[]> { new[] { 15000, 30000 }, new[] { 30000, 30000 } };
 			public void SetPreviewSize(int width, int height) { if (SupportedPreviewSizes.Contains(new Size(camera, width, height))) PreviewSize = new Size(camera, width, height); }
 			public void SetPictureSize(int width, int height) { }
-			public void SetPreviewFpsRange(int min, int max) { fpsMin = min; fpsMax = max; }
+			public void SetPreviewFpsRange(int min, int max) { fpsMax = max; }
 		}
 	}
 }
@@ -178,22 +178,22 @@ namespace Android.Hardware.Camera2
 	using Android.Hardware.Camera2.Params;
 
 	public enum CameraTemplate { Preview = 1, StillCapture = 2 }
-	public enum CameraError { InUse = 1, Disabled = 3, Device = 4 }
+	public enum CameraError { }
 	public enum LensFacing { Front = 0, Back = 1 }
-	public enum ControlAEMode { Off = 0, On = 1 }
-	public enum ControlAEPrecaptureTrigger { Idle = 0, Start = 1 }
-	public enum ControlAEState { Inactive = 0, Searching = 1, Converged = 2, Locked = 3, FlashRequired = 4, Precapture = 5 }
-	public enum ControlAFMode { Off = 0, Auto = 1, ContinuousPicture = 4 }
+	public enum ControlAEMode { On = 1 }
+	public enum ControlAEPrecaptureTrigger { Start = 1 }
+	public enum ControlAEState { Converged = 2, FlashRequired = 4, Precapture = 5 }
+	public enum ControlAFMode { Auto = 1, ContinuousPicture = 4 }
 	public enum ControlAFState { Inactive = 0, FocusedLocked = 4, NotFocusedLocked = 5 }
 	public enum ControlAFTrigger { Idle = 0, Start = 1, Cancel = 2 }
-	public enum ControlAntibandingMode { Off = 0, Auto = 3 }
-	public enum FlashMode { Off = 0, Single = 1, Torch = 2 }
+	public enum ControlAntibandingMode { Auto = 3 }
+	public enum FlashMode { Off = 0, Torch = 2 }
 
 	public sealed class CameraCharacteristics : Java.Lang.Object
 	{
-		public sealed class Key : Java.Lang.Object { internal readonly string Name; internal Key(string name) { Name = name; } }
-		public static readonly Key ControlAeAvailableTargetFpsRanges = new Key("fps"), ControlAfAvailableModes = new Key("af"), LensFacing = new Key("facing"),
-			ScalerStreamConfigurationMap = new Key("map"), SensorInfoActiveArraySize = new Key("array"), SensorOrientation = new Key("orientation");
+		public sealed class Key : Java.Lang.Object { internal Key() { } }
+		public static readonly Key ControlAeAvailableTargetFpsRanges = new Key(), ControlAfAvailableModes = new Key(), LensFacing = new Key(),
+			ScalerStreamConfigurationMap = new Key(), SensorInfoActiveArraySize = new Key(), SensorOrientation = new Key();
 
 		readonly Dictionary<Key, Java.Lang.Object> values = new Dictionary<Key, Java.Lang.Object>();
 
@@ -212,10 +212,10 @@ namespace Android.Hardware.Camera2
 
 	public class CaptureRequest : Java.Lang.Object
 	{
-		public sealed class Key : Java.Lang.Object { internal readonly string Name; internal Key(string name) { Name = name; } }
-		public static readonly Key ControlAeAntibandingMode = new Key("aeAntibanding"), ControlAeMode = new Key("aeMode"), ControlAePrecaptureTrigger = new Key("aePrecapture"),
-			ControlAeTargetFpsRange = new Key("aeFps"), ControlAfMode = new Key("afMode"), ControlAfTrigger = new Key("afTrigger"), FlashMode = new Key("flash"),
-			JpegQuality = new Key("jpegQuality"), ScalerCropRegion = new Key("crop");
+		public sealed class Key : Java.Lang.Object { internal Key() { } }
+		public static readonly Key ControlAeAntibandingMode = new Key(), ControlAeMode = new Key(), ControlAePrecaptureTrigger = new Key(),
+			ControlAeTargetFpsRange = new Key(), ControlAfMode = new Key(), ControlAfTrigger = new Key(), FlashMode = new Key(),
+			JpegQuality = new Key(), ScalerCropRegion = new Key();
 
 		internal readonly Dictionary<Key, Java.Lang.Object> Values = new Dictionary<Key, Java.Lang.Object>();
 		internal readonly List<Surface> Targets = new List<Surface>();
@@ -262,20 +262,19 @@ namespace Android.Hardware.Camera2
 		public CameraCharacteristics GetCameraCharacteristics(string cameraId) => new CameraCharacteristics(int.Parse(cameraId));
 		public void OpenCamera(string cameraId, CameraDevice.StateCallback callback, Handler handler)
 		{
-			var device = new CameraDevice(cameraId);
+			var device = new CameraDevice();
 			(handler ?? new Handler(Looper.MainLooper)).Post(() => callback.OnOpened(device));
 		}
 	}
 
 	public class CameraDevice : Java.Lang.Object
 	{
-		internal CameraDevice(string id) { Id = id; }
-		public string Id { get; }
+		internal CameraDevice() { }
 		public CaptureRequest.Builder CreateCaptureRequest(CameraTemplate templateType) => new CaptureRequest.Builder(templateType);
 
 		public void CreateCaptureSession(IList<Surface> outputs, CameraCaptureSession.StateCallback callback, Handler handler)
 		{
-			var session = new CameraCaptureSession(this);
+			var session = new CameraCaptureSession();
 			(handler ?? new Handler(Looper.MainLooper)).Post(() => callback.OnConfigured(session));
 		}
 
@@ -292,9 +291,8 @@ namespace Android.Hardware.Camera2
 	// A session writes test-pattern frames into the surfaces of its repeating request, and answers single captures (a JPEG for an image reader).
 	public class CameraCaptureSession : Java.Lang.Object
 	{
-		readonly CameraDevice device;
 		FrameClock repeating;
-		internal CameraCaptureSession(CameraDevice device) { this.device = device; }
+		internal CameraCaptureSession() { }
 
 		public int SetRepeatingRequest(CaptureRequest request, CaptureCallback listener, Handler handler)
 		{

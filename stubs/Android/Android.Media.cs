@@ -15,22 +15,22 @@ using Xamarin.Forms.Platform.Android;
 
 namespace Android.Media
 {
-	public enum AudioSource { Default = 0, Mic = 1, VoiceCommunication = 7 }
+	public enum AudioSource { Mic = 1, VoiceCommunication = 7 }
 	public enum ChannelIn { Mono = 16 }
 	public enum ChannelOut { Mono = 4 }
 	public enum Encoding { Pcm16bit = 2 }
-	public enum AudioTrackMode { Static = 0, Stream = 1 }
-	public enum Stream { VoiceCall = 0, Ring = 2, Music = 3, Notification = 5 }
-	public enum Mode { Normal = 0, Ringtone = 1, InCall = 2, InCommunication = 3 }
+	public enum AudioTrackMode { Stream = 1 }
+	public enum Stream { VoiceCall = 0, Ring = 2, Music = 3 }
+	public enum Mode { Normal = 0, InCommunication = 3 }
 	[Flags]
 	public enum VolumeNotificationFlags { ShowUi = 1, AllowRingerModes = 2 }
-	public enum MediaError { Unknown = 1, ServerDied = 100 }
+	public enum MediaError { }
 	public enum MediaPlayerSeekMode { Closest = 3 }
 	public enum MetadataKey { Duration = 9, VideoWidth = 18, VideoHeight = 19 }
 	[Flags]
-	public enum MediaCodecBufferFlags { None = 0, KeyFrame = 1, SyncFrame = 1, CodecConfig = 2, EndOfStream = 4 }
+	public enum MediaCodecBufferFlags { None = 0, KeyFrame = 1, SyncFrame = 1, CodecConfig = 2 }
 	[Flags]
-	public enum MediaCodecConfigFlags { None = 0, Encode = 1 }
+	public enum MediaCodecConfigFlags { Encode = 1 }
 	public enum MediaCodecCapabilities { Formatyuv420semiplanar = 21, Formatsurface = 0x7F000789 }
 	public enum MediaCodecCapabilityType { Formatyuv420semiplanar = 21 }
 
@@ -105,8 +105,7 @@ namespace Android.Media
 	// The speaker: it plays in real time (a write waits while its buffer is full) and counts what it is given.
 	public class AudioTrack : Java.Lang.Object
 	{
-		static long received, audible;
-		public static long Received => Interlocked.Read(ref received);
+		static long audible;
 		public static long Audible => Interlocked.Read(ref audible);
 
 		readonly int sampleRate, bufferSize;
@@ -150,7 +149,6 @@ namespace Android.Media
 				playStart = DateTime.UtcNow;
 			}
 			written += sizeInBytes;
-			Interlocked.Add(ref received, sizeInBytes);
 			for (int i = offsetInBytes; i + 1 < offsetInBytes + sizeInBytes; i += 2)
 				if (audioData[i] != 0 || audioData[i + 1] != 0)
 				{
@@ -159,18 +157,11 @@ namespace Android.Media
 				}
 			return sizeInBytes;
 		}
-
-		public int Write(short[] audioData, int offsetInShorts, int sizeInShorts)
-		{
-			var b = new byte[sizeInShorts * 2];
-			Buffer.BlockCopy(audioData, offsetInShorts * 2, b, 0, b.Length);
-			return Write(b, 0, b.Length) / 2;
-		}
 	}
 
 	public class MediaFormat : Java.Lang.Object
 	{
-		public const string KeyBitRate = "bitrate", KeyColorFormat = "color-format", KeyFrameRate = "frame-rate", KeyHeight = "height", KeyIFrameInterval = "i-frame-interval", KeyWidth = "width", KeyMime = "mime";
+		public const string KeyBitRate = "bitrate", KeyColorFormat = "color-format", KeyFrameRate = "frame-rate", KeyHeight = "height", KeyIFrameInterval = "i-frame-interval", KeyWidth = "width";
 		public const string MimetypeVideoAvc = "video/avc", MimetypeVideoHevc = "video/hevc", MimetypeVideoVp8 = "video/x-vnd.on2.vp8";
 		readonly Dictionary<string, int> ints = new Dictionary<string, int>();
 		internal string Mime;
@@ -207,14 +198,13 @@ namespace Android.Media
 			public MediaCodecBufferFlags Flags;
 			public int Offset;
 			public int Size;
-			public long PresentationTimeUs;
 		}
 
 		readonly string mime;
 		readonly bool encoder;
 		readonly object sync = new object();
 		readonly Queue<int> freeInputs = new Queue<int>();
-		readonly Queue<(int Index, int Size, long Time, MediaCodecBufferFlags Flags)> ready = new Queue<(int, int, long, MediaCodecBufferFlags)>();
+		readonly Queue<(int Index, int Size, MediaCodecBufferFlags Flags)> ready = new Queue<(int, int, MediaCodecBufferFlags)>();
 		readonly Queue<int> freeOutputs = new Queue<int>();
 		ByteBuffer[] inputs, outputs;
 		MediaFormat format;
@@ -291,7 +281,7 @@ namespace Android.Media
 				}
 				int o = freeOutputs.Dequeue();
 				unsafe { new Span<byte>((void*)(inputs[index].GetDirectBufferAddress() + offset), size).CopyTo(new Span<byte>((void*)outputs[o].GetDirectBufferAddress(), outputs[o].Capacity())); }
-				ready.Enqueue((o, size, presentationTimeUs, flags));
+				ready.Enqueue((o, size, flags));
 				freeInputs.Enqueue(index);
 				Monitor.PulseAll(sync);
 			}
@@ -313,7 +303,6 @@ namespace Android.Media
 				var r = ready.Dequeue();
 				info.Offset = 0;
 				info.Size = r.Size;
-				info.PresentationTimeUs = r.Time;
 				info.Flags = r.Flags;
 				outputs[r.Index].Clear();
 				outputs[r.Index].Limit(r.Size);
@@ -363,7 +352,6 @@ namespace Android.Media
 	{
 		public class InfoEventArgs : EventArgs
 		{
-			public InfoEventArgs(MediaPlayer mp, int what) { What = (MediaInfo)what; }
 			public MediaInfo What { get; }
 		}
 
@@ -376,7 +364,6 @@ namespace Android.Media
 		public event EventHandler Error;
 
 		readonly Handler handler = new Handler(Looper.MyLooper() ?? Looper.MainLooper);
-		IOnErrorListener errorListener;
 		IOnSeekCompleteListener seekListener;
 		string source;
 		int duration, position;
@@ -390,7 +377,6 @@ namespace Android.Media
 		}
 
 		public bool IsPlaying { get; private set; }
-		public int Duration => duration;
 		public int CurrentPosition => IsPlaying ? Math.Min(duration, position + (int)(DateTime.UtcNow - startedAt).TotalMilliseconds) : position;
 
 		public void SetDataSource(string path)
@@ -405,7 +391,7 @@ namespace Android.Media
 
 		public void SetDisplay(ISurfaceHolder sh) { }
 		public void SetVolume(float leftVolume, float rightVolume) { }
-		public void SetOnErrorListener(IOnErrorListener listener) => errorListener = listener;
+		public void SetOnErrorListener(IOnErrorListener listener) { }
 		public void SetOnSeekCompleteListener(IOnSeekCompleteListener listener) => seekListener = listener;
 		public void PrepareAsync() => handler.Post(() => Prepared?.Invoke(this, EventArgs.Empty));
 
@@ -444,7 +430,7 @@ namespace Android.Media
 		}
 	}
 
-	public enum MediaInfo { Unknown = 1, VideoRenderingStart = 3 }
+	public enum MediaInfo { }
 
 	// Finds no faces: the stand-in has no face detection.
 	public class FaceDetector : Java.Lang.Object

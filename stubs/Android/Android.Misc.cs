@@ -26,8 +26,8 @@ namespace Android.Bluetooth
 
 namespace Android.Locations
 {
-	public enum Accuracy { Fine = 1, Coarse = 2 }
-	public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+	public enum Accuracy { Fine = 1 }
+	public enum Availability { }
 
 	public class Criteria : Java.Lang.Object
 	{
@@ -36,8 +36,7 @@ namespace Android.Locations
 
 	public class Location : Java.Lang.Object
 	{
-		public Location(string provider) { Provider = provider; }
-		public string Provider { get; }
+		public Location(string provider) { }
 		public double Latitude { get; set; }
 		public double Longitude { get; set; }
 	}
@@ -89,9 +88,9 @@ namespace Android.Speech
 
 namespace Android.Telephony
 {
-	public enum CallState { Idle = 0, Ringing = 1, Offhook = 2 }
+	public enum CallState { Offhook = 2 }
 	[Flags]
-	public enum PhoneStateListenerFlags { None = 0, CallState = 32 }
+	public enum PhoneStateListenerFlags { CallState = 32 }
 
 	public abstract class PhoneStateListener : Java.Lang.Object
 	{

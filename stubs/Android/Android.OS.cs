@@ -19,7 +19,7 @@ namespace Android.OS
 	// An exception thrown by a posted action ends Loop() with that exception, as it would end the app.
 	public sealed class Looper : Java.Lang.Object
 	{
-		sealed class Entry { public long Due, Seq; public Handler Target; public Action Run; public object Token; }
+		sealed class Entry { public long Due; public Action Run; }
 
 		[ThreadStatic] static Looper current;
 		static Looper main;
@@ -28,7 +28,6 @@ namespace Android.OS
 
 		readonly object sync = new object();
 		readonly List<Entry> queue = new List<Entry>();
-		long seq;
 		bool quit, quitSafely;
 
 		Looper(Thread thread) { ManagedThread = thread; }
@@ -109,13 +108,13 @@ namespace Android.OS
 			}
 		}
 
-		internal bool Enqueue(Handler target, Action run, long due, object token)
+		internal bool Enqueue(Action run, long due)
 		{
 			lock (sync)
 			{
 				if (quit || quitSafely)
 					return false;
-				var e = new Entry { Due = due, Seq = ++seq, Target = target, Run = run, Token = token };
+				var e = new Entry { Due = due, Run = run };
 				int i = queue.FindIndex(q => q.Due > due);
 				queue.Insert(i < 0 ? queue.Count : i, e);
 				Monitor.PulseAll(sync);
@@ -127,7 +126,7 @@ namespace Android.OS
 		{
 			readonly Looper looper;
 			public LooperContext(Looper looper) { this.looper = looper; }
-			public override void Post(SendOrPostCallback d, object state) => looper.Enqueue(null, () => d(state), SystemClock.UptimeMillis(), null);
+			public override void Post(SendOrPostCallback d, object state) => looper.Enqueue(() => d(state), SystemClock.UptimeMillis());
 
 			public override void Send(SendOrPostCallback d, object state)
 			{
@@ -138,7 +137,7 @@ namespace Android.OS
 				}
 				using (var done = new ManualResetEventSlim())
 				{
-					looper.Enqueue(null, () => { try { d(state); } finally { done.Set(); } }, SystemClock.UptimeMillis(), null);
+					looper.Enqueue(() => { try { d(state); } finally { done.Set(); } }, SystemClock.UptimeMillis());
 					done.Wait();
 				}
 			}
@@ -147,29 +146,15 @@ namespace Android.OS
 		}
 	}
 
-	public sealed class Message : Java.Lang.Object
-	{
-		public int What;
-		public int Arg1;
-		public int Arg2;
-		public Java.Lang.Object Obj;
-		public Handler Target { get; internal set; }
-	}
-
 	[Register("android/os/Handler", DoNotGenerateAcw = true)]
 	public class Handler : Java.Lang.Object
 	{
 		static readonly Java.Interop.JniPeerMembers members = new XAPeerMembers("android/os/Handler", typeof(Handler));
-		readonly ICallback callback;
 
-		public interface ICallback : IJavaObject
-		{
-			bool HandleMessage(Message msg);
-		}
+		public interface ICallback : IJavaObject { }
 
 		public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper) { }
 		public Handler(Looper looper) { Looper = looper; }
-		public Handler(Looper looper, ICallback callback) : this(looper) { this.callback = callback; }
 		protected Handler(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Looper = Looper.MainLooper; }
 
 		public Looper Looper { get; }
@@ -177,18 +162,8 @@ namespace Android.OS
 		protected override IntPtr ThresholdClass => members.JniPeerType.PeerReference.Handle;
 		protected override System.Type ThresholdType => typeof(Handler);
 
-		public bool Post(Action action) => Looper.Enqueue(this, action, SystemClock.UptimeMillis(), null);
-		public bool Post(Java.Lang.IRunnable r) => Post(r.Run);
-		public bool PostDelayed(Action action, long delayMillis) => Looper.Enqueue(this, action, SystemClock.UptimeMillis() + Math.Max(0, delayMillis), null);
-		public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) => PostDelayed(r.Run, delayMillis);
-
-		public bool SendMessage(Message msg)
-		{
-			msg.Target = this;
-			return Looper.Enqueue(this, () => { if (callback == null || !callback.HandleMessage(msg)) HandleMessage(msg); }, SystemClock.UptimeMillis(), msg.What);
-		}
-
-		public virtual void HandleMessage(Message msg) { }
+		public bool Post(Action action) => Looper.Enqueue(action, SystemClock.UptimeMillis());
+		public bool PostDelayed(Action action, long delayMillis) => Looper.Enqueue(action, SystemClock.UptimeMillis() + Math.Max(0, delayMillis));
 	}
 
 	public class HandlerThread : Java.Lang.Object
@@ -204,19 +179,16 @@ namespace Android.OS
 
 		public void Start() => thread.Start();
 		public Looper Looper { get { ready.Wait(); return looper; } }
-		public bool Quit() { Looper.Quit(); return true; }
 		public bool QuitSafely() { Looper.QuitSafely(); return true; }
 		public void Join() => thread.Join();
 	}
 
-	public interface IInterface : IJavaObject { }
 	public interface IBinder : IJavaObject { }
 
 	[Register("android/os/Binder", DoNotGenerateAcw = true)]
 	public class Binder : Java.Lang.Object, IBinder
 	{
 		static readonly Java.Interop.JniPeerMembers members = new XAPeerMembers("android/os/Binder", typeof(Binder));
-		public Binder() { }
 		protected Binder(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 		public override Java.Interop.JniPeerMembers JniPeerMembers => members;
 		protected override IntPtr ThresholdClass => members.JniPeerType.PeerReference.Handle;
@@ -234,7 +206,7 @@ namespace Android.OS
 		public string GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
 	}
 
-	public enum BuildVersionCodes { Kitkat = 19, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
+	public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
 
 	// The device the stand-in plays: an arm64 phone on Android 13.
 	public static class Build
@@ -258,7 +230,7 @@ namespace Android.Util
 		public static int Debug(string tag, string msg) { System.Diagnostics.Debug.WriteLine(tag + ": " + msg); return 0; }
 	}
 
-	public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+	public enum ComplexUnitType { Px = 0 }
 
 	public class DisplayMetrics : Java.Lang.Object
 	{
@@ -266,9 +238,6 @@ namespace Android.Util
 		public int HeightPixels;
 		public int DensityDpi;
 		public float Density;
-		public float ScaledDensity;
-		public float Xdpi;
-		public float Ydpi;
 	}
 
 	public sealed class Size : Java.Lang.Object
@@ -292,7 +261,6 @@ namespace Android.Util
 	public class SparseArray : Java.Lang.Object
 	{
 		readonly SortedDictionary<int, Java.Lang.Object> items = new SortedDictionary<int, Java.Lang.Object>();
-		public void Put(int key, Java.Lang.Object value) => items[key] = value;
 		public int Size() => items.Count;
 		public Java.Lang.Object ValueAt(int index) => items.Values.ElementAt(index);
 	}

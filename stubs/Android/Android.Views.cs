@@ -11,22 +11,18 @@ using Xamarin.Forms.Platform.Android;
 
 namespace Android.Views
 {
-	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+	public enum ViewStates { Visible = 0, Gone = 8 }
 	public enum MeasureSpecMode { Unspecified = 0, AtMost = int.MinValue, Exactly = 0x40000000 }
 	public enum SurfaceOrientation { Rotation0 = 0, Rotation90 = 1, Rotation180 = 2, Rotation270 = 3 }
-	public enum SurfaceType { Normal = 0, PushBuffers = 3 }
+	public enum SurfaceType { PushBuffers = 3 }
 	[Flags]
-	public enum DisplayFlags { None = 0 }
+	public enum DisplayFlags { }
 	[Flags]
 	public enum WindowManagerFlags { KeepScreenOn = 128 }
-	public enum Keycode { Enter = 66, DpadUp = 19, DpadDown = 20, DpadLeft = 21, DpadRight = 22, DpadCenter = 23, Tab = 61, ShiftLeft = 59, Back = 4 }
-	public enum KeyEventActions { Down = 0, Up = 1 }
+	public enum Keycode { Enter = 66, DpadUp = 19, DpadCenter = 23, Tab = 61, ShiftLeft = 59 }
 
 	public class KeyEvent : Java.Lang.Object
 	{
-		public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
-		public KeyEventActions Action { get; }
-		public Keycode KeyCode { get; }
 		public int RepeatCount { get; set; }
 		public bool IsShiftPressed { get; set; }
 	}
@@ -42,8 +38,7 @@ namespace Android.Views
 			outMetrics.WidthPixels = WidthPixels;
 			outMetrics.HeightPixels = HeightPixels;
 			outMetrics.DensityDpi = DensityDpi;
-			outMetrics.Density = outMetrics.ScaledDensity = DensityDpi / 160f;
-			outMetrics.Xdpi = outMetrics.Ydpi = DensityDpi;
+			outMetrics.Density = DensityDpi / 160f;
 		}
 	}
 
@@ -246,12 +241,10 @@ namespace Android.Views
 	public interface ISurfaceHolder : IJavaObject
 	{
 		void AddCallback(ISurfaceHolderCallback callback);
-		void RemoveCallback(ISurfaceHolderCallback callback);
 		void SetFormat(Format format);
 		void SetType(SurfaceType type);
 		Canvas LockCanvas();
 		void UnlockCanvasAndPost(Canvas canvas);
-		Surface Surface { get; }
 	}
 
 	// A surface: what a camera, a decoder or a virtual display writes frames into. Its consumer, if any, takes them.
@@ -260,7 +253,6 @@ namespace Android.Views
 		internal Action<int> Consumer;
 		internal Surface() { }
 		public Surface(SurfaceTexture surfaceTexture) { }
-		public bool IsValid => true;
 		public void Release() => Consumer = null;
 	}
 
@@ -269,7 +261,6 @@ namespace Android.Views
 	{
 		readonly SurfaceHolder holder;
 		public SurfaceView(Context context) : base(context) { holder = new SurfaceHolder(this); }
-		protected SurfaceView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { holder = new SurfaceHolder(this); }
 
 		public ISurfaceHolder Holder => holder;
 		public void SetZOrderMediaOverlay(bool isMediaOverlay) { }
@@ -297,9 +288,7 @@ namespace Android.Views
 			bool created;
 
 			public SurfaceHolder(SurfaceView view) { this.view = view; }
-			public Surface Surface { get; } = new Surface();
 			public void AddCallback(ISurfaceHolderCallback callback) { lock (callbacks) callbacks.Add(callback); }
-			public void RemoveCallback(ISurfaceHolderCallback callback) { lock (callbacks) callbacks.Remove(callback); }
 			public void SetFormat(Format format) => this.format = format;
 			public void SetType(SurfaceType type) { }
 
@@ -354,14 +343,11 @@ namespace Android.Views
 			void OnSurfaceTextureUpdated(SurfaceTexture surface);
 		}
 
-		Matrix transform = new Matrix();
 		public TextureView(Context context) : base(context) { }
-		protected TextureView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public ISurfaceTextureListener SurfaceTextureListener { get; set; }
 		public SurfaceTexture SurfaceTexture { get; private set; }
-		public bool IsAvailable => SurfaceTexture != null;
-		public void SetTransform(Matrix m) => transform = m;
+		public void SetTransform(Matrix m) { }
 		public Bitmap GetBitmap(int width, int height) => Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
 		public Bitmap GetBitmap(Bitmap bitmap) => bitmap;
 
@@ -398,9 +384,6 @@ namespace Android.Views
 	{
 		protected OrientationEventListener(Context context) { }
 		public abstract void OnOrientationChanged(int orientation);
-		public bool CanDetectOrientation() => false;
-		public void Enable() { }
-		public void Disable() { }
 	}
 }
 
@@ -408,7 +391,7 @@ namespace Android.Widget
 {
 	using Android.Views;
 
-	public enum ToastLength { Short = 0, Long = 1 }
+	public enum ToastLength { Long = 1 }
 
 	// A toast shows on the Screen.
 	public class Toast : Java.Lang.Object
@@ -416,7 +399,6 @@ namespace Android.Widget
 		readonly string text;
 		Toast(string text) { this.text = text; }
 		public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-		public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(resId.ToString());
 		public void Show() => Screen.Toast(text);
 	}
 
@@ -425,7 +407,7 @@ namespace Android.Widget
 	// Text measured with the typeface and size it is given.
 	public class TextView : View
 	{
-		public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
+		public enum BufferType { Normal = 0 }
 
 		string text = "";
 		float textSize = 14;
@@ -433,7 +415,6 @@ namespace Android.Widget
 
 		public TextView(Context context) : base(context) { }
 		public Typeface Typeface { get; set; } = Typeface.Default;
-		public string Text => text;
 		public void SetText(string text, BufferType type) => this.text = text ?? "";
 		public void SetSingleLine(bool singleLine) => this.singleLine = singleLine;
 

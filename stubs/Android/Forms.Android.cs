@@ -79,17 +79,15 @@ namespace Xamarin.Forms.Platform.Android
 		public override string ToString() => Kind + ": " + string.Join(" - ", new[] { Title, Message }.Where(s => !string.IsNullOrEmpty(s))) + " [" + string.Join(" | ", Buttons) + "]";
 	}
 
-	// What the person sees besides the page: the dialogs waiting for an answer (the top one last), the toasts, and a line for everything shown.
+	// What the person sees besides the page: the dialogs waiting for an answer (the top one last), and a line for everything shown.
 	public static class Screen
 	{
 		static readonly List<ScreenDialog> dialogs = new List<ScreenDialog>();
-		static readonly List<string> toasts = new List<string>();
 
 		public static event Action<string> Shown;
 
 		public static ScreenDialog Dialog { get { lock (dialogs) return dialogs.LastOrDefault(); } }
 		public static IReadOnlyList<ScreenDialog> Dialogs { get { lock (dialogs) return dialogs.ToArray(); } }
-		public static IReadOnlyList<string> Toasts { get { lock (toasts) return toasts.ToArray(); } }
 
 		// Answers the top dialog: with one of its buttons, or for a prompt or a scanner with the text typed. Its answer runs on the main thread.
 		public static bool Answer(string answer)
@@ -110,8 +108,6 @@ namespace Xamarin.Forms.Platform.Android
 			return true;
 		}
 
-		public static void ClearToasts() { lock (toasts) toasts.Clear(); }
-
 		internal static ScreenDialog Ask(string kind, string title, string message, IReadOnlyList<string> buttons, Action<string> done)
 		{
 			var d = new ScreenDialog(kind, title, message, buttons, done);
@@ -131,12 +127,7 @@ namespace Xamarin.Forms.Platform.Android
 				new global::Android.OS.Handler(global::Android.OS.Looper.MainLooper).Post(() => d.Done(null));
 		}
 
-		internal static void Toast(string text)
-		{
-			lock (toasts)
-				toasts.Add(text);
-			Print("toast: " + text);
-		}
+		internal static void Toast(string text) => Print("toast: " + text);
 
 		internal static void Print(string line)
 		{
@@ -150,7 +141,6 @@ namespace Xamarin.Forms.Platform.Android
 
 	public interface IVisualElementRenderer : IDisposable
 	{
-		VisualElement Element { get; }
 		AView View { get; }
 		void SetElement(VisualElement element);
 		SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint);
@@ -168,7 +158,6 @@ namespace Xamarin.Forms.Platform.Android
 		protected VisualElementRenderer(AContext context) : base(context) { }
 
 		public TElement Element { get; private set; }
-		VisualElement IVisualElementRenderer.Element => Element;
 		public AView View => this;
 		public global::Android.Views.ViewGroup ViewGroup => this;
 

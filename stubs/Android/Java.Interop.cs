@@ -10,39 +10,21 @@ using Android.Runtime;
 
 namespace Java.Interop
 {
-	public enum JniObjectReferenceType { Invalid, Local, Global, WeakGlobal }
-
 	public struct JniObjectReference
 	{
-		public JniObjectReference(IntPtr handle, JniObjectReferenceType type = JniObjectReferenceType.Local) { Handle = handle; Type = type; }
+		public JniObjectReference(IntPtr handle) { Handle = handle; }
 		public IntPtr Handle { get; }
-		public JniObjectReferenceType Type { get; }
-		public bool IsValid => Handle != IntPtr.Zero;
 	}
 
 	[StructLayout(LayoutKind.Explicit)]
 	public struct JniArgumentValue
 	{
 		[FieldOffset(0)] public bool z;
-		[FieldOffset(0)] public sbyte b;
-		[FieldOffset(0)] public char c;
-		[FieldOffset(0)] public short s;
 		[FieldOffset(0)] public int i;
-		[FieldOffset(0)] public long j;
-		[FieldOffset(0)] public float f;
-		[FieldOffset(0)] public double d;
 		[FieldOffset(0)] public IntPtr l;
 		public JniArgumentValue(bool value) : this() { z = value; }
-		public JniArgumentValue(sbyte value) : this() { b = value; }
-		public JniArgumentValue(char value) : this() { c = value; }
-		public JniArgumentValue(short value) : this() { s = value; }
 		public JniArgumentValue(int value) : this() { i = value; }
-		public JniArgumentValue(long value) : this() { j = value; }
-		public JniArgumentValue(float value) : this() { f = value; }
-		public JniArgumentValue(double value) : this() { d = value; }
 		public JniArgumentValue(IntPtr value) : this() { l = value; }
-		public JniArgumentValue(JniObjectReference value) : this() { l = value.Handle; }
-		public JniArgumentValue(IJavaPeerable value) : this() { l = value == null ? IntPtr.Zero : value.PeerReference.Handle; }
 	}
 
 	public interface IJavaPeerable : IDisposable
@@ -53,8 +35,7 @@ namespace Java.Interop
 
 	public sealed class JniType
 	{
-		internal JniType(string name) { Name = name; PeerReference = new JniObjectReference(JavaVM.ClassOf(name), JniObjectReferenceType.Global); }
-		public string Name { get; }
+		internal JniType(string name) { PeerReference = new JniObjectReference(JavaVM.ClassOf(name)); }
 		public JniObjectReference PeerReference { get; }
 	}
 
@@ -67,7 +48,7 @@ namespace Java.Interop
 			JniPeerType = new JniType(jniPeerTypeName);
 			InstanceMethods = new JniInstanceMethods(this);
 			StaticMethods = new JniStaticMethods(this);
-			InstanceFields = new JniInstanceFields(this);
+			InstanceFields = new JniInstanceFields();
 			StaticFields = new JniStaticFields(this);
 		}
 
@@ -106,8 +87,7 @@ namespace Java.Interop
 
 		public sealed class JniInstanceFields
 		{
-			readonly JniPeerMembers m;
-			internal JniInstanceFields(JniPeerMembers members) { m = members; }
+			internal JniInstanceFields() { }
 			public int GetInt32Value(string encodedMember, IJavaPeerable self) => JavaVM.Field(self, encodedMember) is int r ? r : 0;
 			public JniObjectReference GetObjectValue(string encodedMember, IJavaPeerable self) => new JniObjectReference(JavaVM.Field(self, encodedMember) is IntPtr r ? r : IntPtr.Zero);
 			public void SetValue(string encodedMember, IJavaPeerable self, int value) => JavaVM.SetField(self, encodedMember, value);
@@ -394,24 +374,13 @@ namespace Java.Lang
 		public void UnregisterFromRuntime() => Java.Interop.JavaVM.Release(handle, this);
 		public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject => Java.Interop.JavaVM.GetObject<T>(handle);
 		public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject => Java.Interop.JavaVM.GetObject<T>(handle);
-		public virtual Object Clone() => (Object)MemberwiseClone();
 
-		public static implicit operator Object(bool value) => new Boolean(value);
 		public static implicit operator Object(sbyte value) => new Byte(value);
 		public static implicit operator Object(int value) => new Integer(value);
-		public static implicit operator Object(long value) => new Long(value);
-		public static implicit operator Object(float value) => new Float(value);
-		public static implicit operator Object(double value) => new Double(value);
-		public static implicit operator Object(string value) => value == null ? null : new String(value);
-		public static explicit operator bool(Object value) => Convert.ToBoolean(Unbox(value));
 		public static explicit operator int(Object value) => Convert.ToInt32(Unbox(value));
-		public static explicit operator long(Object value) => Convert.ToInt64(Unbox(value));
-		public static explicit operator float(Object value) => Convert.ToSingle(Unbox(value));
-		public static explicit operator double(Object value) => Convert.ToDouble(Unbox(value));
-		public static explicit operator string(Object value) => value?.ToString();
 		public static explicit operator int[](Object value) => (int[])Unbox(value);
 
-		internal static object Unbox(Object value) => value switch { Number n => n.Value, Boolean b => b.Value, String t => t.Value, ArrayBox a => a.Value, null => throw new NullReferenceException(), _ => value };
+		internal static object Unbox(Object value) => value switch { Number n => n.Value, String t => t.Value, ArrayBox a => a.Value, null => throw new NullReferenceException(), _ => value };
 	}
 
 	public abstract class Number : Object
@@ -424,17 +393,8 @@ namespace Java.Lang
 	}
 
 	public sealed class Integer : Number { public Integer(int value) : base(value) { } }
-	public sealed class Long : Number { public Long(long value) : base(value) { } }
 	public sealed class Float : Number { public Float(float value) : base(value) { } }
-	public sealed class Double : Number { public Double(double value) : base(value) { } }
 	public sealed class Byte : Number { public Byte(sbyte value) : base(value) { } }
-
-	public sealed class Boolean : Object
-	{
-		internal readonly bool Value;
-		public Boolean(bool value) { Value = value; }
-		public override string ToString() => Value ? "true" : "false";
-	}
 
 	public sealed class String : Object
 	{
@@ -458,18 +418,15 @@ namespace Android.Runtime
 		IntPtr Handle { get; }
 	}
 
-	public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+	public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1 }
 
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Constructor, AllowMultiple = false)]
 	public sealed class RegisterAttribute : Attribute
 	{
 		public RegisterAttribute(string name) { Name = name; }
-		public RegisterAttribute(string name, string signature, string connector) : this(name) { Signature = signature; Connector = connector; }
+		public RegisterAttribute(string name, string signature, string connector) : this(name) { }
 		public string Name { get; }
-		public string Signature { get; set; }
-		public string Connector { get; set; }
 		public bool DoNotGenerateAcw { get; set; }
-		public int ApiSince { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property)]
@@ -477,11 +434,7 @@ namespace Android.Runtime
 
 	public struct JValue
 	{
-		readonly long value;
-		public JValue(IntPtr value) { this.value = value.ToInt64(); }
-		public JValue(int value) { this.value = value; }
-		public JValue(bool value) { this.value = value ? 1 : 0; }
-		public JValue(IJavaObject value) { this.value = value == null ? 0 : value.Handle.ToInt64(); }
+		public JValue(IJavaObject value) { }
 	}
 
 	public class XAPeerMembers : Java.Interop.JniPeerMembers
@@ -517,7 +470,6 @@ namespace Android.Runtime
 	{
 		readonly List<T> items = new List<T>();
 		public JavaList() { }
-		public JavaList(IEnumerable<T> items) { this.items.AddRange(items); }
 		public static IList<T> FromJniHandle(IntPtr handle, JniHandleOwnership transfer) => Java.Interop.JavaVM.PeerOf(handle) as IList<T> ?? (handle == IntPtr.Zero ? null : new JavaList<T>());
 		public T this[int index] { get => items[index]; set => items[index] = value; }
 		public int Count => items.Count;

@@ -13,7 +13,6 @@ namespace Java.Lang
 	{
 		static readonly Java.Interop.JniPeerMembers members = new XAPeerMembers("java/lang/Throwable", typeof(Throwable));
 		IntPtr handle;
-		public Throwable() { }
 		public Throwable(string message) : base(message) { }
 		public Throwable(IntPtr javaReference, JniHandleOwnership transfer) { handle = javaReference; }
 		public IntPtr Handle => handle != IntPtr.Zero ? handle : (handle = Java.Interop.JavaVM.Adopt(this));
@@ -28,7 +27,6 @@ namespace Java.Lang
 	[Register("java/lang/RuntimeException", DoNotGenerateAcw = true)]
 	public class RuntimeException : Throwable
 	{
-		public RuntimeException() { }
 		public RuntimeException(string message) : base(message) { }
 		protected RuntimeException(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
@@ -53,7 +51,6 @@ namespace Java.Lang
 		readonly System.Type type;
 		Class(System.Type type) { this.type = type; }
 		public static Class FromType(System.Type type) => new Class(type);
-		public string Name => JNIEnv.GetJniName(type).Replace('/', '.');
 
 		public Java.Lang.Reflect.Field GetDeclaredField(string name)
 		{
@@ -100,9 +97,7 @@ namespace Java.IO
 	{
 		public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
 		public File(string parent, string child) : this(System.IO.Path.Combine(parent, child)) { }
-		public File(File parent, string child) : this(parent.AbsolutePath, child) { }
 		public string AbsolutePath { get; }
-		public string Path => AbsolutePath;
 		public bool Mkdirs() { Directory.CreateDirectory(AbsolutePath); return true; }
 		public override string ToString() => AbsolutePath;
 	}
@@ -114,7 +109,6 @@ namespace Java.IO
 		public FileOutputStream(File file) : this(file.AbsolutePath) { }
 		public void Write(byte[] buffer) => stream.Write(buffer, 0, buffer.Length);
 		public void Write(byte[] buffer, int offset, int count) => stream.Write(buffer, offset, count);
-		public void Close() => stream.Dispose();
 		protected override void Dispose(bool disposing) => stream.Dispose();
 	}
 }
@@ -172,7 +166,6 @@ namespace Java.Nio
 		public IntPtr GetDirectBufferAddress() => address;
 		public int Capacity() => capacity;
 		public int Position() => position;
-		public int Limit() => limit;
 		public int Remaining() => limit - position;
 
 		public ByteBuffer Position(int newPosition)
@@ -205,7 +198,6 @@ namespace Java.Nio
 			return this;
 		}
 
-		public ByteBuffer Put(byte[] src) => Put(src, 0, src.Length);
 		public ByteBuffer Put(byte[] src, int offset, int length)
 		{
 			if (length > Remaining())
@@ -241,10 +233,7 @@ namespace Java.Util
 
 namespace Java.Util.Concurrent
 {
-	public interface IExecutor : IJavaObject
-	{
-		void Execute(Java.Lang.IRunnable command);
-	}
+	public interface IExecutor : IJavaObject { }
 }
 
 namespace Java.Util.Concurrent.Locks
@@ -255,12 +244,4 @@ namespace Java.Util.Concurrent.Locks
 namespace Java.Util.Regex
 {
 	public sealed class Pattern : Java.Lang.Object { }
-}
-
-namespace Java.Lang
-{
-	public interface IRunnable : IJavaObject
-	{
-		void Run();
-	}
 }

@@ -60,21 +60,13 @@ namespace AndroidX.Core.Content
 		public static Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
 		public static Java.Util.Concurrent.IExecutor GetMainExecutor(Context context) => new MainExecutor();
 
-		sealed class MainExecutor : Java.Lang.Object, Java.Util.Concurrent.IExecutor
-		{
-			public void Execute(Java.Lang.IRunnable command) => new Handler(Looper.MainLooper).Post(command.Run);
-		}
+		sealed class MainExecutor : Java.Lang.Object, Java.Util.Concurrent.IExecutor { }
 	}
 
 	public class FileProvider : Java.Lang.Object
 	{
 		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) => Android.Net.Uri.Parse("content://" + authority + "/files" + file.AbsolutePath);
 	}
-}
-
-namespace Firebase
-{
-	public class FirebaseApp : Java.Lang.Object { }
 }
 
 namespace Firebase.Iid
@@ -91,7 +83,6 @@ namespace Firebase.Messaging
 {
 	public class RemoteMessage : Java.Lang.Object
 	{
-		public RemoteMessage(IDictionary<string, string> data) { Data = data; }
 		public IDictionary<string, string> Data { get; }
 	}
 
@@ -108,7 +99,6 @@ namespace Android.Gms.Common
 	public static class ConnectionResult
 	{
 		public const int Success = 0;
-		public const int ServiceMissing = 1;
 	}
 
 	// The stand-in device has Play services.
@@ -125,14 +115,11 @@ namespace Android.Gms.Vision
 {
 	public class Frame : Java.Lang.Object
 	{
-		internal Java.Nio.ByteBuffer Data;
-		internal int Width, Height, Rotation;
-
 		public class Builder : Java.Lang.Object
 		{
 			readonly Frame frame = new Frame();
-			public Builder SetImageData(Java.Nio.ByteBuffer data, int width, int height, int format) { frame.Data = data; frame.Width = width; frame.Height = height; return this; }
-			public Builder SetRotation(int rotation) { frame.Rotation = rotation; return this; }
+			public Builder SetImageData(Java.Nio.ByteBuffer data, int width, int height, int format) => this;
+			public Builder SetRotation(int rotation) => this;
 			public Frame Build() => frame;
 		}
 	}
@@ -140,8 +127,8 @@ namespace Android.Gms.Vision
 
 namespace Android.Gms.Vision.Faces
 {
-	public enum FaceDetectionMode { Fast = 0, Accurate = 1 }
-	public enum LandmarkDetectionType { None = 0, All = 1 }
+	public enum FaceDetectionMode { Fast = 0 }
+	public enum LandmarkDetectionType { None = 0 }
 
 	public class Face : Java.Lang.Object
 	{
@@ -302,7 +289,6 @@ namespace Com.Brisaren.Usb
 	// A UVC camera: once opened and previewing it gives NV21 test-pattern frames of the preview size to its frame callback (an IFrameCallback), fifteen a second.
 	public class UVCCamera : Java.Lang.Object
 	{
-		public const int PixelFormatNv21 = 5;
 		Android.Hardware.FrameClock clock;
 		IJavaObject callback;
 		USBMonitor.UsbControlBlock block;
@@ -345,17 +331,15 @@ namespace Android.Hardware
 	using Java.Interop;
 
 	// The Java side of the glasses' service library: the service binds through its binder; images written to the glasses show on the Screen;
-	// the glasses are connected as soon as a listener is set. Touch delivers a touchpad gesture ("SWIPE_UP", "SWIPE_DOWN", "SINGLE_TAP", "DOUBLE_TAP").
+	// the glasses are connected as soon as a listener is set.
 	public static unsafe class Glasses
 	{
 		const string Service = "it/bellelio/visionar/visionarservice/VisionARService";
-		static JavaObject service;
 
 		internal static void Define()
 		{
 			JavaVM.Define(Service, "onBind", (self, args) =>
 			{
-				service = self;
 				var binder = JavaVM.New(Service + "$VARBinder");
 				JavaVM.Get(binder).Fields["service"] = JavaVM.HandleOf(self);
 				return binder;
@@ -368,7 +352,6 @@ namespace Android.Hardware
 					new Handler(Looper.MainLooper).Post(() => JavaVM.CallJava(args0(self, "listener"), "onConnect"));
 				return null;
 			});
-			JavaVM.Define(Service, "setTouchpadListener", (self, args) => self.Fields["touchpad"] = JavaVM.PeerOf(args[0].l));
 			JavaVM.Define(Service, "StartTouchpad", (self, args) => null);
 			JavaVM.Define(Service, "writeImg", (self, args) =>
 			{
@@ -379,13 +362,5 @@ namespace Android.Hardware
 		}
 
 		static object args0(JavaObject self, string field) => self.Fields.TryGetValue(field, out var v) ? v : null;
-
-		public static void Touch(string gesture)
-		{
-			var listener = service == null ? null : args0(service, "touchpad");
-			var ev = JavaVM.StaticField(Service + "$touchpadEvent", gesture + ".L" + Service + "$touchpadEvent;");
-			if (listener != null)
-				new Handler(Looper.MainLooper).Post(() => JavaVM.CallJava(listener, "onKeyChanged", ev));
-		}
 	}
 }

@@ -5,11 +5,10 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-	public enum BrowserLaunchMode { SystemPreferred = 0, External = 1 }
+	public enum BrowserLaunchMode { SystemPreferred = 0 }
 
 	public static class Browser
 	{
-		public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
 		public static Task OpenAsync(Uri uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
 		public static Task<bool> OpenAsync(string uri, BrowserLaunchMode launchMode) => OpenAsync(new Uri(uri), launchMode);
 
@@ -38,9 +37,7 @@ namespace Xamarin.Essentials
 	public static class Clipboard
 	{
 		static string text;
-		public static bool HasText => !string.IsNullOrEmpty(text);
 		public static Task SetTextAsync(string value) { text = value; return Task.CompletedTask; }
-		public static Task<string> GetTextAsync() => Task.FromResult(text);
 	}
 
 	public static class AppInfo
@@ -54,7 +51,6 @@ namespace Xamarin.Essentials
 		readonly string name;
 		DevicePlatform(string name) { this.name = name; }
 		public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-		public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
 		public bool Equals(DevicePlatform other) => name == other.name;
 		public override bool Equals(object obj) => obj is DevicePlatform p && Equals(p);
 		public override int GetHashCode() => name?.GetHashCode() ?? 0;
@@ -72,9 +68,7 @@ namespace Xamarin.Essentials
 
 	public readonly struct DisplayInfo
 	{
-		public DisplayInfo(double width, double height, double density) { Width = width; Height = height; Density = density; }
-		public double Width { get; }
-		public double Height { get; }
+		public DisplayInfo(double width, double height, double density) { Density = density; }
 		public double Density { get; }
 	}
 
