@@ -23,7 +23,7 @@ namespace Base
 	/// <summary>
 	/// One whiteboard or video annotation. On a whiteboard it is stored as the blob of a
 	/// sub-item, written by send: byte type, byte r, g, b, string txt, u16 n, n x {i16 x, i16 y}
-	/// (the start of OP_VIDEO_ANNOTATION's layout), then bool pinned, string fontFamily,
+	/// (OP_VIDEO_ANNOTATION's layout after its Guid), then bool pinned, string fontFamily,
 	/// i32 fontPointSize, double horizontalScaleFactor.
 	/// </summary>
 	public class Annotation

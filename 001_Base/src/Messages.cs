@@ -102,7 +102,6 @@ namespace Base
         /// </summary>
         public enum ColorMode : byte
         {
-            LIGHT = 0,
             DARK = 1
         }
 

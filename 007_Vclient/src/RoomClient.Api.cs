@@ -46,7 +46,6 @@ namespace Vclient
 			SendNetworkMessage(msg);
 		}
 
-		// Guid logonToken, u64 roomId, u64 userId, byte exit code
 		public void sendRoomExit(Guid logonToken, RoomExitCode exitCode)
 		{
 			ObjectMsg msg = new ObjectMsg(OpMessage.OP_ROOM_EXIT_V2);
@@ -72,7 +71,6 @@ namespace Vclient
 			SendMyUserId(OpMessage.OP_HAND_DOWN);
 		}
 
-		// u64 userId
 		private void SendMyUserId(ushort opCode)
 		{
 			ObjectMsg msg = new ObjectMsg(opCode);
@@ -88,7 +86,6 @@ namespace Vclient
 			SendNetworkMessage(msg);
 		}
 
-		// Guid logonToken, u64 userId, u16 0, byte state
 		public void sendSetYesNo(Guid logonToken, YesNoState state)
 		{
 			ObjectMsg msg = new ObjectMsg(OpMessage.OP_YES_NO);
@@ -208,7 +205,6 @@ namespace Vclient
 			StreamMessage(m_userRecord.contentStreamId, msg);
 		}
 
-		// OP_CONTENT u16 SQL_delSubItem, Guid subItemId
 		public void Send_DeleteSubItem(Guid subItemId)
 		{
 			ObjectMsg msg = ContentRequest(SqlMessage.SQL_delSubItem);
@@ -216,7 +212,6 @@ namespace Vclient
 			StreamMessage(m_userRecord.contentStreamId, msg);
 		}
 
-		// OP_CONTENT u16 SQL_delItemSubItems, Guid itemId, i32 n, n x Guid deleted, i32 m, m x Guid kept
 		public void Send_DeleteSubItems(Guid itemId, List<Guid> deleteIds, List<Guid> keepIds)
 		{
 			ObjectMsg msg = ContentRequest(SqlMessage.SQL_delItemSubItems);
@@ -228,7 +223,6 @@ namespace Vclient
 			StreamMessage(m_userRecord.contentStreamId, msg);
 		}
 
-		// OP_CONTENT u16 SQL_getSearchTags, Guid itemId
 		public void SendGetSearchTags(Guid itemId)
 		{
 			ObjectMsg msg = ContentRequest(SqlMessage.SQL_getSearchTags);
@@ -402,7 +396,6 @@ namespace Vclient
 			SendTimer(OpMessage.OP_TIMER_DATA, itemId, name, currentTime, maxElapsedSeconds, countUp, area);
 		}
 
-		// Guid itemId, byte area, string name, string current time, u32 max seconds, bool count up
 		private void SendTimer(ushort opCode, Guid itemId, string name, string currentTime, uint maxElapsedSeconds, bool countUp, DisplayArea area)
 		{
 			ObjectMsg msg = new ObjectMsg(opCode);
@@ -434,7 +427,6 @@ namespace Vclient
 		#endregion
 
 		#region remote control
-		// u64 from, u64 to, u64 roomId: how every AVRC message starts
 		private ObjectMsg AvrcMessage(ushort opCode, ulong to)
 		{
 			ObjectMsg msg = new ObjectMsg(opCode);
@@ -509,7 +501,6 @@ namespace Vclient
 			SendNetworkMessage(msg);
 		}
 
-		// the pending requester gets control
 		public void onAVRC_slot_acceptControl()
 		{
 			m_AVRC_ControllerId = m_AVRC_pendingControllerId;
@@ -553,7 +544,6 @@ namespace Vclient
 			SendNetworkMessage(msg);
 		}
 
-		// u64 roomId, u64 userId: how the requests below start
 		private ObjectMsg RoomAndUser(ushort opCode)
 		{
 			ObjectMsg msg = new ObjectMsg(opCode);
@@ -573,7 +563,6 @@ namespace Vclient
 			SendNetworkMessage(Invitee(OpMessage.OP_GET_INVITE_ROLES_AND_OPTIONS, inviteeUserId, email, phone, roleId));
 		}
 
-		// as the roles request, then string roomKey
 		public void SendEmailInvite(ulong inviteeUserId, string email, string phone, string roleId, string roomKey)
 		{
 			ObjectMsg msg = Invitee(OpMessage.OP_SEND_EMAIL_INVITE_TO_ROOM, inviteeUserId, email, phone, roleId);

@@ -47,7 +47,6 @@ namespace Vclient
 			}
 		}
 
-		// open and modify: Guid itemId, string name, i32 size, size bytes; close: Guid itemId
 		void Rcv_OP_OPEN_PROFILE_ITEM(ObjectMsg msg)
 		{
 			Guid itemId = msg.ReadGuid();
@@ -69,7 +68,6 @@ namespace Vclient
 			vclientApi.OnCloseProfileItem(msg.ReadGuid());
 		}
 
-		// u16 content request code, u16 error code, string message
 		void Rcv_OP_CONTENT_OPERATION_RESPONSE(ObjectMsg msg)
 		{
 			ushort requestCode = msg.ReadUInt16();
@@ -85,7 +83,6 @@ namespace Vclient
 			}
 		}
 
-		// string menu title, string JSON list of IdentifiedItemMenuItem
 		void Rcv_OP_DISPLAY_MENU_FOR_IDENTIFIED_ITEM(ObjectMsg msg)
 		{
 			string title = msg.ReadString();
@@ -93,19 +90,16 @@ namespace Vclient
 			vclientApi.OnDisplayMenuForIdentifiedItem(title, items ?? new List<IdentifiedItemMenuItem>());
 		}
 
-		// string JSON InviteContactsGroup
 		void Rcv_OP_GET_CONTACTS_RESP(ObjectMsg msg)
 		{
 			vclientApi.OnInviteContacts(JsonConvert.DeserializeObject<InviteContactsGroup>(msg.ReadString()));
 		}
 
-		// string JSON InviteeRolesOptions
 		void Rcv_OP_GET_INVITE_ROLES_AND_OPTIONS_RESP(ObjectMsg msg)
 		{
 			vclientApi.OnInviteRolesAndOptions(JsonConvert.DeserializeObject<InviteeRolesOptions>(msg.ReadString()));
 		}
 
-		// string JSON list of IdentifiableItem
 		void Rcv_OP_GET_IDENTIFIABLE_KEY_WORDS_RESP(ObjectMsg msg)
 		{
 			identifiableKeywords = JsonConvert.DeserializeObject<List<IdentifiableItem>>(msg.ReadString());
@@ -124,7 +118,6 @@ namespace Vclient
 			vclientApi.OnRecordingServerStatus(recOwner, msg.ReadInt32());
 		}
 
-		// u64 userId
 		void Rcv_OP_MIC_ON(ObjectMsg msg)
 		{
 			m_logger.DLog("Room: mic on for user {0}", msg.ReadUInt64());
@@ -135,7 +128,6 @@ namespace Vclient
 			m_logger.DLog("Room: mic off for user {0}", msg.ReadUInt64());
 		}
 
-		// u64 roomId, string new name
 		void Rcv_OP_NOTIFY_ROOM_RENAME(ObjectMsg msg)
 		{
 			ulong rid = msg.ReadUInt64();
@@ -147,8 +139,6 @@ namespace Vclient
 			}
 		}
 
-		// string logonToken, u64 roomId, string agentInstanceId, string agentName,
-		// u16 requestType, string question title, string question
 		void Rcv_OP_SUPPORT_AGENT_CLIENT_REQUEST(ObjectMsg msg)
 		{
 			string logonToken = msg.ReadString();
@@ -160,7 +150,6 @@ namespace Vclient
 			vclientApi.OnSupportAgentClientRequest(logonToken, rid, agentInstanceId, agentName, requestType, title, msg.ReadString());
 		}
 
-		// u64 userId, u16 streamId, u16 n, n x Annotation
 		void Rcv_OP_VIDEO_ANALYSIS_DATA(ObjectMsg msg)
 		{
 			ulong userId = msg.ReadUInt64();
@@ -287,7 +276,6 @@ namespace Vclient
 		}
 		#endregion p2p
 
-		// Guid itemId, i32 n, n x {string tag, string value}, i32 m, m x string keyword
 		void Recv_SQL_getSearchTags_Result(ObjectMsg msg)
 		{
 			Guid itemId = msg.ReadGuid();
@@ -307,7 +295,6 @@ namespace Vclient
 			vclientApi.OnSearchTagsResult(itemId, tags, keywords);
 		}
 
-		// Guid itemId
 		void Recv_SQL_modifySearchTags_Notify(ObjectMsg msg)
 		{
 			vclientApi.OnModifySearchTagsNotify(msg.ReadGuid());
@@ -400,7 +387,6 @@ namespace Vclient
 			SendNetworkMessage(msg);
 		}
 
-		// Guid itemId, bool remove
 		public void SendTimerStop(Guid itemId, bool remove = false)
 		{
 			ObjectMsg msg = new ObjectMsg(OpMessage.OP_TIMER_STOP);

@@ -111,15 +111,6 @@ namespace MiroBex.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Enter virtual room.
-        /// </summary>
-        public static string Button_EnterVirtualRoom {
-            get {
-                return ResourceManager.GetString("Button_EnterVirtualRoom", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Go to settings.
         /// </summary>
         public static string Button_GoToSettings {
@@ -179,15 +170,6 @@ namespace MiroBex.Resx {
         public static string Button_SendLogs {
             get {
                 return ResourceManager.GetString("Button_SendLogs", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Sign in.
-        /// </summary>
-        public static string Button_SignIn {
-            get {
-                return ResourceManager.GetString("Button_SignIn", resourceCulture);
             }
         }
         
@@ -1146,15 +1128,6 @@ namespace MiroBex.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to I have a server account.
-        /// </summary>
-        public static string Label_HaveServerAccount {
-            get {
-                return ResourceManager.GetString("Label_HaveServerAccount", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Hide contact pictures.
         /// </summary>
         public static string Label_HideContactPictures {
@@ -2091,15 +2064,6 @@ namespace MiroBex.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Room code.
-        /// </summary>
-        public static string Label_RoomCode {
-            get {
-                return ResourceManager.GetString("Label_RoomCode", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to The room key has expired.
         /// </summary>
         public static string Label_RoomKeyExpired {
@@ -2150,15 +2114,6 @@ namespace MiroBex.Resx {
         public static string Label_SaveChanges {
             get {
                 return ResourceManager.GetString("Label_SaveChanges", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Save user name.
-        /// </summary>
-        public static string Label_SaveUserName {
-            get {
-                return ResourceManager.GetString("Label_SaveUserName", resourceCulture);
             }
         }
         
@@ -2622,15 +2577,6 @@ namespace MiroBex.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Try it free.
-        /// </summary>
-        public static string Label_TryItFree {
-            get {
-                return ResourceManager.GetString("Label_TryItFree", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Try VRG now.
         /// </summary>
         public static string Label_TryVRGNow {
@@ -2825,15 +2771,6 @@ namespace MiroBex.Resx {
         public static string Label_UserLockedOut {
             get {
                 return ResourceManager.GetString("Label_UserLockedOut", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to User name or email.
-        /// </summary>
-        public static string Label_UsernameEmail {
-            get {
-                return ResourceManager.GetString("Label_UsernameEmail", resourceCulture);
             }
         }
         
