@@ -48,7 +48,7 @@ namespace Base.Content
 		CONTENT_PHOTO_ONFLY = 37,
 
 		UNKNOWN = unknown,
-		None = EMPTY,
+		None = eError,
 		Folder = eUserFolder, CONTENT_TYPE_FOLDER = eUserFolder,
 		CONTENT_TYPE_FOLDER_FAVORITE = eFileShareFolder,
 		CONTENT_TYPE_VIDEOMAIL = eMail,

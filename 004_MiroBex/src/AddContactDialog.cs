@@ -447,7 +447,7 @@ namespace MiroBex
         /// <summary>
         /// Stopping the timer first cancels the pending "not found" timeout for this search.
         /// </summary>
-        public void OnBuddySearchSuccess(ulong aBuddyId, String aName, String aEmail, String aPhone, String aCountry, ulong aImageTimestamp)
+        public void OnBuddySearchSuccess(ulong aBuddyId, String aName, String aPresence, String aEmail, String aCompany, ulong aImageTimestamp)
         {
             StopLoadingTimer();
             m_buddyId = aBuddyId;
@@ -456,11 +456,11 @@ namespace MiroBex
             m_contactFoundName.Text = string.Format(Resx.AppResources.Label_ContactName, aName);
             m_contactFoundName.IsVisible = true;
 
-            // The country text is formatted even when empty, but line 399 shows it only when the
-            // server sent a non-empty country.
-            m_contactFoundCountry.Text = string.Format(Resx.AppResources.Label_ContactCountry, aCountry);
+            // The company text is formatted even when empty, but is shown only when the server
+            // sent a non-empty company; the e-mail stays in the search entry above.
+            m_contactFoundCountry.Text = string.Format(Resx.AppResources.Label_ContactCompany, aCompany);
 
-            if (aCountry.Length > 0)
+            if (aCompany.Length > 0)
             {
                 m_contactFoundCountry.IsVisible = true;
             }

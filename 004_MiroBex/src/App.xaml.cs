@@ -1376,16 +1376,16 @@ namespace MiroBex
 		}
 
 		/// <summary>
-		/// Payload order: id, acknowledgement flag, title, body, expiration. An acknowledgement is
-		/// only sent after the user closes the alert.
+		/// Payload order (as ManagerClient hands it on): id, acknowledgement flag, URL name, title
+		/// (headline), body (message). An acknowledgement is only sent after the user closes the alert.
 		/// </summary>
 		async private void OnNotify(ThreadMessage e)
 		{
 			ulong notificationId = (ulong) e.NextMessage();
 			bool requiresAcknowledgement = (bool) e.NextMessage();
+			string urlName = (string) e.NextMessage();
 			string title = (string)e.NextMessage();
 			string body = (string) e.NextMessage();
-			string expiration = (string) e.NextMessage();
 			await MainPage.DisplayAlert (title, body, MiroBex.Resx.AppResources.Button_OK);
 			if (requiresAcknowledgement)
 			{

@@ -569,11 +569,11 @@ namespace MiroBex
             m_handlingPending = false;
         }
 
-        public void OnBuddySearchSuccess(UInt64 aBuddyId, String aName, String aEmail, String aPhone, String aCountry, UInt64 aImageTimestamp)
+        public void OnBuddySearchSuccess(UInt64 aBuddyId, String aName, String aPresence, String aEmail, String aCompany, UInt64 aImageTimestamp)
         {
             if(m_addContactDialog != null)
             {
-                m_addContactDialog.OnBuddySearchSuccess(aBuddyId, aName, aEmail, aPhone, aCountry, aImageTimestamp);
+                m_addContactDialog.OnBuddySearchSuccess(aBuddyId, aName, aPresence, aEmail, aCompany, aImageTimestamp);
             }
         }
         public void OnBuddySearchFailed(String aEmail)

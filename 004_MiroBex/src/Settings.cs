@@ -1627,6 +1627,7 @@ namespace MiroBex
 
                 var settings = VSettings.load();
                 settings.IsUDPEnabled = isEnabled;
+                settings.IsUDPSetByUser = true;
                 settings.SaveSettings();
 
                 if (m_room != null)
@@ -1644,6 +1645,7 @@ namespace MiroBex
 
                 var settings = VSettings.load();
                 settings.IsP2PEnabled = isEnabled;
+                settings.IsP2PSetByUser = true;
                 settings.SaveSettings();
 
                 if (m_room != null)

@@ -733,6 +733,7 @@ namespace Vclient
             if (data.isEmpty())
             {
                 m_logger.DLog("Server did not find data (DataID= {0}",data.dataID);
+                if (nextSelectedItem.Equals(selectedItem)) nextSelectedItem = Guid.Empty;
                 selectedItem = Guid.Empty;
             }
             else

@@ -329,6 +329,7 @@ namespace MiroBex.Tests
 				Menu(app, "Settings");
 				app.WaitFor("ringtoneToggle");
 				app.Toggle("ringtoneToggle");
+				app.Toggle("allowUDP_Toggle");
 				app.Back();
 				app.WaitFor("(RoomPage)");
 			}
@@ -344,6 +345,8 @@ namespace MiroBex.Tests
 				app.WaitFor("buttonMore");
 				Menu(app, "Settings");
 				Assert.Matches("ringtoneToggle +switch +off", app.WaitFor("ringtoneToggle"));
+				// the user's choice wins over the server's default when the room starts
+				Assert.True(app.Run(() => Field<bool>(Application.Current.MainPage.Navigation.NavigationStack.OfType<RoomPage>().Single(), "m_isUDPEnabled")));
 			}
 		}
 
@@ -528,6 +531,59 @@ namespace MiroBex.Tests
 				Assert.True(app.Answer("OK"));
 				app.WaitFor("(LoginPage)");
 				Assert.Contains("emailEntry", app.Show());
+			}
+		}
+
+		[Fact]
+		public void ShowsANotificationAndAcknowledgesIt()
+		{
+			m_server.data.notifications.Add(new Notification { id = 41, user = 1002, url = "Maintenance", headline = "Pump outage", message = "Line 2 is down until noon.", expires = true });
+			using (HostSession app = Phone())
+			{
+				LogOn(app, "bob@example.com", "bob-pass");
+				app.WaitFor("alert: Pump outage - Line 2 is down until noon. [OK]");
+				Assert.True(app.Answer("OK"));
+				for (int i = 0; i < 100 && m_server.data.notifications.Exists(n => n.id == 41); i++)
+				{
+					Thread.Sleep(100);
+				}
+				Assert.DoesNotContain(m_server.data.notifications, n => n.id == 41);
+			}
+		}
+
+		[Fact]
+		public void AnEmptyRoomShowsNoContent()
+		{
+			using (HostSession app = InTheRoom())
+			{
+				Thread.Sleep(1500);
+				Assert.DoesNotContain("cannot be shown", app.WaitFor("buttonMore"));
+			}
+		}
+
+		[Fact]
+		public void AsksOnceForAnItemWhoseDataIsEmpty()
+		{
+			// an item whose data the server does not hold
+			var rooms = (System.Collections.IDictionary)typeof(Server).GetField("m_rooms", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(m_server);
+			((RoomServer.RoomState)rooms[5002UL]).items.Add(new DBItem { itemID = Guid.NewGuid(), dataID = Guid.NewGuid(), name = "Blank page", type = CONTENT_TYPE.Notes });
+			using (HostSession app = InTheRoom())
+			{
+				StringWriter log = new StringWriter();
+				TextWriter console = Console.Out;
+				Console.SetOut(TextWriter.Synchronized(log));
+				try
+				{
+					Menu(app, "Content");
+					app.WaitFor("Blank page");
+					app.Tap("Blank page");
+					Thread.Sleep(1000);
+				}
+				finally
+				{
+					Console.SetOut(console);
+				}
+				Assert.Single(Regex.Matches(log.ToString(), "content for 1004: data "));
 			}
 		}
 	}

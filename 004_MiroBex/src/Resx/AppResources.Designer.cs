@@ -651,11 +651,11 @@ namespace MiroBex.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Country: {0}.
+        ///   Looks up a localized string similar to Company: {0}.
         /// </summary>
-        public static string Label_ContactCountry {
+        public static string Label_ContactCompany {
             get {
-                return ResourceManager.GetString("Label_ContactCountry", resourceCulture);
+                return ResourceManager.GetString("Label_ContactCompany", resourceCulture);
             }
         }
         
@@ -2325,7 +2325,7 @@ namespace MiroBex.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Snapshot uploaded (operation {0}, reference {1}).
+        ///   Looks up a localized string similar to Snapshot uploaded ({0} x {1} pixels).
         /// </summary>
         public static string Label_SnapshotUploaded {
             get {
