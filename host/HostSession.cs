@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using AndroidX.Core.App;
 using MiroBex.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -47,6 +48,8 @@ namespace MiroBex.Host
 		public HostSession(string link = null, Action<string> output = null)
 		{
 			this.output = output ?? (s => { });
+			// Android starts the app's process with its home in the app's files folder: its application data folder is the device's own
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, ".config")).FullName);
 			StartMainThread();
 			current = this;
 			Screen.Shown += OnShown;
@@ -154,7 +157,9 @@ namespace MiroBex.Host
 				case "background": Background(); return null;
 				case "foreground": Foreground(); return null;
 				case "open": Open(rest); return null;
-				default: return "commands: show, tap <handle>, type <handle> <text>, pick <handle> <item>, toggle <handle>, answer <button>, back, background, foreground, open <url>, quit";
+				case "attach": Attach(rest); return null;
+				case "push": Push(rest); return null;
+				default: return "commands: show, tap <handle>, type <handle> <text>, pick <handle> <item>, toggle <handle>, answer <button>, back, background, foreground, open <url>, attach usb-camera, push <payload>, quit";
 			}
 		}
 
@@ -174,6 +179,13 @@ namespace MiroBex.Host
 				}
 				Walk(page);
 			}
+			lock (NotificationManagerCompat.Posted)
+			{
+				foreach (var n in NotificationManagerCompat.Posted)
+				{
+					Add("notification", Quote(n.Value.ToString()), n);
+				}
+			}
 			var used = new HashSet<string>();
 			foreach (var i in items)
 			{
@@ -183,12 +195,47 @@ namespace MiroBex.Host
 				}
 				text.Append("  ").Append(i.Handle.PadRight(22)).Append(' ').Append(i.Kind.PadRight(7)).Append(' ').Append(i.Text).Append('\n');
 			}
+			if (dialogs)
+			{
+				text.Append(Media(page));
+			}
 			foreach (var d in dialogs ? Screen.Dialogs : new ScreenDialog[0])
 			{
 				text.Append("  ! ").Append(d).Append('\n');
 			}
 			return text.ToString();
 		});
+
+		// What the speaker plays, and the frames each video view has drawn (with show only: they change all the time).
+		static string Media(Page page)
+		{
+			var text = new StringBuilder();
+			if (Android.Media.AudioTrack.Sound != null)
+			{
+				text.Append("  speaker: playing ").Append(Android.Media.AudioTrack.Sound).Append('\n');
+			}
+			foreach (var e in page == null ? new Element[0] : Descendants(page))
+			{
+				if (e is View v && !(v is Layout) && Platform.GetRenderer(v)?.View is Android.Views.View native && Drew(native) is Android.Views.View drew)
+				{
+					text.Append("  video ").Append(Name(v) ?? v.GetType().Name).Append(": ").Append(drew.FramesDrawn).Append(" frames of ").Append(drew.FrameSize).Append(" drawn\n");
+				}
+			}
+			return text.ToString();
+		}
+
+		static Android.Views.View Drew(Android.Views.View v)
+		{
+			var group = v.FramesDrawn > 0 ? null : v as Android.Views.ViewGroup;
+			for (int i = 0; i < (group?.ChildCount ?? 0); i++)
+			{
+				if (Drew(group.GetChildAt(i)) is Android.Views.View drew)
+				{
+					return drew;
+				}
+			}
+			return v.FramesDrawn > 0 ? v : null;
+		}
 
 		static Page TopPage()
 		{
@@ -356,6 +403,14 @@ namespace MiroBex.Host
 		public void Tap(string handle)
 		{
 			var item = Find(handle, i => i.Kind != "entry" && i.Kind != "busy");
+			if (item.Target is KeyValuePair<int, Notification> posted)
+			{
+				// the notification goes (it cancels itself when tapped) and its intent starts the app
+				NotificationManagerCompat.From(Activity).Cancel(posted.Key);
+				posted.Value.ContentIntent.Send();
+				Foreground();
+				return;
+			}
 			Run(() =>
 			{
 				switch (item.Target)
@@ -473,6 +528,23 @@ namespace MiroBex.Host
 			Background();
 			Run(() => instrumentation.CallActivityOnNewIntent(Activity, new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))));
 			Foreground();
+		}
+
+		// A USB camera is plugged in: the USB monitor tells the app, which asks for its permission.
+		public void Attach(string device)
+		{
+			if (device != "usb-camera")
+			{
+				throw new ArgumentException("what can be attached: usb-camera");
+			}
+			Com.Brisaren.Usb.USBMonitor.Attach(new Android.Hardware.Usb.UsbDevice("/dev/bus/usb/001/002", "UVC Camera"));
+		}
+
+		// A remote message arrives from the push server (its data given as a JSON object): Firebase hands it to the app's messaging service.
+		public void Push(string payload)
+		{
+			var data = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(payload);
+			new MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(data));
 		}
 
 		// Waits until the screen, or a line shown since the last command, holds the text; returns the screen.

@@ -304,13 +304,15 @@ namespace Android.Content.PM
 		public string VersionName;
 	}
 
-	// The package manager of the stand-in device. Granted is the table of permissions this app holds; RequestPermissions
-	// asks the person on the Screen for each one missing, unless AnswerRequests says how to answer (true grants, false denies).
+	// The package manager of the stand-in device. Granted is the table of permissions this app holds, kept in the app's data folder
+	// as Android keeps it; RequestPermissions asks the person on the Screen for each one missing, unless AnswerRequests says how
+	// to answer (true grants, false denies).
 	public class PackageManager : Java.Lang.Object
 	{
 		public const string FeatureTouchscreen = "android.hardware.touchscreen";
 		internal static readonly PackageManager Instance = new PackageManager();
-		public static readonly HashSet<string> Granted = new HashSet<string> { Android.Manifest.Permission.Internet };
+		static string GrantedFile => Path.Combine(Android.App.Application.DataDirectory, "granted-permissions");
+		public static readonly HashSet<string> Granted = new HashSet<string>(File.Exists(GrantedFile) ? File.ReadAllLines(GrantedFile) : new string[0]) { Android.Manifest.Permission.Internet };
 		public static bool? AnswerRequests;
 		public static readonly HashSet<string> Features = new HashSet<string> { FeatureTouchscreen, "android.hardware.camera", "android.hardware.camera.flash", "android.hardware.microphone" };
 
@@ -332,8 +334,11 @@ namespace Android.Content.PM
 				void Answer(bool grant)
 				{
 					lock (Granted)
-						if (grant)
-							Granted.Add(permissions[i]);
+						if (grant && Granted.Add(permissions[i]))
+						{
+							Directory.CreateDirectory(Android.App.Application.DataDirectory);
+							File.WriteAllLines(GrantedFile, Granted);
+						}
 					results[i] = grant ? Permission.Granted : Permission.Denied;
 					Next(i + 1);
 				}
@@ -420,7 +425,7 @@ namespace Android.App
 	public class Activity : Context
 	{
 		internal static readonly List<Activity> Running = new List<Activity>();
-		bool resumed, started;
+		internal bool resumed, started;
 
 		public Intent Intent { get; set; } = new Intent(Android.Content.Intent.ActionMain);
 		public Application Application => (Application)Android.App.Application.Context;
@@ -514,6 +519,7 @@ namespace Android.App
 	public class Notification : Java.Lang.Object
 	{
 		internal string Title, Text;
+		public PendingIntent ContentIntent;
 		public override string ToString() => Title + ": " + Text;
 	}
 
@@ -532,8 +538,11 @@ namespace Android.App
 
 	public sealed class PendingIntent : Java.Lang.Object
 	{
+		Context context;
+		Intent intent;
 		PendingIntent() { }
-		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent();
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { context = context, intent = intent };
+		public void Send() => context.StartActivity(intent);
 	}
 
 	public class ActivityManager : Java.Lang.Object
@@ -544,7 +553,7 @@ namespace Android.App
 		}
 
 		public static void GetMyMemoryState(RunningAppProcessInfo outState)
-			=> outState.Importance = Activity.Running.Any(a => !a.IsFinishing) ? Importance.Foreground : Importance.Background;
+			=> outState.Importance = Activity.Running.Any(a => a.started && !a.IsFinishing) ? Importance.Foreground : Importance.Background;
 	}
 
 	// A dialog shows on the Screen; a button answered there runs its click handler on the main thread.

@@ -305,6 +305,8 @@ namespace Android.Graphics
 	public class Canvas : Java.Lang.Object
 	{
 		internal readonly SKCanvas Sk;
+		internal int BitmapsDrawn;
+		internal Bitmap LastBitmap;
 		public Canvas(Bitmap bitmap) { Sk = new SKCanvas(bitmap.Sk); }
 
 		public Rect ClipBounds
@@ -318,11 +320,13 @@ namespace Android.Graphics
 
 		public void DrawColor(Color color) => Sk.DrawColor(color.Sk, SKBlendMode.SrcOver);
 		public void DrawColor(Color color, PorterDuff.Mode mode) => Sk.DrawColor(color.Sk, mode == PorterDuff.Mode.Clear ? SKBlendMode.Clear : mode == PorterDuff.Mode.Src ? SKBlendMode.Src : SKBlendMode.SrcOver);
-		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { using (var p = paint?.Sk) Sk.DrawBitmap(bitmap.Sk, left, top, p); }
-		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { using (var p = paint?.Sk) Sk.DrawBitmap(bitmap.Sk, src?.Sk ?? new SKRect(0, 0, bitmap.Width, bitmap.Height), dst.Sk, p); }
+		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { Drawn(bitmap); using (var p = paint?.Sk) Sk.DrawBitmap(bitmap.Sk, left, top, p); }
+		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { Drawn(bitmap); using (var p = paint?.Sk) Sk.DrawBitmap(bitmap.Sk, src?.Sk ?? new SKRect(0, 0, bitmap.Width, bitmap.Height), dst.Sk, p); }
+		void Drawn(Bitmap bitmap) { BitmapsDrawn++; LastBitmap = bitmap; }
 
 		public void DrawBitmap(Bitmap bitmap, Matrix matrix, Paint paint)
 		{
+			Drawn(bitmap);
 			Sk.Save();
 			Sk.Concat(matrix.M);
 			using (var p = paint?.Sk)

@@ -48,7 +48,8 @@ namespace Android.Media
 		public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags) { lock (volumes) volumes[streamType] = Math.Clamp(index, 0, GetStreamMaxVolume(streamType)); }
 	}
 
-	// The microphone: 16-bit samples at the rate asked for, in real time. Source, when set, is read as raw PCM16 at that rate; past its end, or without it, the microphone hears silence.
+	// The microphone: 16-bit samples at the rate asked for, in real time. Source, when set, is read as raw PCM16 at that rate (past its end the
+	// microphone hears silence); without it, the microphone hears a 440 Hz test tone.
 	public class AudioRecord : Java.Lang.Object
 	{
 		public static System.IO.Stream Source;
@@ -96,17 +97,28 @@ namespace Android.Media
 							break;
 						n += r;
 					}
+			else
+				for (int i = 0; i + 1 < sizeInBytes; i += 2)
+				{
+					short v = (short)(8000 * Math.Sin((delivered + i) / 2 * 2 * Math.PI * 440 / sampleRate));
+					data[i] = (byte)v;
+					data[i + 1] = (byte)(v >> 8);
+				}
 			audioBuffer.Put(data, 0, sizeInBytes);
 			delivered += sizeInBytes;
 			return sizeInBytes;
 		}
 	}
 
-	// The speaker: it plays in real time (a write waits while its buffer is full) and counts what it is given.
+	// The speaker: it plays in real time (a write waits while its buffer is full) and counts what it is given; Sound says what it plays
+	// (null while no track plays).
 	public class AudioTrack : Java.Lang.Object
 	{
 		static long audible;
+		static int tracksPlaying;
+		static DateTime lastAudible;
 		public static long Audible => Interlocked.Read(ref audible);
+		public static string Sound => tracksPlaying == 0 ? null : DateTime.UtcNow - lastAudible < TimeSpan.FromSeconds(1) ? "sound" : "silence";
 
 		readonly int sampleRate, bufferSize;
 		DateTime playStart;
@@ -128,12 +140,15 @@ namespace Android.Media
 			if (playing)
 				return;
 			playing = true;
+			Interlocked.Increment(ref tracksPlaying);
 			playStart = DateTime.UtcNow;
 		}
 
 		public void Stop()
 		{
 			playedBefore = written;
+			if (playing)
+				Interlocked.Decrement(ref tracksPlaying);
 			playing = false;
 		}
 
@@ -153,6 +168,7 @@ namespace Android.Media
 				if (audioData[i] != 0 || audioData[i + 1] != 0)
 				{
 					Interlocked.Add(ref audible, sizeInBytes);
+					lastAudible = DateTime.UtcNow;
 					break;
 				}
 			return sizeInBytes;

@@ -99,6 +99,9 @@ namespace Android.Views
 		public int SuggestedMinimumWidth => 0;
 		public int SuggestedMinimumHeight => 0;
 		public View RootView { get { View v = this; while (v.Parent != null) v = v.Parent; return v; } }
+		// the frames (images) this view has drawn, and the size of the last
+		public int FramesDrawn { get; private set; }
+		public string FrameSize { get; private set; }
 		public ViewStates WindowVisibility => attached ? ViewStates.Visible : ViewStates.Gone;
 
 		public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
@@ -166,8 +169,14 @@ namespace Android.Views
 
 		public virtual void Draw(Canvas canvas)
 		{
+			int drawn = canvas.BitmapsDrawn;
 			if (!willNotDraw)
 				OnDraw(canvas);
+			if (canvas.BitmapsDrawn > drawn)
+			{
+				FramesDrawn++;
+				FrameSize = canvas.LastBitmap.Width + "x" + canvas.LastBitmap.Height;
+			}
 			DispatchDraw(canvas);
 		}
 

@@ -29,7 +29,7 @@ namespace AndroidX.Core.App
 			public Builder SetAutoCancel(bool autoCancel) => this;
 			public Builder SetChannelId(string channelId) => this;
 			public Builder SetColor(int argb) => this;
-			public Builder SetContentIntent(PendingIntent intent) => this;
+			public Builder SetContentIntent(PendingIntent intent) { n.ContentIntent = intent; return this; }
 			public Builder SetContentText(string text) { n.Text = text; return this; }
 			public Builder SetContentTitle(string title) { n.Title = title; return this; }
 			public Builder SetDefaults(int defaults) => this;
@@ -41,13 +41,21 @@ namespace AndroidX.Core.App
 		}
 	}
 
-	// Notifications show on the Screen.
+	// Notifications show on the Screen; Posted holds those not yet cancelled (a person taps one there).
 	public class NotificationManagerCompat : Java.Lang.Object
 	{
 		static readonly NotificationManagerCompat instance = new NotificationManagerCompat();
+		public static readonly Dictionary<int, Notification> Posted = new Dictionary<int, Notification>();
 		public static NotificationManagerCompat From(Context context) => instance;
-		public void Notify(int id, Notification notification) => Screen.Print("notification " + notification);
-		public void Cancel(int id) { }
+
+		public void Notify(int id, Notification notification)
+		{
+			lock (Posted)
+				Posted[id] = notification;
+			Screen.Print("notification " + notification);
+		}
+
+		public void Cancel(int id) { lock (Posted) Posted.Remove(id); }
 		public void CreateNotificationChannel(NotificationChannel channel) => new NotificationManager().CreateNotificationChannel(channel);
 		public void DeleteNotificationChannel(string channelId) { lock (NotificationManager.Channels) NotificationManager.Channels.Remove(channelId); }
 	}
@@ -71,11 +79,25 @@ namespace AndroidX.Core.Content
 
 namespace Firebase.Iid
 {
-	// Without Google's servers there is no push token.
+	// The device's own push token: made on first use and kept in the app's data folder.
 	public class FirebaseInstanceId : Java.Lang.Object
 	{
 		public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
-		public string Token => null;
+
+		public string Token
+		{
+			get
+			{
+				string file = System.IO.Path.Combine(Android.App.Application.DataDirectory, "firebase-token");
+				lock (this)
+					if (!System.IO.File.Exists(file))
+					{
+						System.IO.Directory.CreateDirectory(Android.App.Application.DataDirectory);
+						System.IO.File.WriteAllText(file, "fcm-" + Guid.NewGuid().ToString("N"));
+					}
+				return System.IO.File.ReadAllText(file);
+			}
+		}
 	}
 }
 
@@ -83,6 +105,7 @@ namespace Firebase.Messaging
 {
 	public class RemoteMessage : Java.Lang.Object
 	{
+		public RemoteMessage(IDictionary<string, string> data) { Data = data; }
 		public IDictionary<string, string> Data { get; }
 	}
 

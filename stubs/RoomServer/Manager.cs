@@ -49,6 +49,8 @@ namespace RoomServer
 		// (user, room) -> who invited or moved the user there
 		private readonly Dictionary<(ulong, ulong), ulong> m_invites = new Dictionary<(ulong, ulong), ulong>();
 		private readonly HashSet<(ulong, ulong)> m_moves = new HashSet<(ulong, ulong)>();
+		// user -> the push token the user's app registered
+		private readonly Dictionary<ulong, string> m_pushTokens = new Dictionary<ulong, string>();
 
 		private static readonly RoomPermissions[] ParticipantDenied = { RoomPermissions.RPdeleteContent, RoomPermissions.RPdeleteRoom,
 			RoomPermissions.RPeditRoom, RoomPermissions.RPmanageUserAccess, RoomPermissions.RPpromoteDemoteUsers,
@@ -393,8 +395,10 @@ namespace RoomServer
 					break;
 				}
 				case ObjectMsg.OP_REGISTER_PUSH_NOTIFICATIONS:
+					m.ReadUInt16();
+					m_pushTokens[me.id] = m.ReadString();
 					Response(link, me.id, seq, m.OpCode, ResponseCode.Success);
-					Print("{0}: push notifications registered", link.name);
+					Print("{0}: push notifications registered for {1}: token {2}", link.name, me.id, m_pushTokens[me.id]);
 					break;
 				case ObjectMsg.OP_CREATE_ROOM_KEYS:
 				{
@@ -522,14 +526,7 @@ namespace RoomServer
 					bool pulled = m.ReadBool();
 					string key = m.HasMoreBytes() ? m.ReadString() : "";
 					MgrSession invitee = Online(inviteeId);
-					if (room == null || invitee == null)
-					{
-						Response(link, me.id, seq, m.OpCode, room == null ? ResponseCode.RoomNotFound : ResponseCode.UserNotFound);
-						Print("{0}: invite of {1} to room {2} refused: {3}", link.name, inviteeId, room?.id, room == null ? "no such room" : "not logged on");
-						break;
-					}
-					m_invites[(inviteeId, room.id)] = me.id;
-					Reply(invitee.link, ObjectMsg.OP_INVITE_USER_WS, r =>
+					Action<ObjectMsg> invite = r =>
 					{
 						r.SendUInt64(inviteeId);
 						r.SendUInt16(0);
@@ -539,7 +536,21 @@ namespace RoomServer
 						r.SendBool(pulled);
 						r.SendString(me.DisplayName);
 						r.SendString(key);
-					});
+					};
+					if (room != null && invitee == null && m_pushTokens.TryGetValue(inviteeId, out string pushToken))
+					{
+						m_invites[(inviteeId, room.id)] = me.id;
+						Print("{0}: {1} invites {2} to room {3}; push to {4}: {5}", link.name, me.id, inviteeId, room.id, pushToken, PushPayload(inviteeId, ObjectMsg.OP_INVITE_USER_WS, invite, me.DisplayName + " invites you to " + room.name));
+						break;
+					}
+					if (room == null || invitee == null)
+					{
+						Response(link, me.id, seq, m.OpCode, room == null ? ResponseCode.RoomNotFound : ResponseCode.UserNotFound);
+						Print("{0}: invite of {1} to room {2} refused: {3}", link.name, inviteeId, room?.id, room == null ? "no such room" : "not logged on");
+						break;
+					}
+					m_invites[(inviteeId, room.id)] = me.id;
+					Reply(invitee.link, ObjectMsg.OP_INVITE_USER_WS, invite);
 					Print("{0}: {1} invites {2} to room {3}", link.name, me.id, inviteeId, room.id);
 					break;
 				}
@@ -1078,6 +1089,17 @@ namespace RoomServer
 		private void Response(Link link, ulong userId, ushort seq, ushort command, ResponseCode code)
 		{
 			Reply(link, ObjectMsg.OP_RESPONSE, r => { r.SendUInt64(userId); r.SendUInt16(seq); r.SendUInt16(command); r.SendUInt16((ushort)code); });
+		}
+
+		// the data of a push message as the app's messaging service reads it: the message (base64), for whom, until when (ticks since 1601, UTC), the alert
+		private static string PushPayload(ulong userId, ushort op, Action<ObjectMsg> body, string alert)
+		{
+			ObjectMsg msg = new ObjectMsg(op);
+			body(msg);
+			msg.FinishSend();
+			return System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, string> { ["objmsg"] = msg.ToBase64(), ["userid"] = userId.ToString(),
+				["expiration"] = DateTime.UtcNow.AddHours(1).ToFileTimeUtc().ToString(), ["alert"] = alert },
+				new System.Text.Json.JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
 		}
 
 		private static void Reply(Link link, ushort op, Action<ObjectMsg> body)

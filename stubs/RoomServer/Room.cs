@@ -646,7 +646,8 @@ namespace RoomServer
 					?? NewRoomKey(u.room.room.id, RoomKeyType.KT_PERSISTENT, role, "invitations", 0);
 				InviteRole option = new InviteRole { Id = ((int)role).ToString(), Name = role == MeetingRoleType.ParticipantMeetingRole ? "Participant" : "Collaborator", InviteKey = key.key };
 				option.Options.Add(new InviteOptionDetails { Type = InviteOptionDetails.InviteType.EMAIL });
-				if (online != null)
+				// an offline invitee with a push token gets the in-app invitation pushed
+				if (online != null || (invitee != null && m_pushTokens.ContainsKey(invitee.id)))
 				{
 					option.Options.Add(new InviteOptionDetails { Type = InviteOptionDetails.InviteType.MYROOM_POPUP });
 				}
