@@ -70,6 +70,8 @@ namespace RoomServer
 		public uint org;
 		public int maxOwnedRooms;
 		public bool guest;
+		// signs in on the portal (single sign-on) instead of with a password
+		public bool sso;
 
 		[JsonIgnore]
 		public string DisplayName
@@ -103,7 +105,8 @@ namespace RoomServer
 
 	/// <summary>
 	/// Owner, members and offered users by id; an organisation room is open to every user of
-	/// the organisation. content seeds the room's content tree.
+	/// the organisation. content seeds the room's content tree. type is a Util.RoomType number:
+	/// an instant-message room (77) is two contacts' 1:1 room, not listed among the rooms.
 	/// </summary>
 	public class Room
 	{
@@ -112,6 +115,7 @@ namespace RoomServer
 		public ulong owner;
 		public ulong group;
 		public uint org;
+		public ushort type = (ushort)Base.Util.RoomType.StdVroomType;
 		public ushort maxUsers = 25;
 		public ulong contentLimit = 100000000;
 		public List<ulong> members = new List<ulong>();

@@ -20,6 +20,8 @@ namespace RoomServer
 		public PresenceState presence = PresenceState.OfflineState;
 		public UserMode mode = UserMode.OfflineMode;
 		public string presenceText = "";
+		// a device in several organisations was given their list on this link
+		public bool orgsListed;
 	}
 
 	// a room entry the manager granted: the room server admits the holder of the ticket
@@ -41,11 +43,21 @@ namespace RoomServer
 		public string via;
 	}
 
+	// a single sign-on waiting for the portal: auth is set once the user has signed in there
+	public class PortalLogon
+	{
+		public Link link;
+		public Guid cid;
+		public User user;
+		public string auth;
+	}
+
 	public partial class Server
 	{
 		private readonly Dictionary<Link, MgrSession> m_sessions = new Dictionary<Link, MgrSession>();
 		private readonly Dictionary<string, Ticket> m_tickets = new Dictionary<string, Ticket>();
 		private readonly Dictionary<string, PendingRegistration> m_registrations = new Dictionary<string, PendingRegistration>();
+		private readonly Dictionary<string, PortalLogon> m_portalLogons = new Dictionary<string, PortalLogon>();
 		// (user, room) -> who invited or moved the user there
 		private readonly Dictionary<(ulong, ulong), ulong> m_invites = new Dictionary<(ulong, ulong), ulong>();
 		private readonly HashSet<(ulong, ulong)> m_moves = new HashSet<(ulong, ulong)>();
@@ -76,8 +88,16 @@ namespace RoomServer
 				case ObjectMsg.OP_SHUTDOWN_CLIENT:
 					Print("{0}: client shuts down", link.name);
 					return;
-				case ObjectMsg.OP_SELF_UPLOAD_METRICS:
 				case ObjectMsg.OP_FEDERATED_ID_LOGON_FAILED:
+				{
+					m.ReadGuid();
+					string email = m.ReadString();
+					m.ReadDateTime();
+					short result = m.ReadInt16();
+					Print("{0}: portal logon of {1} failed: {2}", link.name, email, (ResponseCode)result);
+					return;
+				}
+				case ObjectMsg.OP_SELF_UPLOAD_METRICS:
 				case ObjectMsg.OP_SUPPORT_AGENT_CLIENT_RESPONSE:
 					Print("{0}: 0x{1:X4} accepted", link.name, m.OpCode);
 					return;
@@ -106,7 +126,8 @@ namespace RoomServer
 				&& op != ObjectMsg.OP_DEVICE_SIGN_ON && op != ObjectMsg.OP_GetPreAuthenticatedOptions && op != ObjectMsg.OP_REQUEST_FOR_DEVICE_KEY
 				&& op != ObjectMsg.OP_COMPLETE_DEVICE_REGISTRATION && op != ObjectMsg.OP_GetTryItRoomRequest && op != ObjectMsg.OP_RESET_PASSWORD
 				&& op != ObjectMsg.OP_REQUEST_FOR_DEV_ORGS && op != ObjectMsg.OP_COMPLETE_ADDL_DEVICE_REG_PREAUTH && op != ObjectMsg.OP_UPLOAD_CAB_LOGONFIRST_V2
-				&& op != ObjectMsg.OP_GET_ACCT_LOGON_INFO && op != ObjectMsg.OP_TRACK_NEW_DEVICE && op != ObjectMsg.OP_RESEND_EMAIL_VALIDATION)
+				&& op != ObjectMsg.OP_GET_ACCT_LOGON_INFO && op != ObjectMsg.OP_TRACK_NEW_DEVICE && op != ObjectMsg.OP_RESEND_EMAIL_VALIDATION
+				&& op != ObjectMsg.OP_SETUP_PORTAL_LOGON && op != ObjectMsg.OP_COMPLETE_SERVER_SIDE_LOGON)
 			{
 				return false;
 			}
@@ -172,6 +193,13 @@ namespace RoomServer
 					{
 						PreAuth(link, cid, seq, op, ResponseCode.DeviceNotRegistered);
 						Print("{0}: device logon refused, unknown token", link.name);
+						break;
+					}
+					// a device in more than one organisation is first given their list; the one chosen logs on with its own token
+					List<Device> orgs = DeviceOrgs(device);
+					if (!s.orgsListed && orgs.Count(d => !d.pending) > 1)
+					{
+						SendOrganizations(s, cid, seq, orgs);
 						break;
 					}
 					LogonOk(s, cid, seq, data.FindUser(device.user), "device " + device.name);
@@ -249,24 +277,7 @@ namespace RoomServer
 				{
 					m.ReadString();
 					string selfToken = m.ReadString();
-					Device self = data.devices.Find(d => d.token == selfToken);
-					List<Device> list = data.devices.Where(d => self != null && (d == self || d.via == self.token
-						|| (self.deviceId.Length > 0 && d.deviceId == self.deviceId))).ToList();
-					Reply(link, ObjectMsg.OP_GET_DEVICE_ORGANIZATIONS_RESPONSE, r =>
-					{
-						r.SendGuid(cid);
-						r.SendUInt16(seq);
-						r.SendUInt16((ushort)list.Count);
-						foreach (Device d in list)
-						{
-							r.SendUInt32(d.org);
-							r.SendString(data.organizations.Find(o => o.id == d.org)?.name ?? "");
-							r.SendString(d.token);
-							r.SendBool(d.pending);
-							r.SendString(d.name);
-						}
-					});
-					Print("{0}: organisations of the device ({1})", link.name, list.Count);
+					SendOrganizations(s, cid, seq, DeviceOrgs(data.devices.Find(d => d.token == selfToken)));
 					break;
 				}
 				case ObjectMsg.OP_COMPLETE_ADDL_DEVICE_REG_PREAUTH:
@@ -280,16 +291,47 @@ namespace RoomServer
 				case ObjectMsg.OP_GET_ACCT_LOGON_INFO:
 				{
 					string email = m.ReadString();
-					bool known = data.users.Exists(u => !u.guest && string.Equals(u.email, email, StringComparison.OrdinalIgnoreCase));
+					User user = data.users.Find(u => !u.guest && string.Equals(u.email, email, StringComparison.OrdinalIgnoreCase));
+					AuthenticationStrategy how = user == null ? AuthenticationStrategy.NotFound : user.sso ? AuthenticationStrategy.ServerSide : AuthenticationStrategy.AskForPassword;
 					Reply(link, ObjectMsg.OP_GET_ACCT_LOGON_INFO_RESP, r =>
 					{
 						r.SendGuid(cid);
 						r.SendUInt16(seq);
 						r.SendString(email);
-						r.SendByte((byte)(known ? AuthenticationStrategy.AskForPassword : AuthenticationStrategy.NoAcctCanRequestAdminCreate));
+						r.SendByte((byte)how);
 						r.SendString("");
 					});
-					Print("{0}: how {1} logs on: {2}", link.name, email, known ? "password" : "no account");
+					Print("{0}: how {1} logs on: {2}", link.name, email, user == null ? "no account" : user.sso ? "on the portal" : "password");
+					break;
+				}
+				// answered as the log-in page reads it: e-mail, logon key, portal URL
+				case ObjectMsg.OP_SETUP_PORTAL_LOGON:
+				{
+					string email = m.ReadString();
+					User user = data.users.Find(u => u.sso && string.Equals(u.email, email, StringComparison.OrdinalIgnoreCase));
+					string key = NewKey(16);
+					string url = user == null ? "" : data.baseUrl + "/sso/" + key;
+					if (user != null)
+					{
+						m_portalLogons[key] = new PortalLogon { link = link, cid = cid, user = user };
+					}
+					Reply(link, ObjectMsg.OP_SETUP_PORTAL_LOGON_RESP, r => { r.SendGuid(cid); r.SendUInt16(seq); r.SendString(email); r.SendString(key); r.SendString(url); });
+					Print("{0}: portal logon of {1}: {2}", link.name, email, user == null ? "not a portal user" : url + "; once signed in there, type: authorize " + email);
+					break;
+				}
+				case ObjectMsg.OP_COMPLETE_SERVER_SIDE_LOGON:
+				{
+					string key = m.ReadString();
+					string auth = m.ReadString();
+					PortalLogon p;
+					if (!m_portalLogons.TryGetValue(key, out p) || p.auth == null || p.auth != auth)
+					{
+						PreAuth(link, cid, seq, op, ResponseCode.LogOnFailed);
+						Print("{0}: portal logon refused, not authorised", link.name);
+						break;
+					}
+					m_portalLogons.Remove(key);
+					LogonOk(s, cid, seq, p.user, "portal " + p.user.email);
 					break;
 				}
 				default:
@@ -390,6 +432,16 @@ namespace RoomServer
 					ulong id = m.ReadUInt64();
 					int removed = data.notifications.RemoveAll(n => n.id == id && n.user == me.id);
 					Print("{0}: notification {1} acknowledged{2}", link.name, id, removed > 0 ? "" : " (unknown)");
+					break;
+				}
+				case ObjectMsg.OP_GET_URL_FOR_LONG_ITEM:
+				{
+					ushort type = m.ReadUInt16();
+					ulong item = m.ReadUInt64();
+					string url;
+					data.clientUrls.TryGetValue(((UrlType)type).ToString(), out url);
+					Reply(link, ObjectMsg.OP_URL_FOR_LONG_ITEM, r => { r.SendUInt64(me.id); r.SendUInt16(seq); r.SendUInt16(type); r.SendUInt64(item); r.SendString(url ?? ""); });
+					Print("{0}: URL of {1}: {2}", link.name, (UrlType)type, url ?? "(none in clientUrls)");
 					break;
 				}
 				case ObjectMsg.OP_REGISTER_PUSH_NOTIFICATIONS:
@@ -504,6 +556,7 @@ namespace RoomServer
 					m.ReadGuid();
 					m.ReadGuid();
 					RoomKey key = !moved && m.HasMoreBytes() ? data.FindKey(m.ReadString()) : null;
+					role = key?.role ?? role;
 					(ulong, ulong) pair = (me.id, room?.id ?? 0);
 					bool allowed = moved ? m_moves.Remove(pair) : m_invites.Remove(pair) || key?.room == pair.Item2;
 					if (room == null || !allowed)
@@ -782,6 +835,52 @@ namespace RoomServer
 			Print("register: device '{0}' registered to '{1}' as user {2}, waiting for the device to accept", device.name, org.name, user.id);
 		}
 
+		// the device, and the devices registered to other organisations through it or with its device id
+		private List<Device> DeviceOrgs(Device self)
+		{
+			return data.devices.Where(d => self != null && (d == self || d.via == self.token || (self.deviceId.Length > 0 && d.deviceId == self.deviceId))).ToList();
+		}
+
+		private void SendOrganizations(MgrSession s, Guid cid, ushort seq, List<Device> list)
+		{
+			s.orgsListed = true;
+			Reply(s.link, ObjectMsg.OP_GET_DEVICE_ORGANIZATIONS_RESPONSE, r =>
+			{
+				r.SendGuid(cid);
+				r.SendUInt16(seq);
+				r.SendUInt16((ushort)list.Count);
+				foreach (Device d in list)
+				{
+					r.SendUInt32(d.org);
+					r.SendString(data.organizations.Find(o => o.id == d.org)?.name ?? "");
+					r.SendString(d.token);
+					r.SendBool(d.pending);
+					r.SendString(d.name);
+				}
+			});
+			Print("{0}: organisations of the device ({1})", s.link.name, list.Count);
+		}
+
+		// what the portal does once the user has signed in there (or refused the sign-in)
+		private void Authorize(string email, bool deny)
+		{
+			string key = m_portalLogons.Keys.FirstOrDefault(k => m_portalLogons[k].auth == null && string.Equals(m_portalLogons[k].user.email, email, StringComparison.OrdinalIgnoreCase));
+			if (key == null)
+			{
+				Print("authorize: no portal logon of {0} waits", email);
+				return;
+			}
+			PortalLogon p = m_portalLogons[key];
+			p.auth = deny ? "" : NewKey(16);
+			if (deny)
+			{
+				m_portalLogons.Remove(key);
+			}
+			ResponseCode code = deny ? ResponseCode.OC_FEDERATED_IDENTITY_ACCESS_DENIED : ResponseCode.Success;
+			Reply(p.link, ObjectMsg.OP_AUTHORIZATION_RESP, r => { r.SendGuid(p.cid); r.SendUInt16(0); r.SendString(p.user.email); r.SendUInt16((ushort)code); r.SendString(p.auth); });
+			Print("authorize: {0} {1} on the portal", email, deny ? "refused" : "signed in");
+		}
+
 		private void MoveUser(ulong userId, ulong roomId)
 		{
 			MgrSession s = Online(userId);
@@ -887,7 +986,7 @@ namespace RoomServer
 		{
 			User me = s.user;
 			List<RoomGroup> groups = data.roomGroups.FindAll(g => g.owner == me.id);
-			List<Room> rooms = data.rooms.FindAll(r => RoomStatus(me, r) >= 0);
+			List<Room> rooms = data.rooms.FindAll(r => RoomStatus(me, r) >= 0 && r.type != (ushort)RoomType.instantMsgRoomType);
 			List<RoomKey> keys = s.keys.Select(k => data.FindKey(k)).Where(k => k != null && data.FindRoom(k.room) != null).ToList();
 			Reply(s.link, ObjectMsg.OP_GET_USER_ROOM_AND_KEY_RESPONSE, r =>
 			{
@@ -958,6 +1057,10 @@ namespace RoomServer
 				{
 					buddy.ChangePresenceState(online.presence, online.mode, online.presenceText);
 				}
+				if (c.pending == 0)
+				{
+					buddy.chatRoomId = ChatRoom(me, u).id;
+				}
 				BuddyGroup group = record.FindBuddyGroup(c.group);
 				if (buddy.pendingState != PendingBuddyState.NotPending || group == null)
 				{
@@ -987,6 +1090,19 @@ namespace RoomServer
 				data.contacts.Add(new Contact { owner = other.id, contact = me.id, group = FirstGroup(other.id), pending = (byte)PendingBuddyState.PendingAsked });
 			}
 			ContactsChanged(me.id, other.id);
+		}
+
+		// two contacts' 1:1 room, made the first time it is asked for
+		private Room ChatRoom(User a, User b)
+		{
+			Room room = data.rooms.Find(r => r.type == (ushort)RoomType.instantMsgRoomType && r.members.Contains(a.id) && r.members.Contains(b.id));
+			if (room == null)
+			{
+				room = new Room { id = NewId(), name = a.DisplayName + ", " + b.DisplayName, type = (ushort)RoomType.instantMsgRoomType, members = { a.id, b.id } };
+				data.rooms.Add(room);
+				m_rooms[room.id] = new RoomState(room);
+			}
+			return room;
 		}
 
 		private ulong FirstGroup(ulong owner)

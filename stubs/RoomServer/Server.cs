@@ -162,9 +162,13 @@ namespace RoomServer
 				{
 					MoveUser(ulong.Parse(words[1]), ulong.Parse(words[2]));
 				}
+				else if ((words.Length == 2 || words.Length == 3 && words[2] == "deny") && words[0] == "authorize")
+				{
+					Authorize(words[1], words.Length == 3);
+				}
 				else
 				{
-					Print("commands: register <device key> <organisation id> | move <user id> <room id> | quit");
+					Print("commands: register <device key> <organisation id> | move <user id> <room id> | authorize <e-mail> [deny] | quit");
 				}
 			}
 		}
