@@ -12,6 +12,7 @@ namespace RoomServer
 	{
 		public string baseUrl = "";
 		public Dictionary<string, string> clientUrls = new Dictionary<string, string>();
+		public Dictionary<string, string> clientConfig = new Dictionary<string, string>();
 		public ulong tryItRoom;
 		public List<Organization> organizations = new List<Organization>();
 		public List<User> users = new List<User>();

@@ -451,6 +451,21 @@ namespace RoomServer
 				link.Send(room.recording);
 			}
 			Print("room {0}: {1} '{2}' walks in ({3} in the room, {4} chat lines)", roomId, userId, name, room.users.Count, room.chat.Count);
+			// the portal's client settings, on the manager link, now that the room link is up: the app applies them to the room
+			MgrSession manager = Online(userId);
+			if (manager != null)
+			{
+				Reply(manager.link, ObjectMsg.OP_CLIENT_CONFIG_SETTINGS, r =>
+				{
+					r.SendUInt64(userId);
+					r.SendUInt16((ushort)data.clientConfig.Count);
+					foreach (KeyValuePair<string, string> setting in data.clientConfig)
+					{
+						r.SendString(setting.Key);
+						r.SendString(setting.Value);
+					}
+				});
+			}
 		}
 
 		private void WriteUsers(ObjectMsg r, List<RoomUser> users)
