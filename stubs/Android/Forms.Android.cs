@@ -231,12 +231,16 @@ namespace Xamarin.Forms.Platform.Android
 	}
 
 	// Keeps the loaded application's elements on the platform: pages get their alerts, elements with a registered renderer get one,
-	// attached under the nearest renderer above them (or the window) and laid out where Forms lays out the element.
+	// attached under the nearest renderer above them (or the window) and laid out where Forms lays out the element. As Android's platform
+	// does, the page shown gets Appearing (the main page once the activity first resumes) and the page hidden by a push, pop or modal
+	// change Disappearing; an element asked to take focus takes it from the one that had it.
 	public class Platform : IDisposable
 	{
 		static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 		readonly global::Android.App.Activity activity;
 		readonly Application application;
+		Page shown;
+		VisualElement focused;
 
 		public static IVisualElementRenderer GetRenderer(VisualElement bindable) => bindable != null && renderers.TryGetValue(bindable, out var r) ? r : null;
 
@@ -275,13 +279,78 @@ namespace Xamarin.Forms.Platform.Android
 		void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == nameof(Application.MainPage))
+			{
 				Attach(application.MainPage);
+				if (shown != null)
+					Appear();
+			}
 		}
+
+		// The main page is shown (at the first resume, or when it is replaced); the one it replaces disappears.
+		internal void Appear()
+		{
+			if (shown == application.MainPage)
+				return;
+			shown?.SendDisappearing();
+			shown = application.MainPage;
+			shown?.SendAppearing();
+		}
+
+		Page Top => application.NavigationProxy.ModalStack.LastOrDefault() ?? application.MainPage;
 
 		void OnDescendantAdded(object sender, ElementEventArgs e) => Attach(e.Element);
 		void OnDescendantRemoved(object sender, ElementEventArgs e) => Detach(e.Element);
-		void OnModalPushed(object sender, ModalPushedEventArgs e) => Attach(e.Modal);
-		void OnModalPopped(object sender, ModalPoppedEventArgs e) => Detach(e.Modal);
+
+		void OnModalPushed(object sender, ModalPushedEventArgs e)
+		{
+			Attach(e.Modal);
+			var stack = application.NavigationProxy.ModalStack;
+			(stack.Count > 1 ? stack[stack.Count - 2] : application.MainPage)?.SendDisappearing();
+			e.Modal.SendAppearing();
+		}
+
+		void OnModalPopped(object sender, ModalPoppedEventArgs e)
+		{
+			Detach(e.Modal);
+			e.Modal.SendDisappearing();
+			Top?.SendAppearing();
+		}
+
+		// A push or pop in a navigation page that is shown: the page covered or popped disappears, the new current page appears.
+		void OnPushed(object sender, NavigationEventArgs e)
+		{
+			var stack = ((NavigationPage)sender).Navigation.NavigationStack;
+			if (shown != null && stack.Count > 1)
+			{
+				stack[stack.Count - 2].SendDisappearing();
+				e.Page.SendAppearing();
+			}
+		}
+
+		void OnPopped(object sender, NavigationEventArgs e)
+		{
+			e.Page.SendDisappearing();
+			if (shown != null)
+				((NavigationPage)sender).CurrentPage?.SendAppearing();
+		}
+
+		void OnPoppedToRoot(object sender, NavigationEventArgs e)
+		{
+			foreach (var page in ((PoppedToRootEventArgs)e).PoppedPages)
+				page.SendDisappearing();
+			if (shown != null)
+				e.Page.SendAppearing();
+		}
+
+		// As Android's renderer does when asked for focus: the native view takes it, and the element that had it loses it.
+		void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+		{
+			if (e.Focus && focused != sender && focused != null)
+				((IVisualElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+			focused = e.Focus ? (VisualElement)sender : focused == sender ? null : focused;
+			((IVisualElementController)sender).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+			e.Result = true;
+		}
 
 		void Attach(Element root)
 		{
@@ -290,6 +359,17 @@ namespace Xamarin.Forms.Platform.Android
 			foreach (var e in new[] { root }.Concat(((IElementController)root).Descendants()).OfType<VisualElement>().ToList())
 			{
 				e.IsPlatformEnabled = true;
+				e.FocusChangeRequested -= OnFocusChangeRequested;
+				e.FocusChangeRequested += OnFocusChangeRequested;
+				if (e is NavigationPage n)
+				{
+					n.Pushed -= OnPushed;
+					n.Pushed += OnPushed;
+					n.Popped -= OnPopped;
+					n.Popped += OnPopped;
+					n.PoppedToRoot -= OnPoppedToRoot;
+					n.PoppedToRoot += OnPoppedToRoot;
+				}
 				if (GetRenderer(e) == null && Registrar.Registered.GetHandlerTypeForObject(e) is Type t && typeof(IVisualElementRenderer).IsAssignableFrom(t))
 					CreateRenderer(e, t);
 			}
@@ -389,6 +469,8 @@ namespace Xamarin.Forms.Platform.Android
 			current = next;
 			if (application == null)
 				return;
+			if (current == State.Resume)
+				platform?.Appear();
 			if (previous == State.Create && current == State.Start)
 				application.SendStart();
 			else if (previous == State.Restart && current == State.Start)
