@@ -442,7 +442,14 @@ namespace Android.App
 		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 		public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
-		public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e) => false;
+		// As Android's: the back key, once released, goes back.
+		public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e)
+		{
+			if (keyCode != Keycode.Back)
+				return false;
+			OnBackPressed();
+			return true;
+		}
 		public virtual void OnBackPressed() => Finish();
 
 		internal void DispatchNewIntent(Intent intent) => OnNewIntent(intent);

@@ -208,11 +208,11 @@ namespace Android.OS
 
 	public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
 
-	// The device the stand-in plays: an arm64 phone on Android 13.
+	// The device the stand-in plays: an arm64 phone on Android 13, of the make and model MIROBEX_MANUFACTURER and MIROBEX_MODEL name.
 	public static class Build
 	{
-		public static string Manufacturer => "Standin";
-		public static string Model => "Standin Phone";
+		public static string Manufacturer => Environment.GetEnvironmentVariable("MIROBEX_MANUFACTURER") ?? "Standin";
+		public static string Model => Environment.GetEnvironmentVariable("MIROBEX_MODEL") ?? "Standin Phone";
 		public static string CpuAbi => "arm64-v8a";
 
 		public static class VERSION

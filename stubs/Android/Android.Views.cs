@@ -19,7 +19,7 @@ namespace Android.Views
 	public enum DisplayFlags { }
 	[Flags]
 	public enum WindowManagerFlags { KeepScreenOn = 128 }
-	public enum Keycode { Enter = 66, DpadUp = 19, DpadCenter = 23, Tab = 61, ShiftLeft = 59 }
+	public enum Keycode { Back = 4, Enter = 66, DpadUp = 19, DpadDown = 20, DpadLeft = 21, DpadRight = 22, DpadCenter = 23, Tab = 61, ShiftLeft = 59 }
 
 	public class KeyEvent : Java.Lang.Object
 	{
