@@ -1,5 +1,6 @@
 // Stand-in for the Android host: Bluetooth, location, speech, telephony, and the namespaces 005 names only in its usings.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -49,18 +50,30 @@ namespace Android.Locations
 		void OnStatusChanged(string provider, Availability status, Bundle extras);
 	}
 
-	// The device's position, when one is set here; without it no provider is enabled.
+	// The device's GPS: a single-update request waits (a listener's newer request replaces its older one) for the next fix, which Fix gives.
 	public class LocationManager : Java.Lang.Object
 	{
-		public static (double Latitude, double Longitude)? Position;
+		static readonly Dictionary<ILocationListener, Looper> waiting = new Dictionary<ILocationListener, Looper>();
 
-		public string GetBestProvider(Criteria criteria, bool enabledOnly) => Position.HasValue || !enabledOnly ? "gps" : null;
+		public string GetBestProvider(Criteria criteria, bool enabledOnly) => "gps";
 
 		public void RequestSingleUpdate(string provider, ILocationListener listener, Looper looper)
 		{
-			var p = Position;
-			if (p.HasValue)
-				new Handler(looper ?? Looper.MyLooper() ?? Looper.MainLooper).Post(() => listener.OnLocationChanged(new Location(provider) { Latitude = p.Value.Latitude, Longitude = p.Value.Longitude }));
+			lock (waiting)
+				waiting[listener] = looper ?? Looper.MyLooper() ?? Looper.MainLooper;
+		}
+
+		// A position fix: each waiting listener gets it on its looper; returns how many did.
+		public static int Fix(double latitude, double longitude)
+		{
+			lock (waiting)
+			{
+				foreach (var w in waiting)
+					new Handler(w.Value).Post(() => w.Key.OnLocationChanged(new Location("gps") { Latitude = latitude, Longitude = longitude }));
+				int count = waiting.Count;
+				waiting.Clear();
+				return count;
+			}
 		}
 	}
 }

@@ -731,6 +731,14 @@ namespace RoomServer
 					CompleteAdditionalRegistration(m);
 					Response(link, me.id, seq, m.OpCode, ResponseCode.Success);
 					break;
+				case ObjectMsg.OP_USER_LOCATION_V2:
+				case ObjectMsg.OP_USER_LOCATION_V3:
+				{
+					// glasses: manufacturer, model, device id; phones: client instance id; then "latitude,longitude"
+					string from = m.OpCode == ObjectMsg.OP_USER_LOCATION_V2 ? m.ReadString() + " " + m.ReadString() + " " + m.ReadString() : m.ReadGuid().ToString();
+					Print("{0}: location of user {1} ({2}): {3}", link.name, me.id, from, m.ReadString());
+					break;
+				}
 				default:
 					Print("{0}: 0x{1:X4} accepted", link.name, m.OpCode);
 					break;
