@@ -1,7 +1,8 @@
 // The stand-in for the screen and the finger: runs MainActivity on the main looper as Android does, shows the current page as text
-// and carries out typed commands on it (tap, type, pick, toggle, answer, back, background, foreground, open, show). The program and the tests share it.
+// and carries out typed commands on it (tap, type, pick, toggle, answer, back, background, foreground, open, drag, key, location, show). The program and the tests share it.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -154,7 +155,10 @@ namespace MiroBex.Host
 				case "background": Background(); return null;
 				case "foreground": Foreground(); return null;
 				case "open": Open(rest); return null;
-				default: return "commands: show, tap <handle>, type <handle> <text>, pick <handle> <item>, toggle <handle>, answer <button>, back, background, foreground, open <url>, quit";
+				case "drag": Drag(two[0], arg); return null;
+				case "key": return Key(rest) ? null : "no such key: " + rest;
+				case "location": return Android.Locations.LocationManager.Fix(Number(two[0]), Number(arg)) > 0 ? null : "no one waits for a position";
+				default: return "commands: show, tap <handle>, type <handle> <text>, pick <handle> <item>, toggle <handle>, answer <button>, back, background, foreground, open <url>, drag <handle> <x,y> <x,y>..., key <name>, location <latitude> <longitude>, quit";
 			}
 		}
 
@@ -235,6 +239,7 @@ namespace MiroBex.Host
 				case Image im: if (tappable) Add("image", "(" + im.Source + ")", e); return;
 				case WebView wv: Add("web", wv.Source is HtmlWebViewSource h ? Quote(Regex.Replace(Regex.Replace(h.Html ?? "", "<[^>]+>", " "), "\\s+", " ").Trim()) : (wv.Source as UrlWebViewSource)?.Url, e); return;
 				case ListView lv: WalkList(lv); return;
+				case NControl.Abstractions.NControlView nc: Add("drawing", Drawn(nc), e); break;
 			}
 			if (tappable && e is Layout)
 			{
@@ -256,26 +261,35 @@ namespace MiroBex.Host
 			{
 				if (lv.IsGroupingEnabled)
 				{
-					Add("group", Quote(CellText(cells[g])), cells[g]);
+					// a header is tapped where it answers taps (Android's list does not select a header row)
+					var header = cells[g];
+					Add("group", Quote(CellText(header)) + Selected(lv, header), (header as ViewCell)?.View is View hv ? Descendants(hv).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.Any(r => r is TapGestureRecognizer)) ?? (object)header : header).Handle = Name(header);
+					WalkCell(header);
 				}
 				for (int i = 0; i < groups[g].Count; i++)
 				{
 					var cell = groups[g][i];
-					var item = Add("item", Quote(CellText(cell)), cell);
+					var item = Add("item", Quote(CellText(cell)) + Selected(lv, cell), cell);
 					item.List = lv;
 					item.Group = g;
 					item.Index = i;
-					foreach (var a in cell.ContextActions)
-					{
-						Add("menu", Quote(a.Text), a);
-					}
-					if (cell is ViewCell vc && vc.View != null)
-					{
-						foreach (var child in Descendants(vc.View).Where(d => d is Button || d is Switch || d is CheckBox || d is Entry || (d is View v && !(d is Layout) && v.GestureRecognizers.Any(r => r is TapGestureRecognizer))))
-						{
-							Walk(child);
-						}
-					}
+					WalkCell(cell);
+				}
+			}
+		}
+
+		// A row's menu items, and the buttons, switches, entries and tappable views its cell holds.
+		void WalkCell(Cell cell)
+		{
+			foreach (var a in cell.ContextActions)
+			{
+				Add("menu", Quote(a.Text), a);
+			}
+			if (cell is ViewCell vc && vc.View != null)
+			{
+				foreach (var child in Descendants(vc.View).Where(d => d is Button || d is Switch || d is CheckBox || d is Entry || (d is View v && !(d is Layout) && v.GestureRecognizers.Any(r => r is TapGestureRecognizer))))
+				{
+					Walk(child);
 				}
 			}
 		}
@@ -296,11 +310,17 @@ namespace MiroBex.Host
 		}
 
 		static string Quote(string s) => "\"" + s + "\"";
+		static string Selected(ListView lv, Cell cell) => lv.SelectedItem != null && lv.SelectedItem == cell.BindingContext ? " (selected)" : "";
+		static double Number(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+		// A drawing view's size and what it drew last: each shape's points (or frame, or text) and colour.
+		static string Drawn(NControl.Abstractions.NControlView v) => v.Width.ToString("0") + "x" + v.Height.ToString("0") + (v.Canvas == null ? "" : string.Concat(v.Canvas.Operations.Select(o =>
+			" " + o.Kind + " " + (o.Path != null ? string.Join(" ", o.Path.Select(p => p.Point.X.ToString("0") + "," + p.Point.Y.ToString("0"))) : o.Text ?? o.Frame.ToString()) + " " + (o.Pen?.Color ?? o.Brush?.Color))));
 		static string Hint(string s) => string.IsNullOrEmpty(s) ? "" : " (" + s + ")";
 
 		Item Add(string kind, string text, object target)
 		{
-			var item = new Item { Kind = kind, Text = text, Target = target, Handle = Name(target) };
+			var item = new Item { Kind = kind, Text = text + ((target as VisualElement)?.IsFocused == true ? " (focused)" : ""), Target = target, Handle = Name(target) };
 			items.Add(item);
 			return item;
 		}
@@ -438,6 +458,34 @@ namespace MiroBex.Host
 					c.IsChecked = !c.IsChecked;
 				}
 			});
+		}
+
+		// A finger on a drawing view: down at the first point, moving through the others, up at the last (x,y in the view's units).
+		public void Drag(string handle, string points)
+		{
+			var view = (NControl.Abstractions.NControlView)Find(handle, i => i.Kind == "drawing").Target;
+			var p = points.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(xy => xy.Split(',')).Select(xy => new NGraphics.Point(Number(xy[0]), Number(xy[1]))).ToList();
+			Run(() => view.TouchesBegan(new[] { p[0] }));
+			foreach (var q in p.Skip(1))
+			{
+				Run(() => view.TouchesMoved(new[] { q }));
+			}
+			Run(() => view.TouchesEnded(new[] { p.Last() }));
+		}
+
+		// A hardware key pressed and released, delivered to the activity as Android does: up, down, left, right, center (the D-pad), enter, tab, back.
+		public bool Key(string name)
+		{
+			if (!Enum.TryParse("Dpad" + name, true, out Android.Views.Keycode code) && !Enum.TryParse(name, true, out code))
+			{
+				return false;
+			}
+			Run(() =>
+			{
+				Activity.OnKeyDown(code, new Android.Views.KeyEvent());
+				Activity.OnKeyUp(code, new Android.Views.KeyEvent());
+			});
+			return true;
 		}
 
 		// Answers the dialog on top: one of its buttons, or the text for a prompt.
