@@ -530,5 +530,21 @@ namespace MiroBex.Tests
 				Assert.Contains("emailEntry", app.Show());
 			}
 		}
+
+		// The room's notices move onto its Settings page while it is open and come back when it disappears.
+		[Fact]
+		public void ShowsItsNoticesAfterItsSettingsClose()
+		{
+			using (HostSession app = InTheRoom())
+			{
+				Menu(app, "Settings");
+				app.Back();
+				app.WaitFor("buttonMore");
+				Menu(app, "Upload logs");
+				app.Tap("btn_send");
+				Assert.Contains("Logs uploaded", app.WaitFor("Logs uploaded"));
+				Assert.Empty(app.Errors);
+			}
+		}
 	}
 }
