@@ -261,9 +261,10 @@ namespace MiroBex.Host
 			{
 				if (lv.IsGroupingEnabled)
 				{
-					// a header is tapped where it answers taps (Android's list does not select a header row)
+					// a header is tapped where it answers taps (Android's list does not select a header row); it is named as a row is
 					var header = cells[g];
-					Add("group", Quote(CellText(header)) + Selected(lv, header), (header as ViewCell)?.View is View hv ? Descendants(hv).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.Any(r => r is TapGestureRecognizer)) ?? (object)header : header).Handle = Name(header);
+					object tapped = (header as ViewCell)?.View is View hv ? Descendants(hv).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.Any(r => r is TapGestureRecognizer)) : null;
+					Add("group", Quote(CellText(header)) + Selected(lv, header), tapped ?? header).Handle = Name(header);
 					WalkCell(header);
 				}
 				for (int i = 0; i < groups[g].Count; i++)
