@@ -305,11 +305,15 @@ namespace MiroBex.Tests
 			}
 		}
 
+		// The room's notices move onto its Settings page while it is open and come back when it disappears.
 		[Fact]
 		public void UploadsItsLogs()
 		{
 			using (HostSession app = InTheRoom())
 			{
+				Menu(app, "Settings");
+				app.Back();
+				app.WaitFor("buttonMore");
 				Menu(app, "Upload logs");
 				app.WaitFor("(UploadLogsPage)");
 				app.Type("entry_caseId", "4711");
