@@ -19,13 +19,15 @@ namespace RoomServer
 		public volatile bool closed;
 		public readonly bool isRoom;
 		public readonly string name;
+		public readonly System.Net.IPEndPoint remote;
 
 		public Link(Server server, TcpClient client, bool room)
 		{
 			m_server = server;
 			m_client = client;
 			isRoom = room;
-			name = (room ? "room " : "manager ") + client.Client.RemoteEndPoint;
+			remote = (System.Net.IPEndPoint)client.Client.RemoteEndPoint;
+			name = (room ? "room " : "manager ") + remote;
 		}
 
 		public void Send(ObjectMsg msg)

@@ -78,9 +78,18 @@ namespace RoomServer
 					return;
 				case ObjectMsg.OP_SELF_UPLOAD_METRICS:
 				case ObjectMsg.OP_FEDERATED_ID_LOGON_FAILED:
-				case ObjectMsg.OP_SUPPORT_AGENT_CLIENT_RESPONSE:
 					Print("{0}: 0x{1:X4} accepted", link.name, m.OpCode);
 					return;
+				case ObjectMsg.OP_SUPPORT_AGENT_CLIENT_RESPONSE:
+				{
+					// string instance, string token, u64 user, u64 room, u16 yes/no, u16 sequence
+					string instance = m.ReadString();
+					m.ReadString();
+					ulong user = m.ReadUInt64();
+					m.ReadUInt64();
+					Print("{0}: support request {1}: user {2} answers {3}", link.name, instance, user, m.ReadUInt16() == 1 ? "yes" : "no");
+					return;
+				}
 			}
 			if (PreAuthRequest(link, s, m))
 			{

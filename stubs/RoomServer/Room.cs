@@ -29,6 +29,8 @@ namespace RoomServer
 		public ObjectMsg codecs;
 		public UdpCipher cipher = new UdpCipher();
 		public System.Net.IPEndPoint udp;
+		public int relayed;
+		public bool relaying;
 	}
 
 	public class RoomState
@@ -44,6 +46,7 @@ namespace RoomServer
 		public readonly Dictionary<Guid, DBData> uploads = new Dictionary<Guid, DBData>();
 		public readonly HashSet<ulong> hands = new HashSet<ulong>();
 		public readonly Dictionary<Guid, ObjectMsg> timers = new Dictionary<Guid, ObjectMsg>();
+		public readonly Dictionary<Guid, DateTime> running = new Dictionary<Guid, DateTime>();
 		public readonly Dictionary<Guid, Dictionary<ulong, int>> votes = new Dictionary<Guid, Dictionary<ulong, int>>();
 		public Guid current;
 		public ObjectMsg recording;
@@ -130,6 +133,9 @@ namespace RoomServer
 		private static readonly HashSet<ushort> Quiet = new HashSet<ushort> { OpMessage.OP_AUDIO, OpMessage.OP_VIDEO_STREAM, OpMessage.OP_VIDEO,
 			OpMessage.OP_STREAM_FRAME, OpMessage.OP_LASER_INPUT, OpMessage.OP_OCULUS_DATA, OpMessage.OP_OCULUS_DATA_MIRROR, OpMessage.OP_CHAT_TYPING };
 
+		// media a peer link carries instead of the server
+		private static readonly HashSet<ushort> Media = new HashSet<ushort> { OpMessage.OP_AUDIO, OpMessage.OP_VIDEO_STREAM, OpMessage.OP_VIDEO, OpMessage.OP_STREAM_FRAME };
+
 		private readonly Dictionary<ulong, RoomState> m_rooms = new Dictionary<ulong, RoomState>();
 		private readonly Dictionary<Link, RoomUser> m_roomUsers = new Dictionary<Link, RoomUser>();
 
@@ -204,6 +210,17 @@ namespace RoomServer
 				if (!Quiet.Contains(m.OpCode))
 				{
 					Print("room {0}: 0x{1:X4} from {2} passed to {3} user(s)", room.room.id, m.OpCode, u.user.id, targets.Count);
+				}
+				if (m.OpCode == OpMessage.OP_REQUEST_REMOTE_CONTROL_RESP || m.OpCode == OpMessage.OP_REQUEST_SHARE_SCREEN_RESP || m.OpCode == OpMessage.OP_AVRC_CONTROL_REQUEST_RESPONSE)
+				{
+					// after u64 from, u64 to (and u64 room): bool accepted
+					_ = m.OpCode == OpMessage.OP_AVRC_CONTROL_REQUEST_RESPONSE ? m.ReadUInt64() : 0;
+					Print("room {0}: {1} {2} the request of {3}", room.room.id, u.user.id, m.ReadBool() ? "accepts" : "declines", to);
+				}
+				if (Media.Contains(m.OpCode) && u.relayed++ == 0 && !u.relaying)
+				{
+					u.relaying = true;
+					Print("room {0}: media of {1} relayed by the server", room.room.id, u.user.id);
 				}
 				return;
 			}
@@ -450,6 +467,11 @@ namespace RoomServer
 			{
 				link.Send(room.recording);
 			}
+			if (room.users.Count == 2)
+			{
+				// the second user may invite the first to a peer link: its address as seen here
+				Reply(link, OpMessage.OP_P2P_TRY, r => r.SendString(link.remote.Address.ToString()));
+			}
 			Print("room {0}: {1} '{2}' walks in ({3} in the room, {4} chat lines)", roomId, userId, name, room.users.Count, room.chat.Count);
 		}
 
@@ -563,8 +585,9 @@ namespace RoomServer
 
 		// start and data: Guid, byte area, string name, string time, u32 max seconds, bool count up;
 		// stop: Guid, bool remove. Everyone gets the timer's state (OP_TIMER_STATE as the room page
-		// reads it: Guid, area, name, time, max seconds, count-down seconds, count up, running,
-		// closed); later arrivals get the timers still open.
+		// reads it: Guid, area, name, time, max seconds, minutes left (counting down) or run
+		// (counting up), count up, running, closed), and each minute while it runs (TimerTick);
+		// later arrivals get the timers still open.
 		private void Timer(RoomUser u, ObjectMsg m)
 		{
 			RoomState room = u.room;
@@ -607,19 +630,69 @@ namespace RoomServer
 				uint max = m.ReadUInt32();
 				bool countUp = m.ReadBool();
 				state.SendUInt32(max);
-				state.SendUInt32(countUp ? 0 : max);
+				state.SendUInt32(countUp ? 0 : (max + 59) / 60);
 				state.SendBool(countUp);
 				state.SendBool(m.OpCode == OpMessage.OP_TIMER_START);
 			}
 			state.SendBool(closed);
 			state.FinishSend();
 			room.timers.Remove(id);
+			room.running.Remove(id);
 			if (!closed)
 			{
 				room.timers[id] = state;
 			}
+			if (m.OpCode == OpMessage.OP_TIMER_START)
+			{
+				room.running[id] = DateTime.Now;
+			}
 			room.users.ForEach(x => x.link.Send(state));
 			Print("room {0}: timer {1} {2} by {3}", room.room.id, id, m.OpCode == OpMessage.OP_TIMER_STOP ? closed ? "closed" : "stopped" : "set", u.user.id);
+		}
+
+		// each minute: a running timer's state again; at its maximum it stops. And the users whose
+		// media was relayed and no longer is (a peer link carries it)
+		private void MinuteTick(RoomState room)
+		{
+			foreach (KeyValuePair<Guid, DateTime> run in room.running.ToList())
+			{
+				ObjectMsg last = room.timers[run.Key];
+				last.Rewind();
+				ObjectMsg state = new ObjectMsg(OpMessage.OP_TIMER_STATE);
+				state.SendGuid(last.ReadGuid());
+				state.SendByte(last.ReadByte());
+				state.SendString(last.ReadString());
+				state.SendString(last.ReadString());
+				uint max = last.ReadUInt32();
+				last.ReadUInt32();
+				bool countUp = last.ReadBool();
+				uint elapsed = (uint)(DateTime.Now - run.Value).TotalSeconds;
+				uint left = max > elapsed ? max - elapsed : 0;
+				bool running = left > 0 || (countUp && max == 0);
+				uint minutes = countUp ? (max == 0 ? elapsed : max - left) / 60 : (left + 59) / 60;
+				state.SendUInt32(max);
+				state.SendUInt32(minutes);
+				state.SendBool(countUp);
+				state.SendBool(running);
+				state.SendBool(false);
+				state.FinishSend();
+				room.timers[run.Key] = state;
+				if (!running)
+				{
+					room.running.Remove(run.Key);
+				}
+				room.users.ForEach(x => x.link.Send(state));
+				Print("room {0}: timer {1} at {2} minute(s){3}", room.room.id, run.Key, minutes, running ? "" : ", stopped");
+			}
+			foreach (RoomUser x in room.users)
+			{
+				if (x.relaying && x.relayed == 0)
+				{
+					x.relaying = false;
+					Print("room {0}: media of {1} no longer relayed by the server", room.room.id, x.user.id);
+				}
+				x.relayed = 0;
+			}
 		}
 
 		// u64 roomId, u64 userId, u64 inviteeUserId, string email, string phone, string roleId, [string roomKey]

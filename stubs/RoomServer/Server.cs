@@ -26,6 +26,7 @@ namespace RoomServer
 		private TcpListener m_roomListener;
 		private readonly List<Link> m_links = new List<Link>();
 		private ulong m_lastId;
+		private System.Threading.Timer m_minute;
 
 		public Server(string dataFile, string caDir, string logDir, string aHost = "127.0.0.1", int managerPort = 0, int roomPort = 0)
 		{
@@ -48,11 +49,13 @@ namespace RoomServer
 			m_managerListener = Listen(ref ManagerPort, false);
 			m_roomListener = Listen(ref RoomPort, true);
 			ListenUdp();
+			m_minute = new System.Threading.Timer(_ => { lock (Sync) { m_rooms.Values.ToList().ForEach(MinuteTick); } }, null, 60000, 60000);
 			Print("manager on {0}:{1}, room server on {0}:{2} (TCP and UDP)", host, ManagerPort, RoomPort);
 		}
 
 		public void Stop()
 		{
+			m_minute.Dispose();
 			m_managerListener.Stop();
 			m_roomListener.Stop();
 			m_udp.Close();
@@ -162,9 +165,22 @@ namespace RoomServer
 				{
 					MoveUser(ulong.Parse(words[1]), ulong.Parse(words[2]));
 				}
+				else if ((words.Length == 3 || words.Length == 4) && words[0] == "ask")
+				{
+					Ask(ulong.Parse(words[1]), words[2], words.Length == 4 ? ulong.Parse(words[3]) : 0);
+				}
+				else if (words.Length == 3 && words[0] == "support")
+				{
+					Support(ulong.Parse(words[1]), ushort.Parse(words[2]));
+				}
+				else if (words.Length >= 4 && words[0] == "notify")
+				{
+					Notify(ulong.Parse(words[1]), words[2], string.Join(" ", words.Skip(3)));
+				}
 				else
 				{
-					Print("commands: register <device key> <organisation id> | move <user id> <room id> | quit");
+					Print("commands: register <device key> <organisation id> | move <user id> <room id> | ask <user id> yesno|control|share|camera [<from user id>]"
+						+ " | support <user id> <request type> | notify <user id> <headline> <message> | quit");
 				}
 			}
 		}
