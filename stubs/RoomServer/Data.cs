@@ -120,13 +120,29 @@ namespace RoomServer
 		public List<ContentSeed> content = new List<ContentSeed>();
 	}
 
+	/// <summary>
+	/// The item's data block is text, or data (base64) in the form the client reads it;
+	/// subItems are its parts (whiteboard marks, task-list steps).
+	/// </summary>
 	public class ContentSeed
 	{
 		public string name;
 		public CONTENT_TYPE type;
 		public string text;
+		public string data;
 		public string folder;
 		public Dictionary<string, string> tags = new Dictionary<string, string>();
+		public List<SubItemSeed> subItems = new List<SubItemSeed>();
+	}
+
+	/// <summary>
+	/// blob: the sub-item's own bytes, data: its data block (a step's picture), both base64.
+	/// </summary>
+	public class SubItemSeed
+	{
+		public CONTENT_TYPE type;
+		public string blob;
+		public string data;
 	}
 
 	/// <summary>

@@ -63,9 +63,20 @@ namespace RoomServer
 					items.Add(folder);
 				}
 				DBItem item = new DBItem { itemID = Guid.NewGuid(), parentID = folder?.itemID ?? Guid.Empty, dataID = Guid.NewGuid(), name = seed.name, type = seed.type, sortIdx = items.Count };
-				byte[] text = Encoding.UTF8.GetBytes(seed.text ?? "");
+				byte[] text = seed.data != null ? Convert.FromBase64String(seed.data) : Encoding.UTF8.GetBytes(seed.text ?? "");
 				items.Add(item);
 				data[item.dataID] = new DBData(item.dataID, seed.type, text, text.Length);
+				foreach (SubItemSeed part in seed.subItems)
+				{
+					byte[] blob = Convert.FromBase64String(part.blob);
+					byte[] bytes = part.data == null ? new byte[0] : Convert.FromBase64String(part.data);
+					DBSubItem sub = new DBSubItem(Guid.NewGuid(), item.itemID, aRoom.id, part.type, blob, blob.Length, part.data == null ? Guid.Empty : Guid.NewGuid(), bytes.Length);
+					subItems.Add(sub);
+					if (part.data != null)
+					{
+						data[sub.dataID] = new DBData(sub.dataID, CONTENT_TYPE.eBackground, bytes, bytes.Length);
+					}
+				}
 				tags[item.itemID] = new Dictionary<string, string>(seed.tags);
 				keywords[item.itemID] = new List<string> { seed.name };
 			}
