@@ -530,5 +530,21 @@ namespace MiroBex.Tests
 				Assert.Contains("emailEntry", app.Show());
 			}
 		}
+
+		// Alice, the second user of the room, is told she may try a peer link and (as the room
+		// page does) invites the glasses, which accept: the two clients link directly.
+		[Fact]
+		public void LinksPeerToPeerWithTheOtherUserOfTheRoom()
+		{
+			using (HostSession app = InTheRoom())
+			using (Client alice = Alice())
+			{
+				alice.Room.Wait("OnRequestP2P");
+				alice.loop.Run(() => alice.rc.TurnOnP2Pmode());
+				alice.Room.Wait("OnP2Pstatus", a => (bool)a[0]);
+				Assert.True(alice.rc.HaveP2P());
+				Assert.Empty(app.Errors);
+			}
+		}
 	}
 }
