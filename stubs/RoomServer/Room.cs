@@ -597,7 +597,7 @@ namespace RoomServer
 		// start and data: Guid, byte area, string name, string time, u32 max seconds, bool count up;
 		// stop: Guid, bool remove. Everyone gets the timer's state (OP_TIMER_STATE as the room page
 		// reads it: Guid, area, name, time, max seconds, minutes left (counting down) or run
-		// (counting up), count up, running, closed), and each minute while it runs (TimerTick);
+		// (counting up), count up, running, closed), and each minute while it runs (MinuteTick);
 		// later arrivals get the timers still open.
 		private void Timer(RoomUser u, ObjectMsg m)
 		{
