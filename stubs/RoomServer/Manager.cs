@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using Base;
 using Vclient;
 using static Base.Util;
@@ -938,7 +937,8 @@ namespace RoomServer
 		{
 			string ticket = Guid.NewGuid().ToString("N");
 			byte[] permissions = Permissions(role);
-			byte[] key = RandomNumberGenerator.GetBytes(32);
+			// the room's key: its users share it, as a peer link between two of them needs
+			byte[] key = m_rooms[room.id].key;
 			m_tickets[ticket] = new Ticket { user = s.user, room = room.id, role = (byte)role, permissions = permissions, key = key };
 			Reply(s.link, ObjectMsg.OP_MS_ENTER_ROOM_RES, r =>
 			{

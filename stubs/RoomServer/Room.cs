@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using Base;
 using Base.Content;
@@ -50,6 +51,7 @@ namespace RoomServer
 		public readonly Dictionary<Guid, Dictionary<ulong, int>> votes = new Dictionary<Guid, Dictionary<ulong, int>>();
 		public Guid current;
 		public ObjectMsg recording;
+		public readonly byte[] key = RandomNumberGenerator.GetBytes(32);
 
 		public RoomState(Room aRoom)
 		{
