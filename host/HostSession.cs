@@ -1,5 +1,5 @@
 // The stand-in for the screen and the finger: runs MainActivity on the main looper as Android does, shows the current page as text
-// and carries out typed commands on it (tap, type, pick, toggle, answer, back, background, foreground, open, drag, key, location, show). The program and the tests share it.
+// and carries out typed commands on it (tap, type, pick, toggle, answer, back, background, foreground, open, attach, push, drag, key, location, show). The program and the tests share it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
