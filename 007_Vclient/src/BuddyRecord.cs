@@ -106,8 +106,8 @@ namespace Vclient
 	/// <summary>
 	/// The contact list. OP_GET_PRESENCE_INFO_RESP starts with it (RecvBuddies; SendBuddies writes
 	/// the same): u64 userId, u16 seq, u16 nGroups, nGroups x {u64 groupId, string name},
-	/// u16 nBuddies, nBuddies x Buddy. A buddy whose pendingState is set goes to pendingList,
-	/// every other one to its group.
+	/// u16 nBuddies, nBuddies x Buddy. A buddy with a pendingState to answer (asked, declined,
+	/// deleted) goes to pendingList, every other one, a contact the user asked among them, to its group.
 	/// </summary>
 	public class BuddyRecord
 	{
@@ -140,7 +140,7 @@ namespace Vclient
 				Buddy buddy = new Buddy();
 				buddy.recv(msg);
 				BuddyGroup group = FindBuddyGroup(buddy.groupId);
-				if (buddy.pendingState != Util.PendingBuddyState.NotPending)
+				if (buddy.pendingState != Util.PendingBuddyState.NotPending && buddy.pendingState != Util.PendingBuddyState.VPEND_PENDING)
 				{
 					pendingList.Add(buddy);
 				}

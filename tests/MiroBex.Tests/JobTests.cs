@@ -195,6 +195,20 @@ namespace MiroBex.Tests
 			}
 		}
 
+		// Carol has asked Alice (the data file): the asked contact stays in her group, marked pending
+		[Fact]
+		public void ShowsAContactItAskedAsPending()
+		{
+			using (HostSession app = Phone())
+			{
+				LogOn(app, "carol@example.com", "carol-pass");
+				app.WaitFor("btnContactsView");
+				app.Tap("btnContactsView");
+				app.WaitFor("Alice Archer (pending)");
+				Assert.Empty(app.Errors);
+			}
+		}
+
 		[Fact]
 		public void AGuestEntersTheRoomOfARoomKey()
 		{
