@@ -1,4 +1,4 @@
-// Stand-in server's commands that send what a presenter, a support agent or the portal would: a yes/no poll, control and share requests, support requests, notifications.
+// Stand-in server's commands that send what a presenter, a support agent or the portal would: a yes/no poll, control and share requests, support requests, notifications, survey votes.
 using System;
 using System.Linq;
 using Base;
@@ -39,6 +39,18 @@ namespace RoomServer
 				}
 			});
 			Print("ask: 0x{0:X4} ({1}) to {2} in room {3}, from {4}", op, what, userId, u.room.room.id, from);
+		}
+
+		// as a participant on the web votes: the answer's number (1: the first) in the survey running in the user's room
+		private void Vote(ulong userId, int answer)
+		{
+			RoomUser u = m_roomUsers.Values.FirstOrDefault(x => x.user.id == userId);
+			if (u == null || u.room.survey == Guid.Empty)
+			{
+				Print("vote: {0}", u == null ? "user " + userId + " is in no room" : "no survey runs in room " + u.room.room.id);
+				return;
+			}
+			Vote(u.room, userId, u.room.survey, answer - 1);
 		}
 
 		// string instance, u64 user, u64 room, string instance, string agent name (where

@@ -30,6 +30,12 @@ namespace RoomServer
 				{
 					Guid id = m.ReadGuid();
 					DBItem item = room.items.Find(i => i.itemID == id);
+					if (item == null && id == Guid.Empty)
+					{
+						// the client's "no item" (closed content), which it shows itself: not an error
+						done = "no item";
+						break;
+					}
 					if (item == null)
 					{
 						ContentError(u, request, ResponseCode.ItemNotFound);

@@ -171,7 +171,8 @@ namespace RoomServer
 	}
 
 	/// <summary>
-	/// owner's entry for contact, with a Util.PendingBuddyState number (0: accepted).
+	/// owner's entry for contact, with a Util.PendingBuddyState number (0: accepted); pendingChat:
+	/// contact wrote in their 1:1 room while owner was not in it (in memory).
 	/// </summary>
 	public class Contact
 	{
@@ -179,6 +180,7 @@ namespace RoomServer
 		public ulong contact;
 		public ulong group;
 		public byte pending;
+		public byte pendingChat;
 	}
 
 	public class Notification

@@ -186,8 +186,7 @@ namespace RoomServer
 					}
 					User guest = new User { id = NewId(), first = string.IsNullOrWhiteSpace(name) ? "Guest" : name, guest = true };
 					data.users.Add(guest);
-					s.keys.Add(roomKey.key);
-					LogonOk(s, cid, seq, guest, "room key " + key + " as guest");
+					LogonOk(s, cid, seq, guest, "room key " + key + " as guest", roomKey.key);
 					break;
 				}
 				case ObjectMsg.OP_DEVICE_SIGN_ON:
@@ -351,9 +350,11 @@ namespace RoomServer
 			return true;
 		}
 
-		private void LogonOk(MgrSession s, Guid cid, ushort seq, User user, string how)
+		// a log-on starts with only the room keys it logged on with, whoever used the link before
+		private void LogonOk(MgrSession s, Guid cid, ushort seq, User user, string how, params string[] keys)
 		{
 			s.user = user;
+			s.keys = new List<string>(keys);
 			s.token = Guid.NewGuid();
 			Reply(s.link, ObjectMsg.OP_LOGON_SUCCESS, r =>
 			{
@@ -1080,7 +1081,7 @@ namespace RoomServer
 				User u = data.FindUser(c.contact);
 				MgrSession online = Online(c.contact);
 				Buddy buddy = new Buddy { buddyId = u.id, groupId = c.group, firstName = u.first, lastName = u.last, displayName = u.DisplayName,
-					email = u.email, phone = u.phone, country = u.country, company = u.company, pendingState = (PendingBuddyState)c.pending };
+					email = u.email, phone = u.phone, country = u.country, company = u.company, pendingState = (PendingBuddyState)c.pending, pendingChat = c.pendingChat };
 				if (online != null && c.pending == 0)
 				{
 					buddy.ChangePresenceState(online.presence, online.mode, online.presenceText);
@@ -1113,7 +1114,13 @@ namespace RoomServer
 			{
 				data.contacts.Add(new Contact { owner = me.id, contact = other.id, group = groupId != 0 ? groupId : FirstGroup(me.id), pending = (byte)PendingBuddyState.PendingAsking });
 			}
-			if (!data.contacts.Exists(c => c.owner == other.id && c.contact == me.id))
+			// a new request replaces a decline or delete the other side was still to be told of
+			Contact theirs = data.contacts.Find(c => c.owner == other.id && c.contact == me.id);
+			if (theirs != null && (theirs.pending == (byte)PendingBuddyState.PendingRejection || theirs.pending == (byte)PendingBuddyState.PendingDelete))
+			{
+				theirs.pending = (byte)PendingBuddyState.PendingAsked;
+			}
+			else if (theirs == null)
 			{
 				data.contacts.Add(new Contact { owner = other.id, contact = me.id, group = FirstGroup(other.id), pending = (byte)PendingBuddyState.PendingAsked });
 			}

@@ -32,6 +32,7 @@ namespace RoomServer
 		public System.Net.IPEndPoint udp;
 		public int relayed;
 		public bool relaying;
+		public bool configSent;
 	}
 
 	public class RoomState
@@ -50,6 +51,7 @@ namespace RoomServer
 		public readonly Dictionary<Guid, DateTime> running = new Dictionary<Guid, DateTime>();
 		public readonly Dictionary<Guid, Dictionary<ulong, int>> votes = new Dictionary<Guid, Dictionary<ulong, int>>();
 		public Guid current;
+		public Guid survey;
 		public ObjectMsg recording;
 		public readonly byte[] key = RandomNumberGenerator.GetBytes(32);
 
@@ -127,7 +129,7 @@ namespace RoomServer
 			{ OpMessage.OP_CHAT_TYPING, Relay.Others }, { OpMessage.OP_MIC_ON, Relay.Others }, { OpMessage.OP_MIC_OFF, Relay.Others },
 			{ OpMessage.OP_TEXT_NOTES, Relay.Others }, { OpMessage.OP_SYNC_TASK_STEP, Relay.Others }, { OpMessage.OP_OCULUS_DATA, Relay.Others },
 			{ OpMessage.OP_OCULUS_DATA_MIRROR, Relay.Others }, { OpMessage.OP_VIDEO_ANALYSIS_DATA, Relay.Others },
-			{ OpMessage.OP_SURVEY_START, Relay.All }, { OpMessage.OP_SURVEY_SHARE, Relay.All }, { OpMessage.OP_SURVEY_DATA, Relay.All },
+			{ OpMessage.OP_SURVEY_SHARE, Relay.All }, { OpMessage.OP_SURVEY_DATA, Relay.All },
 			{ OpMessage.OP_YES_NO_SHOW, Relay.All }, { OpMessage.OP_YES_NO_CLEAR, Relay.All }, { OpMessage.OP_LAUNCH_FOR_ALL, Relay.All },
 			{ OpMessage.OP_CONTENT_POSITION, Relay.All }, { OpMessage.OP_MOVIE_POSITION, Relay.All }, { OpMessage.OP_MOVIE_STATE, Relay.All },
 			{ OpMessage.OP_MOVIE_SET_VOLUME, Relay.All }, { OpMessage.OP_MOVIE_ENABLE_GREENSCREEN, Relay.All }, { OpMessage.OP_SET_SEAT_ASSIGNMENT, Relay.All },
@@ -173,6 +175,10 @@ namespace RoomServer
 			{
 				Print("{0}: 0x{1:X4} refused, not in a room", link.name, m.OpCode);
 				return;
+			}
+			if (!u.configSent)
+			{
+				SendClientConfig(u);
 			}
 			switch (m.OpCode)
 			{
@@ -262,6 +268,14 @@ namespace RoomServer
 					room.chat.Add(line);
 					room.users.ForEach(x => x.link.Send(line));
 					Print("room {0}: chat from {1}: {2}", room.room.id, u.user.id, chat.text);
+					// a line in two contacts' 1:1 room flags the writer on the list of the one not in it
+					foreach (Contact c in data.contacts.FindAll(c => c.contact == u.user.id && c.pendingChat == 0 && room.room.type == (ushort)RoomType.instantMsgRoomType
+						&& room.room.members.Contains(c.owner) && !room.users.Exists(x => x.user.id == c.owner)))
+					{
+						c.pendingChat = 1;
+						ContactsChanged(c.owner);
+						Print("room {0}: {1} has a missed chat of {2}", room.room.id, c.owner, u.user.id);
+					}
 					break;
 				}
 				case OpMessage.OP_CHAT_DELETE:
@@ -303,6 +317,7 @@ namespace RoomServer
 					Print("room {0}: yes/no of {1}: {2}", room.room.id, u.user.id, (YesNoState)state);
 					break;
 				}
+				case OpMessage.OP_SURVEY_START:
 				case OpMessage.OP_SURVEY_STOP:
 				case OpMessage.OP_SURVEY_CLEAR:
 				case OpMessage.OP_SURVEY_VOTE:
@@ -486,13 +501,26 @@ namespace RoomServer
 				Reply(link, OpMessage.OP_P2P_TRY, r => r.SendString(link.remote.Address.ToString()));
 			}
 			Print("room {0}: {1} '{2}' walks in ({3} in the room, {4} chat lines)", roomId, userId, name, room.users.Count, room.chat.Count);
-			// the portal's client settings, on the manager link, now that the room link is up: the app applies them to the room
-			MgrSession manager = Online(userId);
+			// entering the 1:1 room clears its missed chat
+			foreach (Contact c in data.contacts.FindAll(c => c.owner == userId && c.pendingChat != 0 && room.room.type == (ushort)RoomType.instantMsgRoomType && room.room.members.Contains(c.contact)))
+			{
+				c.pendingChat = 0;
+				ContactsChanged(userId);
+			}
+		}
+
+		// the portal's client settings, on the manager link, once the app has handled the enter
+		// reply (its first request on the room link): the app applies them to the room, which
+		// starts UDP on the room's port
+		private void SendClientConfig(RoomUser u)
+		{
+			u.configSent = true;
+			MgrSession manager = Online(u.user.id);
 			if (manager != null)
 			{
 				Reply(manager.link, ObjectMsg.OP_CLIENT_CONFIG_SETTINGS, r =>
 				{
-					r.SendUInt64(userId);
+					r.SendUInt64(u.user.id);
 					r.SendUInt16((ushort)data.clientConfig.Count);
 					foreach (KeyValuePair<string, string> setting in data.clientConfig)
 					{
@@ -585,30 +613,37 @@ namespace RoomServer
 			Guid survey = m.ReadGuid();
 			if (m.OpCode == OpMessage.OP_SURVEY_VOTE || m.OpCode == OpMessage.OP_SURVEY_CHANGE_VOTE)
 			{
-				int answer = m.ReadInt32();
-				if (!room.votes.ContainsKey(survey))
-				{
-					room.votes[survey] = new Dictionary<ulong, int>();
-				}
-				room.votes[survey][u.user.id] = answer;
-				Dictionary<ulong, int> votes = room.votes[survey];
-				Broadcast(room, null, OpMessage.OP_SURVEY_RESULTS, r =>
-				{
-					r.SendGuid(survey);
-					r.SendInt32(room.users.Count);
-					r.SendInt32(votes.Count);
-					for (int i = 0; i < 10; i++)
-					{
-						r.SendInt32(votes.Values.Count(v => v == i));
-					}
-				});
-				Print("room {0}: {1} votes {2} in survey {3}", room.room.id, u.user.id, answer, survey);
+				Vote(room, u.user.id, survey, m.ReadInt32());
 				return;
 			}
 			room.votes.Remove(survey);
+			// the survey running, which the vote command votes in
+			room.survey = m.OpCode == OpMessage.OP_SURVEY_START ? survey : room.survey == survey ? Guid.Empty : room.survey;
 			m.Rewind();
 			Broadcast(room, null, m);
-			Print("room {0}: survey {1} {2}", room.room.id, survey, m.OpCode == OpMessage.OP_SURVEY_STOP ? "stopped" : "cleared");
+			Print("room {0}: survey {1} {2}", room.room.id, survey, m.OpCode == OpMessage.OP_SURVEY_START ? "started" : m.OpCode == OpMessage.OP_SURVEY_STOP ? "stopped" : "cleared");
+		}
+
+		// a user's answer (0: the first); everyone gets the counts of each answer
+		private void Vote(RoomState room, ulong userId, Guid survey, int answer)
+		{
+			if (!room.votes.ContainsKey(survey))
+			{
+				room.votes[survey] = new Dictionary<ulong, int>();
+			}
+			room.votes[survey][userId] = answer;
+			Dictionary<ulong, int> votes = room.votes[survey];
+			Broadcast(room, null, OpMessage.OP_SURVEY_RESULTS, r =>
+			{
+				r.SendGuid(survey);
+				r.SendInt32(room.users.Count);
+				r.SendInt32(votes.Count);
+				for (int i = 0; i < 10; i++)
+				{
+					r.SendInt32(votes.Values.Count(v => v == i));
+				}
+			});
+			Print("room {0}: {1} votes answer {2} in survey {3}", room.room.id, userId, answer + 1, survey);
 		}
 
 		// start and data: Guid, byte area, string name, string time, u32 max seconds, bool count up;

@@ -177,6 +177,10 @@ namespace RoomServer
 				{
 					Support(ulong.Parse(words[1]), ushort.Parse(words[2]));
 				}
+				else if (words.Length == 3 && words[0] == "vote")
+				{
+					Vote(ulong.Parse(words[1]), int.Parse(words[2]));
+				}
 				else if (words.Length >= 4 && words[0] == "notify")
 				{
 					Notify(ulong.Parse(words[1]), words[2], string.Join(" ", words.Skip(3)));
@@ -184,7 +188,7 @@ namespace RoomServer
 				else
 				{
 					Print("commands: register <device key> <organisation id> | move <user id> <room id> | authorize <e-mail> [deny] | ask <user id> yesno|control|share|camera [<from user id>]"
-						+ " | support <user id> <request type> | notify <user id> <headline> <message> | quit");
+						+ " | support <user id> <request type> | notify <user id> <headline> <message> | vote <user id> <answer number> | quit");
 				}
 			}
 		}
