@@ -36,6 +36,10 @@ namespace MiroBex.Host
 		static Thread mainThread;
 		static HostSession current;
 
+		// the runtime the app ships on maps Windows' C library (memcpy of 005's media paths) to the C library: so does its start here
+		static HostSession() => System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(typeof(MainActivity).Assembly,
+			(name, assembly, path) => name == "msvcrt.dll" ? System.Runtime.InteropServices.NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
+
 		readonly Instrumentation instrumentation = new Instrumentation();
 		readonly Action<string> output;
 		readonly List<string> shown = new List<string>();
@@ -317,7 +321,7 @@ namespace MiroBex.Host
 				for (int i = 0; i < groups[g].Count; i++)
 				{
 					var cell = groups[g][i];
-					var item = Add("item", Quote(CellText(cell)) + Selected(lv, cell), cell);
+					var item = Add("item", Quote(CellText(cell)) + Images(cell) + Selected(lv, cell), cell);
 					item.List = lv;
 					item.Group = g;
 					item.Index = i;
@@ -356,6 +360,10 @@ namespace MiroBex.Host
 				default: return cell.ToString();
 			}
 		}
+
+		// A row's visible images by their source (those that answer taps are listed after the row).
+		static string Images(Cell cell) => !(cell is ViewCell v) || v.View == null ? "" : string.Concat(Descendants(v.View)
+			.OfType<Image>().Where(i => i.IsVisible && i.Source?.IsEmpty == false && !i.GestureRecognizers.Any(r => r is TapGestureRecognizer)).Select(i => " (" + i.Source + ")"));
 
 		static string Quote(string s) => "\"" + s + "\"";
 		static string Selected(ListView lv, Cell cell) => lv.SelectedItem != null && lv.SelectedItem == cell.BindingContext ? " (selected)" : "";
@@ -434,18 +442,12 @@ namespace MiroBex.Host
 			}
 			Run(() =>
 			{
+				if (Press(item.Target))
+				{
+					return;
+				}
 				switch (item.Target)
 				{
-					case Button b:
-						b.SendPressed();
-						b.SendReleased();
-						b.SendClicked();
-						return;
-					case ImageButton ib:
-						ib.SendPressed();
-						ib.SendReleased();
-						ib.SendClicked();
-						return;
 					case Cell cell when item.List != null:
 						item.List.NotifyRowTapped(item.Group, item.Index, cell);
 						return;
@@ -466,6 +468,25 @@ namespace MiroBex.Host
 				}
 				throw new ArgumentException(handle + " does not answer taps");
 			});
+		}
+
+		// A button pressed and released (clicked); false for anything else.
+		static bool Press(object target)
+		{
+			switch (target)
+			{
+				case Button b:
+					b.SendPressed();
+					b.SendReleased();
+					b.SendClicked();
+					return true;
+				case ImageButton ib:
+					ib.SendPressed();
+					ib.SendReleased();
+					ib.SendClicked();
+					return true;
+			}
+			return false;
 		}
 
 		// Types text into an entry, then presses the keyboard's done key.
@@ -491,8 +512,11 @@ namespace MiroBex.Host
 			{
 				Run(() =>
 				{
+					// as Android's picker: it has focus while its dialog is open, and loses it when the dialog closes
+					p.Focus();
 					int index = p.Items.ToList().FindIndex(s => string.Equals(s, choice, StringComparison.OrdinalIgnoreCase));
 					p.SelectedIndex = index >= 0 ? index : p.Items.ToList().FindIndex(s => s.Contains(choice, StringComparison.OrdinalIgnoreCase));
+					p.Unfocus();
 				});
 				return;
 			}
@@ -529,7 +553,8 @@ namespace MiroBex.Host
 			Run(() => view.TouchesEnded(new[] { p.Last() }));
 		}
 
-		// A hardware key pressed and released, delivered to the activity as Android does: up, down, left, right, center (the D-pad), enter, tab, back.
+		// A hardware key pressed and released, delivered as Android's window does: the centre and enter keys to the focused button
+		// (which clicks), other keys and those with no focused button to the activity: up, down, left, right, center (the D-pad), enter, tab, back.
 		public bool Key(string name)
 		{
 			if (!Enum.TryParse("Dpad" + name, true, out Android.Views.Keycode code) && !Enum.TryParse(name, true, out code))
@@ -538,6 +563,12 @@ namespace MiroBex.Host
 			}
 			Run(() =>
 			{
+				var page = TopPage();
+				if ((code == Android.Views.Keycode.DpadCenter || code == Android.Views.Keycode.Enter) && page != null
+					&& Press(Descendants(page).FirstOrDefault(e => e is VisualElement v && v.IsFocused && (v is Button || v is ImageButton))))
+				{
+					return;
+				}
 				Activity.OnKeyDown(code, new Android.Views.KeyEvent());
 				Activity.OnKeyUp(code, new Android.Views.KeyEvent());
 			});

@@ -196,11 +196,13 @@ namespace Android.Media
 		public string[] GetSupportedTypes() => new[] { type };
 	}
 
-	// The stand-in device lists no hardware codecs, so the app streams with its own VP8.
+	// The stand-in device lists no encoders, so the app streams with its own VP8, and the H.264 and H.265 decoders (the
+	// pass-through codec below) that draw what an Android sender encodes in hardware, such as a shared screen.
 	public static class MediaCodecList
 	{
-		public static int CodecCount => 0;
-		public static MediaCodecInfo GetCodecInfoAt(int index) => throw new Java.Lang.RuntimeException("java.lang.IllegalArgumentException: index " + index);
+		static readonly MediaCodecInfo[] codecs = { new MediaCodecInfo("c2.standin.avc.decoder", false, MediaFormat.MimetypeVideoAvc), new MediaCodecInfo("c2.standin.hevc.decoder", false, MediaFormat.MimetypeVideoHevc) };
+		public static int CodecCount => codecs.Length;
+		public static MediaCodecInfo GetCodecInfoAt(int index) => codecs[index];
 	}
 
 	// A codec that passes its input through: each queued buffer comes out as one output buffer with the same bytes and flags

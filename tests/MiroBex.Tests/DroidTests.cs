@@ -151,13 +151,13 @@ namespace MiroBex.Tests
 		}
 
 		// a frame message: byte version, u64 user, u16 stream, byte frame type, byte codec...
-		private static bool IsVp8(ObjectMsg frame)
+		private static bool Is(ObjectMsg frame, Util.MediaCodec codec)
 		{
 			frame.Rewind();
 			frame.ReadBytes(12);
-			bool vp8 = frame.ReadByte() == (byte)Util.MediaCodec.MC_VP8;
+			bool fits = frame.ReadByte() == (byte)codec;
 			frame.Rewind();
-			return vp8;
+			return fits;
 		}
 
 		/// <summary>
@@ -213,7 +213,7 @@ namespace MiroBex.Tests
 			CameraOn();
 			object[] start = d.alice.Room.Wait("OnStartVideo", a => (ulong)a[1] == 1004 && (Util.StreamType)a[2] == Util.StreamType.ST_VIDEO);
 			Assert.Equal(Util.MediaCodec.MC_VP8, (Util.MediaCodec)start[3]);
-			ObjectMsg frame = Heard("OnVideoFrame", IsVp8);
+			ObjectMsg frame = Heard("OnVideoFrame", f => Is(f, Util.MediaCodec.MC_VP8));
 			Assert.Equal(OpMessage.OP_VIDEO_STREAM, frame.OpCode);
 		}
 
@@ -222,19 +222,29 @@ namespace MiroBex.Tests
 		{
 			CameraOn();
 			object[] start = d.alice.Room.Wait("OnStartVideo", a => (ulong)a[1] == 1004 && (Util.StreamType)a[2] == Util.StreamType.ST_VIDEO);
+			EchoUntilDrawn(start);
+		}
+
+		/// <summary>
+		/// Alice starts a stream like the device's (type, codec, size) and sends the device's frames
+		/// of it back as hers until her video view on the device shows a picture.
+		/// </summary>
+		private void EchoUntilDrawn(object[] start)
+		{
+			Util.MediaCodec codec = (Util.MediaCodec)start[3];
 			ushort stream = d.alice.loop.Run(() => d.alice.rc.NextStreamId());
 			ObjectMsg begin = new ObjectMsg(OpMessage.OP_START_VIDEO);
 			begin.SendUInt16(stream);
 			begin.SendUInt64(1001);
-			begin.SendByte((byte)Util.StreamType.ST_VIDEO);
-			begin.SendByte((byte)Util.MediaCodec.MC_VP8);
+			begin.SendByte((byte)(Util.StreamType)start[2]);
+			begin.SendByte((byte)codec);
 			begin.SendString("Alice Archer");
 			begin.SendInt32((int)start[5]);
 			begin.SendInt32((int)start[6]);
 			d.alice.loop.Run(() => d.alice.rc.StreamMessage(stream, begin));
 			Func<int> colours = () => d.app.Run(() =>
 			{
-				RemoteVideoView view = Descendants(d.Page).OfType<RemoteVideoView>().FirstOrDefault(v => v.userId == 1001);
+				RemoteVideoView view = Descendants(d.Page).OfType<RemoteVideoView>().FirstOrDefault(v => v.userId == 1001 && v.streamId == stream);
 				Android.Views.View shown = view == null ? null : Platform.GetRenderer(view)?.View;
 				if (shown == null || shown.Width <= 0)
 				{
@@ -250,7 +260,7 @@ namespace MiroBex.Tests
 			while (colours() < 50)
 			{
 				Assert.True(DateTime.Now < end, "no picture in Alice's video view");
-				ObjectMsg echo = AsAlice(Heard("OnVideoFrame", IsVp8), 1);
+				ObjectMsg echo = AsAlice(Heard("OnVideoFrame", f => Is(f, codec)), 1);
 				d.alice.loop.Run(() => d.alice.rc.StreamMessage(stream, echo));
 			}
 		}
@@ -292,7 +302,8 @@ namespace MiroBex.Tests
 			Dialog("Start recording or casting");
 			Assert.True(d.app.Answer("Start now"));
 			object[] start = d.alice.Room.Wait("OnStartVideo", a => (Util.StreamType)a[2] == Util.StreamType.ST_SHARE);
-			d.alice.Room.Wait("OnVideoFrame", a => (ushort)a[0] == (ushort)start[0]);
+			// the share's frames reach Alice; a share of hers, in the same form, is drawn on the device
+			EchoUntilDrawn(start);
 			Menu(MiroBex.Resx.AppResources.Label_StopSharingScreen);
 			d.alice.Room.Wait("OnStopVideo", a => (ushort)a[0] == (ushort)start[0]);
 		}

@@ -369,6 +369,49 @@ namespace MiroBex.Tests
 		}
 
 		[Fact]
+		public void AppliesTheLanguageChosenInSettings()
+		{
+			// the phone build's room settings offer the languages
+			using (HostSession app = Phone())
+			{
+				LogOn(app, "bob@example.com", "bob-pass");
+				app.WaitFor("Design Review");
+				app.Tap("Design Review");
+				app.WaitFor("buttonMore");
+				Menu(app, "Settings");
+				app.WaitFor("languagePicker");
+				app.Pick("languagePicker", "German");
+				app.WaitFor("used after you leave the room");
+				Assert.Equal("de-DE", MiroBex.Resx.AppResources.Culture.Name);
+				// the other jobs' texts
+				MiroBex.Resx.AppResources.Culture = null;
+			}
+		}
+
+		// glasses that show focus: the D-pad moves it along the room's toolbar, and the centre key presses the button that has it
+		[Fact]
+		public void SwitchesTheSpeakerOffWithTheDpad()
+		{
+			Environment.SetEnvironmentVariable("MIROBEX_MANUFACTURER", "Vuzix");
+			try
+			{
+				using (HostSession app = InTheRoom())
+				{
+					app.WaitFor("File: speaker.png");
+					app.Key("right");
+					Assert.Matches("buttonSpeaker +button +\\(File: speaker.png\\) \\(focused\\)", app.Show());
+					app.Key("center");
+					app.WaitFor("speakerOff.png");
+					Assert.Empty(app.Errors);
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MIROBEX_MANUFACTURER", null);
+			}
+		}
+
+		[Fact]
 		public void AnswersAYesNoPoll()
 		{
 			using (HostSession app = InTheRoom())
