@@ -12,7 +12,7 @@ namespace RoomServer
 		// the requester from its room list)
 		private void Ask(ulong userId, string what, ulong from)
 		{
-			RoomUser u = m_roomUsers.Values.FirstOrDefault(x => x.user.id == userId);
+			RoomUser u = InRoom(userId);
 			ushort op = what == "yesno" ? OpMessage.OP_YES_NO_SHOW : what == "control" ? OpMessage.OP_REQUEST_REMOTE_CONTROL
 				: what == "share" ? OpMessage.OP_REQUEST_SHARE_SCREEN : what == "camera" ? OpMessage.OP_AVRC_CONTROL_REQUEST : (ushort)0;
 			if (u == null || op == 0)
@@ -44,13 +44,19 @@ namespace RoomServer
 		// as a participant on the web votes: the answer's number (1: the first) in the survey running in the user's room
 		private void Vote(ulong userId, int answer)
 		{
-			RoomUser u = m_roomUsers.Values.FirstOrDefault(x => x.user.id == userId);
+			RoomUser u = InRoom(userId);
 			if (u == null || u.room.survey == Guid.Empty)
 			{
 				Print("vote: {0}", u == null ? "user " + userId + " is in no room" : "no survey runs in room " + u.room.room.id);
 				return;
 			}
 			Vote(u.room, userId, u.room.survey, answer - 1);
+		}
+
+		// the user's link to the room it is in, if any
+		private RoomUser InRoom(ulong userId)
+		{
+			return m_roomUsers.Values.FirstOrDefault(x => x.user.id == userId);
 		}
 
 		// string instance, u64 user, u64 room, string instance, string agent name (where
@@ -64,7 +70,7 @@ namespace RoomServer
 				return;
 			}
 			string instance = "support-" + NewId();
-			ulong room = m_roomUsers.Values.FirstOrDefault(x => x.user.id == userId)?.room.room.id ?? 0;
+			ulong room = InRoom(userId)?.room.room.id ?? 0;
 			Reply(s.link, ObjectMsg.OP_SUPPORT_AGENT_CLIENT_REQUEST, r =>
 			{
 				r.SendString(instance);
