@@ -512,10 +512,15 @@ namespace MiroBex.Host
 			{
 				Run(() =>
 				{
+					int index = p.Items.ToList().FindIndex(s => string.Equals(s, choice, StringComparison.OrdinalIgnoreCase));
+					index = index >= 0 ? index : p.Items.ToList().FindIndex(s => s.Contains(choice, StringComparison.OrdinalIgnoreCase));
+					if (index < 0)
+					{
+						throw new ArgumentException(handle + " holds no item " + choice);
+					}
 					// as Android's picker: it has focus while its dialog is open, and loses it when the dialog closes
 					p.Focus();
-					int index = p.Items.ToList().FindIndex(s => string.Equals(s, choice, StringComparison.OrdinalIgnoreCase));
-					p.SelectedIndex = index >= 0 ? index : p.Items.ToList().FindIndex(s => s.Contains(choice, StringComparison.OrdinalIgnoreCase));
+					p.SelectedIndex = index;
 					p.Unfocus();
 				});
 				return;

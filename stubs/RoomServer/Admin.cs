@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using Base;
+using Base.Content;
 
 namespace RoomServer
 {
@@ -50,7 +51,33 @@ namespace RoomServer
 				Print("vote: {0}", u == null ? "user " + userId + " is in no room" : "no survey runs in room " + u.room.room.id);
 				return;
 			}
+			int answers = Answers(u.room);
+			if (answer < 1 || answer > answers)
+			{
+				Print("vote: the survey in room {0} has answers 1 to {1}", u.room.room.id, answers);
+				return;
+			}
 			Vote(u.room, userId, u.room.survey, answer - 1);
+		}
+
+		// how many answers the room's running survey offers: its item's data as the survey view reads
+		// it (results text, four flags, selection limit, question, then the answer count)
+		private static int Answers(RoomState room)
+		{
+			DBItem item = room.items.Find(i => i.itemID == room.survey);
+			if (item == null || !room.data.TryGetValue(item.dataID, out DBData data))
+			{
+				return 0;
+			}
+			ObjectMsg m = new ObjectMsg(data.blob, data.size, null);
+			m.ReadString();
+			for (int i = 0; i < 4; i++)
+			{
+				m.ReadBool();
+			}
+			m.ReadUInt32();
+			m.ReadString();
+			return (int)m.ReadUInt32();
 		}
 
 		// the user's link to the room it is in, if any

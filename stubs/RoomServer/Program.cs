@@ -40,9 +40,17 @@ namespace RoomServer
 			string line;
 			while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 			{
-				if (line.Trim().Length > 0)
+				try
 				{
-					server.Command(line);
+					if (line.Trim().Length > 0)
+					{
+						server.Command(line);
+					}
+				}
+				// a word where a number belongs: say so, and go on serving
+				catch (Exception e) when (e is FormatException || e is OverflowException)
+				{
+					server.Print("{0}: {1}", line.Trim(), e.Message);
 				}
 			}
 			if (line == null)
