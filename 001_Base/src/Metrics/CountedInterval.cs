@@ -11,9 +11,8 @@ namespace Base.Metrics
 
         public int ElapsedMillisecs
         {
-            // Ticks are 100-ns units, so the cast value is not milliseconds unless it is divided
-            // by 10000.
-            get { return (int) _interval.Ticks; }
+            // Ticks are 100-ns units.
+            get { return (int) (_interval.Ticks / Tally.TicksPerMillisecond); }
         }
 
         public long Sum
