@@ -43,15 +43,16 @@ namespace Base.Metrics
         public void Recv(ObjectMsg aMsg)
         {
             ushort value = aMsg.ReadUInt16();
-            // For an unknown id the string is not read, so any bytes after it are left in the
-            // message.
-            if (Enum.IsDefined(typeof(TagName), value))
+            // For an unknown id the string is read and discarded, so the bytes after it stay in
+            // step.
+            if (Enum.IsDefined(typeof(TagName), Enum.ToObject(typeof(TagName), value)))
             {
                 _name = (TagName)Enum.ToObject(typeof(TagName), value);
                 _value = aMsg.ReadString();
             }
             else
             {
+                aMsg.ReadString();
                 _name = TagName.Null;
                 _value = "";
             }
