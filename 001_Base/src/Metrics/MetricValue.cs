@@ -40,14 +40,16 @@ namespace Base.Metrics
         public void Recv(ObjectMsg aMsg)
         {
             ushort value = aMsg.ReadUInt16();
-            // For an unknown id the 4-byte value is left unread.
-            if (Enum.IsDefined(typeof(Id), value))
+            // For an unknown id the 4-byte value is read and discarded, so the bytes after it
+            // stay in step.
+            if (Enum.IsDefined(typeof(Id), Enum.ToObject(typeof(Id), value)))
             {
                 _id = (Id)Enum.ToObject(typeof(Id), value);
                 _value = (int)aMsg.ReadUInt32();
             }
             else
             {
+                aMsg.ReadUInt32();
                 _id = Base.Metrics.Id.Unknown;
                 _value = 0;
             }
