@@ -38,6 +38,8 @@ namespace Base.Metrics
                   BytesSentTcp = aMinuend. BytesSentTcp - aSubtrahend. BytesSentTcp,
                   BytesSentUdp = aMinuend. BytesSentUdp - aSubtrahend. BytesSentUdp,
                   BytesRcvd = aMinuend. BytesRcvd - aSubtrahend. BytesRcvd,
+                  AudioBytesRcvd = aMinuend. AudioBytesRcvd - aSubtrahend. AudioBytesRcvd,
+                  VideoBytesRcvd = aMinuend. VideoBytesRcvd - aSubtrahend. VideoBytesRcvd,
                 };
 
             return(temp);
