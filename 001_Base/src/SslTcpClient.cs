@@ -228,9 +228,9 @@ namespace Base
             if (sslPolicyErrors == SslPolicyErrors.None)
                 return true;
 
-            if ( m_target.Contains( "203.0.113.10" ) || m_target.Contains( "203.0.113.11" ) || m_target.Contains( "203.0.113.12" ) || m_sslStrategy != Util.SslStrategy.FULL_SSL_VALIDATION )
+            if ( m_sslStrategy != Util.SslStrategy.FULL_SSL_VALIDATION )
             {
-                Logger.DLog( "This is Alpha or we are not checking the chain" );
+                Logger.DLog( "We are not checking the chain" );
                 return true;
             }
 
@@ -243,7 +243,14 @@ namespace Base
             X509Certificate2 cert2 = new X509Certificate2(certificate);
             newchain.Build(cert2);
 
-            if (newchain.ChainElements.Count == 3 &&
+            bool chainStatusOk = (sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) == 0;
+            foreach (X509ChainStatus status in newchain.ChainStatus)
+            {
+                if ((status.Status & ~(X509ChainStatusFlags.UntrustedRoot | X509ChainStatusFlags.RevocationStatusUnknown | X509ChainStatusFlags.OfflineRevocation)) != 0)
+                    chainStatusOk = false;
+            }
+
+            if (chainStatusOk && newchain.ChainElements.Count == 3 &&
                 newchain.ChainElements[newchain.ChainElements.Count - 1].Certificate.Thumbprint ==
                 intermediateCert.Thumbprint)
             {
