@@ -252,7 +252,8 @@ namespace Base
         /// </summary>
         public void SendNetworkMessage(ObjectMsg msg)
         {
-            if (m_cipher==null)
+            ICipher cipher = m_cipher;
+            if (cipher==null)
             {
                 Logger.DLog("TCP Cipher Error m_cipher == null");
                 return;
@@ -266,7 +267,7 @@ namespace Base
                 }
                 else
                 {
-                    msg.FinishSend(m_cipher);
+                    msg.FinishSend(cipher);
                 }
                 sendQueue.Enqueue(msg);
                 BeginPostSend();

@@ -70,12 +70,13 @@ namespace Base
 
         public void SendNetworkMessage(ObjectMsg msg)
         {
-            if (m_cipher == null)
+            ICipher cipher = m_cipher;
+            if (cipher == null)
             {
                 return;
             }
 
-            msg.FinishSend(m_cipher, (ulong)m_roomId, (ulong)m_userId);
+            msg.FinishSend(cipher, (ulong)m_roomId, (ulong)m_userId);
             sendQueue.Enqueue(msg);
 
             BeginPostSend();
