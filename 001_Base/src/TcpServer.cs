@@ -185,7 +185,8 @@ namespace Base
         {
             if (listener != null)
             {
-                listener.Disconnect(true);
+                if (listener.Connected)
+                    listener.Disconnect(true);
                 listener.Close();
                 listener.Dispose();
                 // With the field null, AcceptCallback and AcceptNextSocket skip the closed socket.
