@@ -56,8 +56,8 @@ namespace Base
 
                 Util.MsgDataTypes type = (Util.MsgDataTypes)us.m_dataType;
                 // A value whose runtime type does not fit the tag's overload throws at dynamic
-                // binding; the id and tag are already written, so the entry is left without its
-                // value and the stream is out of step.
+                // binding; the id and tag are already written, so a placeholder value of the
+                // tag's type is sent instead to keep the stream in step.
                 try
                 {
                     switch (type)
@@ -69,9 +69,8 @@ namespace Base
                         msg.SendString((dynamic)us.m_settingValue);
                         break;
                     case Util.MsgDataTypes.MsgDataTypeBool:
-                        // A bool value only binds here if SendByte has a bool overload;
                         // ReadSettings expects the byte 1 for true.
-                        msg.SendByte((dynamic)us.m_settingValue);
+                        msg.SendByte(Convert.ToByte(us.m_settingValue));
                         break;
                     case Util.MsgDataTypes.MsgDataTypeTimeSpan:
                         msg.SendString((dynamic)us.m_settingValue);
@@ -93,7 +92,23 @@ namespace Base
                 catch (Exception e)
                 {
                     Logger.e(LogCategory.General, e);
+                    SendDefaultValue(type, ref msg);
                 }
+            }
+        }
+
+        private static void SendDefaultValue(Util.MsgDataTypes type, ref ObjectMsg msg)
+        {
+            switch (type)
+            {
+            case Util.MsgDataTypes.MsgDataTypeInt32: msg.SendInt32(0); break;
+            case Util.MsgDataTypes.MsgDataTypeString:
+            case Util.MsgDataTypes.MsgDataTypeTimeSpan: msg.SendString(""); break;
+            case Util.MsgDataTypes.MsgDataTypeBool:
+            case Util.MsgDataTypes.MsgDataTypeByte: msg.SendByte((byte)0); break;
+            case Util.MsgDataTypes.MsgDataTypeInt16: msg.SendInt16((short)0); break;
+            case Util.MsgDataTypes.MsgDataTypeInt64: msg.SendInt64(0L); break;
+            case Util.MsgDataTypes.MsgDataTypeTimeStamp: msg.SendUInt64(0UL); break;
             }
         }
 
