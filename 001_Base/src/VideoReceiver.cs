@@ -147,11 +147,13 @@ namespace Base
                     }
                 }
 
-                ReadBytes(msg);
+                if (!ReadBytes(msg))
+                    return false;
             }
             else if (m_codecType == Util.MediaCodec.MC_VP8)
             {
-                ReadBytes(msg);
+                if (!ReadBytes(msg))
+                    return false;
             }
 
             // Eight bytes after the payload are skipped so that later fields line up.
