@@ -431,6 +431,9 @@ namespace MiroBex
             {
                 m_searchingMsg.IsVisible = false;
                 m_notFoundMsg.IsVisible = true;
+                m_yesButton.IsVisible = true;
+                m_cancelButton.IsVisible = true;
+                m_btnNext.IsVisible = true;
             });
         }
 
