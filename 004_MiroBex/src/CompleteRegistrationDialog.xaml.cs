@@ -23,8 +23,8 @@ namespace MiroBex
         private double m_fontSizeSmall = 14;
         private TaskCompletionSource<bool> m_taskCompleteSrc { get; set; }
         /// <summary>
-        /// Completes once; a second OK, Cancel or Cancel() call hits SetResult on an
-        /// already-completed source, which throws InvalidOperationException.
+        /// Completes once; a later OK or Cancel tap is ignored, while a second Cancel() call hits
+        /// SetResult on an already-completed source, which throws InvalidOperationException.
         /// </summary>
         public Task<bool> RegistrationCompletedTask { get { return m_taskCompleteSrc.Task; } }
         private bool m_hasTouchSupport = true;
@@ -104,7 +104,7 @@ namespace MiroBex
                 m_accepted = false;
             }
 
-            m_taskCompleteSrc.SetResult(m_accepted);
+            m_taskCompleteSrc.TrySetResult(m_accepted);
         }
 
         async void OnTermsOfServiceTapped(object sender, EventArgs e)
