@@ -55,10 +55,10 @@ namespace MiroBex
                 Text = AppResources.Label_MoveContactToGroup
             };
 
-            // The title and the scrolling list sit side by side in a horizontal stack.
+            // The title sits above the scrolling list in a vertical stack.
             var callMenuSl = new StackLayout()
             {
-                Orientation = StackOrientation.Horizontal,
+                Orientation = StackOrientation.Vertical,
                 Spacing = 10,
                 Padding = 0,
                 Margin = 0,
