@@ -124,8 +124,8 @@ namespace MiroBex
 			{
 				BuddyGroup bGroup = m_manager.buddyRecord.buddyGroups[i];
 
-				// IsExpanded is copied before the pending-chat check below, so a group forced open
-				// here still reports its earlier state in this view model.
+				// IsExpanded is copied before the pending-chat check below, which sets it again
+				// when the group is forced open.
 				ContactGroupViewModel grp = new ContactGroupViewModel()
 				{
 					GroupId = bGroup.groupId,
@@ -185,6 +185,7 @@ namespace MiroBex
 				{
 					// Always display groups that have pending chat requests.
 					bGroup.IsExpanded = true;
+					grp.IsExpanded = true;
 				}
 
 				// Collapsed groups are still added to the model, but with no contacts, so their
