@@ -82,8 +82,8 @@ namespace MiroBex
 
             RelativeLayout layout = new RelativeLayout();
 
-            // Only yes and no are placed in the relative layout. The close button is created and
-            // wired but never added to any view.
+            // Only yes and no are placed in the relative layout. The close button is added to the
+            // page's stack below it.
             AddButton(layout, yesButton, 0, 2);
             AddButton(layout, noButton, 1, 2);
 
@@ -94,8 +94,8 @@ namespace MiroBex
                 Content = new StackLayout
                 {
                     VerticalOptions = LayoutOptions.Center,
-                    Orientation = StackOrientation.Horizontal,
-                    Children = {title, message, layout}
+                    Orientation = StackOrientation.Vertical,
+                    Children = {title, message, layout, closeButton}
                 },
 				BackgroundColor = DeviceUtils.OnPlatform (Color.White, Color.Black, Color.White),
                 BorderColor = Color.Silver,
