@@ -366,8 +366,8 @@ namespace MiroBex
                 m_enterWithKeyView.m_btnNext.Focused += OnButtonFocused;
                 m_appMenu.PropertyChanged += OnMenuPropertyChanged;
 
-                // The tab order exists only when focus state is shown. MoveFocus and
-                // SetFocus(View) use it without a null check, so they need this mode.
+                // The tab order exists only when focus state is shown. SetFocus(View) uses it
+                // without a null check, so it needs this mode.
                 m_viewsTabOrder = new List<View>();
                 m_viewsTabOrder.Add(m_currentListView);
                 m_viewsTabOrder.Add(m_btnAppMenu);
@@ -1028,6 +1028,21 @@ namespace MiroBex
                 m_mainLayout.LowerChild(m_changeStatusDialog);
                 return true;
             }
+            if (m_addContactDialog != null)
+            {
+                OnAddContactDialogClosed(this, EventArgs.Empty);
+                return true;
+            }
+            if (m_addContactGroupDialog != null)
+            {
+                OnAddContactGroupDialogClosed(this, EventArgs.Empty);
+                return true;
+            }
+            if (m_renameGroupDialog != null)
+            {
+                OnRenameGroupDialogClosed(this, EventArgs.Empty);
+                return true;
+            }
 
             OnLogOut();
             return true;
@@ -1622,7 +1637,7 @@ namespace MiroBex
             // If the focused view is not in the tab order, IndexOf gives -1 and focus is not
             // moved. This happens while a menu holds focus, because the menus are never added to
             // the tab order.
-            int idx = m_viewsTabOrder.IndexOf(m_viewWithKeyboardFocus);
+            int idx = m_viewsTabOrder?.IndexOf(m_viewWithKeyboardFocus) ?? -1;
             if (idx < 0 || idx >= m_viewsTabOrder.Count)
             {
                 return;

@@ -205,6 +205,12 @@ namespace MiroBex.Tests
 				app.WaitFor("btnContactsView");
 				app.Tap("btnContactsView");
 				app.WaitFor("Alice Archer (pending)");
+				// the group's add-contact button opens the dialog, and Back closes it without logging out
+				app.Tap("person_add_white_24.png");
+				app.WaitFor("entryEmailAddress");
+				app.Back();
+				Assert.DoesNotContain("entryEmailAddress", app.Show());
+				Assert.DoesNotContain("Log out now?", app.Show());
 				Assert.Empty(app.Errors);
 			}
 		}
