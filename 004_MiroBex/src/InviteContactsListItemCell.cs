@@ -44,6 +44,7 @@ namespace MiroBex
                 Margin = 0
             };
             emailLabel.SetBinding(Label.TextProperty, new Binding("Email"));
+            emailLabel.BindingContextChanged += (s, e) => emailLabel.SetBinding(Label.TextProperty, new Binding("Email"));
             emailLabel.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == Label.TextProperty.PropertyName)
