@@ -240,6 +240,7 @@ namespace MiroBex
                 // round up contact list
                 double contactsHeight = contactCnt * (Device.GetNamedSize(NamedSize.Medium, typeof(Label)) + Device.GetNamedSize(NamedSize.Small, typeof(Label)) + 25);
 
+                m_noContactsMsg.IsVisible = false;
                 m_contactsList.IsVisible = true;
                 m_contactsList.ItemsSource = m_groupedContacts;
                 // Each group header adds large font + 20; e.g. with size 22, 3 groups give 126, so
@@ -250,7 +251,7 @@ namespace MiroBex
             }
             else
             {
-                // m_noContactsMsg is never hidden again on a later SetContacts call that has
+                // m_noContactsMsg is hidden again by a later SetContacts call that has
                 // contacts.
                 m_noContactsMsg.IsVisible = true;
                 m_contactsList.IsVisible = false;
