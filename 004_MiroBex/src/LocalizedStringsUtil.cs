@@ -284,7 +284,7 @@ namespace MiroBex
             {
                 finalLanguageCode = "zh-hant";
             }
-            else if (!IsSupportedLanguage(languageCodeInLowerCase))
+            else if (!IsSupportedLanguage(languageCodeInLowerCase) && !IsSupportedLanguage(languageCode))
             {
                 // fallback language code in case the host system description does not match our supported language list
                 finalLanguageCode = "en";
@@ -295,8 +295,7 @@ namespace MiroBex
 
         /// <summary>
         /// The comparison is exact and case-sensitive. The Chinese entries are written as "zh-Hans"
-        /// and "zh-Hant", so the lowercased code passed in by LanguageCodeToSupportedLanguage can
-        /// never match them.
+        /// and "zh-Hant", so a lowercased code can never match them.
         /// </summary>
         public static bool IsSupportedLanguage(string languageCode)
         {
