@@ -698,6 +698,7 @@ namespace MiroBex
         {
             InitializeUI();
 
+            m_mainLayout.Children.Clear();
             if (this.Width > this.Height)
             {   // landscape
                 LayoutLandscape();
