@@ -98,7 +98,7 @@ namespace MiroBex
 
 		/// <summary>
 		/// Fields count by mode: user or password with a server account, the room key without one.
-		/// With none filled the button turns off, though filling one does not turn it back on.
+		/// With none filled the button turns off, and filling one turns it back on.
 		/// </summary>
 		public void LoginEntryChanged()
 		{
@@ -121,6 +121,7 @@ namespace MiroBex
 			if (anyHaveContent)
 			{	//entered an email address use gal/pwd logging
 				m_autoEnterWithKey = false;
+				m_logon_button.IsEnabled = true;
 			}
 			else
 			{
