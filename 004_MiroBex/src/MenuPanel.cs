@@ -557,7 +557,7 @@ namespace MiroBex
         public void CloseMenu()
         {
             IsVisible = false;
-            m_seletedMenuItem.SetResult(MenuItem.None);
+            m_seletedMenuItem?.TrySetResult(MenuItem.None);
         }
         public Task<MenuItem> Show()
         {
