@@ -258,10 +258,13 @@ namespace MiroBex
 
                 double scaleFactor = _averager.getAverageScale(e.Scale);
                 double newScale, newOffsetX, newOffsetY;
-                // Only the scale is applied; the computed offsets are not used here.
+                // The computed offsets are not used here; the translation is kept within the pan
+                // limits of the new scale.
                 computeAlgo1(v, scaleFactor, e.ScaleOrigin, out newScale, out newOffsetX, out newOffsetY);
 
                 v.Scale = newScale;
+                v.TranslationX = v.TranslationX.Clamp(-(newScale * v.Width * (1.0 - v.AnchorX)) + v.Width * (1.0 - v.AnchorX), newScale * v.Width * v.AnchorX - v.Width * v.AnchorX);
+                v.TranslationY = v.TranslationY.Clamp(-(newScale * v.Height * (1.0 - v.AnchorY)) + v.Height * (1.0 - v.AnchorY), newScale * v.Height * v.AnchorY - v.Height * v.AnchorY);
             }
         }
 
