@@ -429,7 +429,7 @@ namespace MiroBex
 
             // The pending one-to-one call is sent when the awaited user arrives. The call button
             // stays disabled until the room drops back to one user.
-            if (m_voipWaitUserId == user.userId)
+            if (user != null && m_voipWaitUserId == user.userId)
             {
                 roomClient.SendVoipConfRequest();
                 m_toolbar.SetCallButtonEnabled(false);
@@ -451,7 +451,7 @@ namespace MiroBex
 
             // The invite dialog closes only when the invited user is the one who walked in, and
             // the invitee id is reset so the dialog is not closed twice.
-            if (m_inviteeUserId == user.userId && m_myRoomInviteSentDlg != null)
+            if (user != null && m_inviteeUserId == user.userId && m_myRoomInviteSentDlg != null)
             {
                 IDevice aDevice = BaseDevice.CreateNewInstance();
                 aDevice.CloseDialogBox(m_myRoomInviteSentDlg);
