@@ -908,8 +908,8 @@ namespace MiroBex
 				// and other users get a notice only for their own hand.
 				if (App.IsWearable())
 				{
-					if ((uid == roomClient.userRecord.userId) ||
-						haveRoomPermission(RoomPermissions.ManageMembers))
+					if ((userRecord != null) && ((uid == roomClient.userRecord.userId) ||
+						haveRoomPermission(RoomPermissions.ManageMembers)))
 					{
 						ShowInfoMsg(String.Format(MiroBex.Resx.AppResources.Label_HandUpName, userRecord.displayName), true);
 					}
@@ -952,7 +952,7 @@ namespace MiroBex
 			{
 				m_handsUpView.Update(m_handsUpList);
 				// The list view is hidden once the last hand is down.
-				if (m_handsUpList.Count == 0)
+				if ((m_handsUpList == null) || (m_handsUpList.Count == 0))
 				{
 					m_handsUpView.Hide();
 				}
