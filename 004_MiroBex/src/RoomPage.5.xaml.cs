@@ -37,6 +37,10 @@ namespace MiroBex
         /// </summary>
         public void OnVoipAudioRequest(ulong aFromUserId)
         {
+            // A second invitation while the dialog is open is dropped, as HandleAudioCallRequest
+            // does, so the pending caller and the cancel flag stay those of the open dialog.
+            if (m_voipHandshakeDlg != null)
+                return;
             // Clear any cancellation left from an earlier call before a new invitation is shown.
             // The dialog callback reads this flag to decide whether to answer the server.
             m_audioConfRequestCancelled = false;
