@@ -167,9 +167,9 @@ namespace MiroBex
 			if (Device.RuntimePlatform != "Android") {
 				return false;
 			}
-			// int.Parse throws on a null, empty or dotted value such as "4.1", so osVersion must
-			// be a whole-number string here.
-			return int.Parse(userRecord.osVersion) <= 16;
+			// A null, empty or dotted value such as "4.1" is not a whole-number API level, so it
+			// counts as false here.
+			return int.TryParse(userRecord.osVersion, out int apiLevel) && apiLevel <= 16;
 		}
 	}
 }
