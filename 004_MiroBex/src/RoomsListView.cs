@@ -110,6 +110,8 @@ namespace MiroBex
 		{
 			Logger.DLog($"RoomsListView: UpdateList");
 			this.m_roomsList.InputTransparent = true;
+			m_selectedItemGroupModel = null;
+			this.m_roomsList.SelectedItem = null;
 
 			if (m_isFirstListChange == true)
 			{
@@ -376,6 +378,13 @@ namespace MiroBex
 			return null;
 		}
 
+		private IList<RoomGroupViewModel> DisplayedGroups()
+		{
+			if (m_isShowOnlyFavorites)
+				return m_allRooms.Where(g => g.HasFavorites()).ToList();
+			return m_allRooms;
+		}
+
 		public void SaveCollapsedGroupList()
 		{
 			m_collapsedGroups.Clear();
@@ -459,9 +468,10 @@ namespace MiroBex
 			if (this.m_roomsList.SelectedItem == null)
 			{
 				// Only set focus if no item as yet
-				for (int i=0,count=m_allRooms.Count; i<count; i++)
+				IList<RoomGroupViewModel> groups = this.DisplayedGroups();
+				for (int i=0,count=groups.Count; i<count; i++)
 				{
-					var grpModel = m_allRooms[i];
+					var grpModel = groups[i];
 					if (grpModel.IsExpanded == true && grpModel.Count > 0)
 					{
 						// Found expanded group, set focus to first cell
@@ -476,10 +486,10 @@ namespace MiroBex
 					}
 				}
 
-				if (this.m_roomsList.SelectedItem == null && m_allRooms.Count > 0)
+				if (this.m_roomsList.SelectedItem == null && groups.Count > 0)
 				{
 					// No expanded group, select first group
-					RoomGroupViewModel grpModel = m_allRooms[0];
+					RoomGroupViewModel grpModel = groups[0];
 					grpModel.IsSelected = true;
 					this.m_roomsList.SelectedItem = grpModel;
 					m_selectedItemGroupModel = grpModel;
@@ -530,6 +540,7 @@ namespace MiroBex
 			// Shift key up and down by one cell, could be the group cell or a member room cell
 			int nextIdx = m_selectedItemIdx;
 			RoomGroupViewModel nextGroup = null;
+			IList<RoomGroupViewModel> groups = this.DisplayedGroups();
 
 			// Index -1 is the group header. Left and Right act like Up and Down.
 			if (m_selectedItemIdx < 0)
@@ -546,11 +557,11 @@ namespace MiroBex
 					else
 					{
 						// No rooms, move to next group cell
-						int idx = m_allRooms.IndexOf(m_selectedItemGroupModel);
+						int idx = groups.IndexOf(m_selectedItemGroupModel);
 						idx++;
-						if (idx >=0 && idx < m_allRooms.Count)
+						if (idx >=0 && idx < groups.Count)
 						{
-							nextGroup = m_allRooms[idx];
+							nextGroup = groups[idx];
 							nextIdx = -1;
 						}
 					}
@@ -560,15 +571,15 @@ namespace MiroBex
 					// Move to last room cell of the previous group, if any
 					// First check if it has rooms, unlike what the emulator sends, here we get another event when
 					// we hit the group cell (as we move up, down was just the press)
-					int idx = m_allRooms.IndexOf(m_selectedItemGroupModel);
+					int idx = groups.IndexOf(m_selectedItemGroupModel);
 					idx--;
-					if (idx >= 0 && idx < m_allRooms.Count)
+					if (idx >= 0 && idx < groups.Count)
 					{
-						nextGroup = m_allRooms[idx];
+						nextGroup = groups[idx];
 						nextIdx = -1;
 						// Moving up lands on the last room of the previous group, or on its header
-						// if the group is empty. Expansion is not checked, so the target may be
-						// inside a collapsed group.
+						// if the group is empty. A collapsed group holds no rooms, so it counts as
+						// empty.
 						if (nextGroup.Count > 0)
 						{
 							nextIdx = nextGroup.Count - 1;
@@ -594,11 +605,11 @@ namespace MiroBex
 				else if (nextIdx >= m_selectedItemGroupModel.Count)
 				{
 					// Next should be the next group cell
-					int idx = m_allRooms.IndexOf(m_selectedItemGroupModel);
+					int idx = groups.IndexOf(m_selectedItemGroupModel);
 					idx++;
-					if (idx >= 0 && idx < m_allRooms.Count)
+					if (idx >= 0 && idx < groups.Count)
 					{
-						nextGroup = m_allRooms[idx];
+						nextGroup = groups[idx];
 						nextIdx = -1;
 					}
 					else
@@ -647,9 +658,9 @@ namespace MiroBex
 			{
 				// Compute the group index based on ListView index
 				int selectedGrpIdx = 0;
-				for (int i = 0, count = m_allRooms.Count; i < count; i++)
+				for (int i = 0, count = groups.Count; i < count; i++)
 				{
-					var grpModel = m_allRooms[i];
+					var grpModel = groups[i];
 
 					if (grpModel == m_selectedItemGroupModel)
 						break;
