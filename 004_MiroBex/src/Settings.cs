@@ -1753,8 +1753,8 @@ namespace MiroBex
         }
 
         /// <summary>
-        /// Clamps to false when Camera2 is unsupported. It only updates the field and row
-        /// visibility; the switch itself is not changed.
+        /// Clamps to false when Camera2 is unsupported. It updates the field, the switch and row
+        /// visibility without saving the value.
         /// </summary>
         public void setEnhancedCameraEnabled(bool isEnabled)
         {
@@ -1763,6 +1763,12 @@ namespace MiroBex
                 isEnabled = false;
             }
             m_useCamera2API = isEnabled;
+            if (m_cameraToggle != null)
+            {
+                m_disableEvent = true;
+                m_cameraToggle.IsToggled = isEnabled;
+                m_disableEvent = false;
+            }
             showOrHideSnapshotResolutionRow();
         }
 
