@@ -273,6 +273,10 @@ namespace MiroBex
             public string getThumbnailText()
             {
                 int numLines = Children.Count - 3;
+                if (numLines < 1)
+                {
+                    return String.Empty;
+                }
                 var currentMax = Children[2] as SurveyLineItem;
                 for (int i=1; i < numLines; i++)
                 {
