@@ -192,10 +192,10 @@ namespace MiroBex
 			uint timeMillis = (uint)(isFast ? 50 : 250);
 			await m_mainView.TranslateTo(0, 0, timeMillis);
 			CurrentViewWithMenuOpen = null;
-			if (m_tapGR != null)
+			if (m_tapGR != null && !m_mainView.GestureRecognizers.Contains(m_tapGR))
 			{
-				// Re-added on every close. A close without a preceding open, such as a right swipe
-				// or a button tap, adds the recognizer again even though it is still attached.
+				// Re-added only when opening the menu removed it. A right swipe or a button tap on a
+				// row whose menu is not open leaves it attached.
 				m_mainView.GestureRecognizers.Add(m_tapGR);
 			}
 		}
