@@ -147,6 +147,8 @@ namespace MiroBex
         void OnCloseClicked(object sender, EventArgs e)
         {
             // m_dbitem is set only by SetItem; closing before that has no item id to pass.
+            if (m_dbitem == null)
+                return;
             m_roomPage.OnCloseContentView(m_dbitem.itemID, CONTENT_TYPE.CT_TABLE);
         }
 
