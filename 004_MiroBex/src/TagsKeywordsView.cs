@@ -420,10 +420,10 @@ namespace MiroBex
                 UpdateUI();
             }
 
-            // An editor row is shown if any one of the three flags is true. DisallowModifyTags
-            // hides both rows directly, but a later call here can show them again.
-            m_tagEditorLayout.IsVisible = m_hasRoomPermissionAddContentTags || m_hasRoomPermissionModifyContentTags || m_hasUserPermissionToModifyTags;
-            m_keywordEditorLayout.IsVisible = m_hasRoomPermissionAddContentTags || m_hasRoomPermissionModifyContentTags || m_hasUserPermissionToModifyTags;
+            // An editor row is shown only if the user may modify tags and the room grants add or
+            // modify permission. DisallowModifyTags also hides both rows directly.
+            m_tagEditorLayout.IsVisible = (m_hasRoomPermissionAddContentTags || m_hasRoomPermissionModifyContentTags) && m_hasUserPermissionToModifyTags;
+            m_keywordEditorLayout.IsVisible = (m_hasRoomPermissionAddContentTags || m_hasRoomPermissionModifyContentTags) && m_hasUserPermissionToModifyTags;
         }
 
         public void OnSearchTagsResult(Guid itemId, Dictionary<string, string> tags, List<string> keywords)
