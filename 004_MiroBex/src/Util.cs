@@ -346,6 +346,10 @@ namespace MiroBex
                     waitingForUrl = true;
                     waitingForUrlType = LaunchActionType.LAUNCH;
                     // start a timer
+                    if ( waitingTimer != null ) {
+                        waitingTimer.Stop();
+                        waitingTimer.Dispose();
+                    }
                     waitingTimer = new System.Timers.Timer(10000);
                     waitingTimer.Elapsed += OnHostedVideoWait;
                     waitingTimer.Start();
@@ -379,6 +383,10 @@ namespace MiroBex
                     waitingForUrl = true;
                     waitingForUrlType = actionType;
                     // start a timer
+                    if ( waitingTimer != null ) {
+                        waitingTimer.Stop();
+                        waitingTimer.Dispose();
+                    }
                     waitingTimer = new System.Timers.Timer(10000);
                     waitingTimer.Elapsed += OnHostedVideoWait;
                     waitingTimer.Start();
