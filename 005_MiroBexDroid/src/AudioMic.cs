@@ -305,7 +305,7 @@ namespace MiroBex.Droid
                             {
                                 mRecording = true;
                                 // http://stackoverflow.com/questions/16425295/example-of-audiorecord-class-in-android/16426515#16426515
-                                task = StartAsync();
+                                task = (task == null || task.IsCompleted) ? StartAsync() : task.ContinueWith(t => StartAsync()).Unwrap();
                             }
                         }
                         else
