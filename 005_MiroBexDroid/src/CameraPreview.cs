@@ -698,6 +698,7 @@ namespace MiroBex.Droid
         {
             if (!m_faceDetectionMode)
             {
+                m_workingOnSnapShot = false;
                 m_detectionInProcess = false;
                 return;
             }
@@ -729,6 +730,7 @@ namespace MiroBex.Droid
                         if (!m_faceDetectionMode)
                         {
                             mDrawingView.Holder.UnlockCanvasAndPost(canvas);
+                            m_workingOnSnapShot = false;
                             m_detectionInProcess = false;
                             return;
                         }
@@ -1019,6 +1021,8 @@ namespace MiroBex.Droid
             catch (Exception e)
             {
                 Logger.DLog("Failed to create snap. {0}", e.Message);
+                m_wantSnapShot = false;
+                m_workingOnSnapShot = false;
             }
 
         }
