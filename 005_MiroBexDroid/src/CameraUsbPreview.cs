@@ -69,6 +69,7 @@ namespace MiroBex.Droid
         private System.Threading.SynchronizationContext m_syncContext;
         private bool m_disposed = false;
         private bool m_isGlass2;
+        private bool m_glass2SizeSwapped;
         private bool m_restartEncoder;
         private int m_restart_counter;
         int m_throwAwayPreviewFrames = 5;
@@ -204,6 +205,8 @@ namespace MiroBex.Droid
                 if (m_visionARUSBImageTimer != null)
                 {
                     m_visionARUSBImageTimer.Stop();
+                    m_visionARUSBImageTimer.Dispose();
+                    m_visionARUSBImageTimer = null;
                     MainActivity.Instance.currentUSBImage = null;
                 }
 
@@ -680,11 +683,12 @@ namespace MiroBex.Droid
         public unsafe string HandleQRandGrabImage(byte[] data)
         {
             string qr_result = null;
+            Bitmap bmp = null;
 
             try
             {
 
-				Bitmap bmp = Bitmap.CreateBitmap(mWidth, mHeight, Bitmap.Config.Argb8888);
+				bmp = Bitmap.CreateBitmap(mWidth, mHeight, Bitmap.Config.Argb8888);
 				IntPtr pixels = bmp.LockPixels();
 				fixed (byte* p = &data[0])
 				{
@@ -711,7 +715,8 @@ namespace MiroBex.Droid
 					{
 						Logger.DLog("setting timer for usb images to send to VisionAR");
 						// Every 200 ms, the UI is told a new image is ready while the vision AR
-						// service is active. The timer is created once and only stopped later.
+						// service is active. Stopping the timer also drops it, so the next image
+						// starts a new one.
 						m_visionARUSBImageTimer = new System.Timers.Timer(200);
 						m_visionARUSBImageTimer.Elapsed += OnVisionARUSBImageTimer;
 						m_visionARUSBImageTimer.AutoReset = true;
@@ -737,6 +742,11 @@ namespace MiroBex.Droid
 			}
 			catch (Exception)
             {
+            }
+            finally
+            {
+                if (bmp != null)
+                    bmp.Recycle();
             }
             return qr_result;
 
@@ -1282,10 +1292,14 @@ namespace MiroBex.Droid
                     if (m_visionARUSBImageTimer != null)
                     {
                         m_visionARUSBImageTimer.Stop();
+                        m_visionARUSBImageTimer.Dispose();
+                        m_visionARUSBImageTimer = null;
                     }
                     try
                     {
                         IsPreviewing = false;
+                        Preview.StopPreview();
+                        Preview.Close();
                     }
                     catch (Exception ex)
                     {
@@ -1364,9 +1378,10 @@ namespace MiroBex.Droid
             if (m_uvcCamera == null)
                 return;
 
-            // On Glass2 the width and height are swapped every time this callback runs.
-            if (App.IsRunningOnGlass2(App.s_userRecord))
+            // On Glass2 the width and height are swapped once, the first time this callback runs.
+            if (App.IsRunningOnGlass2(App.s_userRecord) && !m_glass2SizeSwapped)
             {
+                m_glass2SizeSwapped = true;
                 int temp = mWidth;
                 mWidth = mHeight;
                 mHeight = temp;
