@@ -84,6 +84,7 @@ namespace MiroBex.Droid
         {
             if (m_looking_for_faces)
                 return;
+            m_looking_for_faces = true;
 
             System.Threading.Tasks.Task.Run(() => 
                     {
@@ -119,6 +120,7 @@ namespace MiroBex.Droid
         {
             if (m_looking_for_faces)
                 return;
+            m_looking_for_faces = true;
 
             System.Threading.Tasks.Task.Run(() =>
                     {
@@ -207,6 +209,10 @@ namespace MiroBex.Droid
             catch (Android.Renderscripts.RSIllegalArgumentException e)
             {
               System.Console.WriteLine("ERROR: " + e.ToString());
+            }
+            finally
+            {
+                bmp.Recycle();
             }
 
             for (int i = 0; i < count; i++)
