@@ -105,10 +105,9 @@ namespace MiroBex.Droid.MRCamera2
 
         private bool isCapturingPhoto()
             {
-            // A capture counts as running only after a snapshot callback has confirmed preview,
-            // and while the state has left STATE_PREVIEW. Before the first TakePhoto, mIsInPreview
-            // is false, so this returns false.
-            return (mState != CaptureState.STATE_PREVIEW) && (mIsInPreview == true);
+            // A capture counts as running while the state has left STATE_PREVIEW; unlockFocus
+            // returns it to STATE_PREVIEW once the still is taken.
+            return (mState != CaptureState.STATE_PREVIEW);
             }
 
         /// <summary>
@@ -772,6 +771,7 @@ namespace MiroBex.Droid.MRCamera2
 
             // Any earlier session is closed first, because a device holds only one active session.
             closePreviewSession();
+            mState = CaptureState.STATE_PREVIEW;
             var texture = this.SurfaceTexture;
             // mVideoPreviewSize should be set by now after a camera is opened.
             texture.SetDefaultBufferSize(mVideoPreviewSize.Width, mVideoPreviewSize.Height);
