@@ -115,7 +115,7 @@ namespace MiroBex.Droid
 			try
 			{
 				// If the native library fails to load, OnCreate returns before Forms and the App
-				// are set up. m_app then stays null, and OnDestroy calls m_app.onExit.
+				// are set up. m_app then stays null, and OnDestroy skips m_app.onExit.
 				Java.Lang.Runtime.GetRuntime().LoadLibrary("MyRoomNativeAndroid");
 			}
 			catch (System.Exception e)
@@ -898,7 +898,7 @@ namespace MiroBex.Droid
 			// Verifies and cleans the subscriptions after the unsubscribes above and around
 			// m_app.onExit.
 			MessagingCenterX.verify((Page)null, this);
-			m_app.onExit();
+			m_app?.onExit();
 			MessagingCenterX.verifyClean();
 
 
@@ -1002,9 +1002,9 @@ namespace MiroBex.Droid
 			if (location != null)
 			{
 				Logger.DLog("MainActivity.OnLocationChanged(): lat = {0}, long = {1}", location.Latitude, location.Longitude);
-				// The latitude and longitude use the current culture's formatting, so the decimal
-				// separator may be a comma.
-				String hereAndNow = String.Format("{0},{1}", location.Latitude, location.Longitude);
+				// The latitude and longitude use invariant culture formatting, so the decimal
+				// separator is always a period.
+				String hereAndNow = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", location.Latitude, location.Longitude);
 				Xamarin.Forms.MessagingCenter.Send<App, String>(Xamarin.Forms.Application.Current as App, "LocationChanged", hereAndNow);
 			}
 		}
