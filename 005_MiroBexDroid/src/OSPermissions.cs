@@ -75,17 +75,17 @@ namespace MiroBex.Droid
         //note: first param: OSPermission.P_...
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            if (m_getCameraPermissionTask != null && requestCode == 101 && grantResults.Length > 0)
+            if (m_getCameraPermissionTask != null && requestCode == 101)
             {
-                Permission result = grantResults[0];
+                Permission result = grantResults.Length > 0 ? grantResults[0] : Permission.Denied;
                 bool bGranted = result == Permission.Granted;
                 Logger.DLog("OSPermissions - after request, camera permission = {0}, granted? {1} ", result, bGranted);
                 m_getCameraPermissionTask.SetResult(bGranted);
                 return;
             }
-            if (m_getMicPermissionTask != null && requestCode == 102 && grantResults.Length > 0)
+            if (m_getMicPermissionTask != null && requestCode == 102)
             {
-                Permission result = grantResults[0];
+                Permission result = grantResults.Length > 0 ? grantResults[0] : Permission.Denied;
                 bool bGranted = result == Permission.Granted;
                 Logger.DLog("OSPermissions - after request, mic permission = {0}, granted? {1} ", result, bGranted);
                 m_getMicPermissionTask.SetResult(bGranted);
