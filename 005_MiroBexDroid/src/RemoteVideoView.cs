@@ -521,6 +521,7 @@ namespace MiroBex.Droid
         {
             if (surceIsValid == false)
             {
+                processing = false;
                 return;
             }
 
