@@ -55,15 +55,6 @@ namespace MiroBex.Droid
 
             mStopServiceIntent = new Intent(mContext, typeof(ScreenShareService));
             mStopServiceIntent.SetAction("MiroBex.action.STOP_SCREEN_SHARE_SERVICE");
-
-            Base.MessagingCenterX.Subscribe<RoomPage, String>(this, "NeedKeyFrame", (sender, arg) =>
-            {
-                if (IsSharingScreen && mEncoder != null)
-                {
-                    Base.Logger.DLog("ScreenShare - get a key frame ");
-                    mEncoder.NeedKeyFrame = true;
-                }
-            });
         }
 
         public void Start()
@@ -173,6 +164,16 @@ namespace MiroBex.Droid
 
             if (mMediaProjection == null)
                 return;
+
+            // Subscribed at each start, because Stop drops the subscription.
+            Base.MessagingCenterX.Subscribe<RoomPage, String>(this, "NeedKeyFrame", (sender, arg) =>
+            {
+                if (IsSharingScreen && mEncoder != null)
+                {
+                    Base.Logger.DLog("ScreenShare - get a key frame ");
+                    mEncoder.NeedKeyFrame = true;
+                }
+            });
 
             IsSharingScreen = true;
             Xamarin.Forms.MessagingCenter.Send<App, Boolean>((App)Xamarin.Forms.Application.Current, "ShareScreenStausChanged", IsSharingScreen);
