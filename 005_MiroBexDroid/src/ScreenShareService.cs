@@ -30,7 +30,7 @@ namespace MiroBex.Droid
         {
             // Only the start and stop actions are handled; any other action falls through and
             // still returns Sticky.
-            if (intent.Action.Equals("MiroBex.action.START_SCREEN_SHARE_SERVICE")) {
+            if (intent?.Action == "MiroBex.action.START_SCREEN_SHARE_SERVICE") {
                 // Repeated start intents are ignored, so the room name from the first start stays
                 // on the notification.
                 if (isStarted) {
@@ -48,7 +48,7 @@ namespace MiroBex.Droid
                     isStarted = true;
                 }
             }
-            else if (intent.Action.Equals("MiroBex.action.STOP_SCREEN_SHARE_SERVICE")) {
+            else if (intent?.Action == "MiroBex.action.STOP_SCREEN_SHARE_SERVICE") {
                 Logger.DLog("ScreenShareForegroundService.OnStartCommand: The service is stopping.");
                 // The notification is removed first, then the service stops itself; the flag and
                 // room name are reset so a later start builds a fresh notification.
