@@ -349,6 +349,14 @@ namespace MiroBex.Droid
                     // Get the that matches the index.
                     ByteBuffer buffer = inputBuffers[inputBufferIndex];
 
+                    // A frame larger than the codec input buffer is dropped; the empty buffer is handed back.
+                    if (inputSize > buffer.Capacity())
+                    {
+                        Logger.DLog("Encoded frame larger than codec input buffer, dropped.");
+                        mediaCodec.QueueInputBuffer(inputBufferIndex, 0, 0, pTimeUs, MediaCodecBufferFlags.None);
+                        return;
+                    }
+
                     if (buffer.IsDirect)
                     {
                         IntPtr ptr = input;
@@ -439,6 +447,7 @@ namespace MiroBex.Droid
                         if (decodedBuffer.Capacity() < bufferInfo.Size)
                         {
                             Logger.DLog("Your video buffer was not large enough.");
+                            mediaCodec.ReleaseOutputBuffer(outputBufferIndex, false);
                             return false;
                         }
 
