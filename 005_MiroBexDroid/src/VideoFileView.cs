@@ -78,13 +78,13 @@ namespace MiroBex.Droid
                 // gives nh 2.25, width 1440 fits, so 1440x1080.
                 if (Width>Height)
                 {
-                    if ((nw * videoW)>Width)
+                    if ((nh * videoW)>Width)
                         newScale = System.Math.Min(nw, nh);
                     else
                         newScale = nh;
                 } else
                 {
-                    if ((nh * videoH)>Height)
+                    if ((nw * videoH)>Height)
                         newScale = System.Math.Min(nw, nh);
                     else
                         newScale = nw;
@@ -207,7 +207,14 @@ namespace MiroBex.Droid
         public void SurfaceDestroyed(ISurfaceHolder holder)
         {
             // Assumes SurfaceCreated built a player; a null player here throws.
-            mediaPlayer.Stop();
+            try
+            {
+                mediaPlayer.Stop();
+            }
+            catch (Java.Lang.IllegalStateException)
+            {
+                Logger.DLog("media player could not be stopped in its current state");
+            }
             mediaPlayer.Release();
             mediaPlayer = null;
         }
