@@ -76,17 +76,17 @@ namespace MiroBex.Droid
 
         void OnStartVideo(object sender, EventArgs e)
         {
-            videoFileView.OnStartVideo();
+            videoFileView?.OnStartVideo();
         }
 
         void OnPauseVideo(object sender, EventArgs e)
         {
-            videoFileView.OnPauseVideo();
+            videoFileView?.OnPauseVideo();
         }
 
         void OnRestartVideo(object sender, EventArgs e)
         {
-            videoFileView.OnRestartVideo();
+            videoFileView?.OnRestartVideo();
         }
 
         void OnRenameVideo(object sender, EventArgs e)
@@ -96,7 +96,7 @@ namespace MiroBex.Droid
             RoomPage roomPage = sender as RoomPage;
             if (roomPage != null) {
                 if (roomPage.m_videoFileView != null) {
-                    this.videoFileView.OnRenameVideo(roomPage.m_videoFileView.m_itemName);
+                    this.videoFileView?.OnRenameVideo(roomPage.m_videoFileView.m_itemName);
                 }
             }
         }
