@@ -126,6 +126,8 @@ namespace MiroBex.Droid
 
         private void updateMatrix()
         {
+            if( bitmap == null)
+                return;
             float scaleW = (float)Width / bitmap.Width;
             float scaleH = (float)Height / bitmap.Height;
             float scaleWH = (float)Width / bitmap.Height;
