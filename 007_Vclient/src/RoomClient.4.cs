@@ -425,13 +425,12 @@ namespace Vclient
                 else if (target == 1 && leftContentID != Guid.Empty && leftContentID != selectedItem)
                 {
                     DBItem old = GetItem(leftContentID);
-                    if (old != null)
+                    if (old != null && newcontentitem != null)
                     {
                         // On the left side a survey is stopped only when replaced by a timer, and
                         // a timer only when replaced by a survey; switching to other left content
-                        // leaves them running. newcontentitem is dereferenced here without a null
-                        // check, so the selected item must already be in the cache when the left
-                        // item is known.
+                        // leaves them running. Nothing is stopped while the selected item is not
+                        // yet cached.
                         if (old.type == CONTENT_TYPE.eSurveyLeft && newcontentitem.type == CONTENT_TYPE.eTimerLeft)
                         {
                             // stop the survey when we click off of it
