@@ -588,7 +588,9 @@ namespace Whiteboard  {
                 wbItem.m_annotation.preferredHeight = size2.Height;
             }
 
-            m_surface.Children.Add(wbItem);
+            if (!m_surface.Children.Contains(wbItem)) {
+                m_surface.Children.Add(wbItem);
+            }
             wbItem.LayoutFromAnnoationData();
 
             if (!m_waitingToLoadZorder) {
