@@ -575,11 +575,11 @@ namespace Whiteboard
             _pt.X = px * 1000.0f;
             _pt.Y = py * 1000.0f;
 
-            // This subtracts from 1.0 after the value is already scaled to 0–1000, whereas
-            // PercentToSurface mirrors before scaling.
+            // Mirroring reflects X around the centre of the 0–1000 range, the reverse of
+            // PercentToSurface.
             if (m_mirror_annotations)
             {
-                _pt.X = 1.0f - _pt.X;
+                _pt.X = 1000.0f - _pt.X;
             }
         }
 
