@@ -138,7 +138,7 @@ namespace Vclient
 	}
 
 	/// <summary>
-	/// Content sub-opcodes (SqlMessage) and the room codes RoomClient.3 names.
+	/// Content sub-opcodes (SqlMessage) and the room codes RoomClient.RoomMessages.cs names.
 	/// </summary>
 	public static class Opcodes
 	{
