@@ -36,7 +36,7 @@ namespace MiroBex.Host
 		static Thread mainThread;
 		static HostSession current;
 
-		// the runtime the app ships on maps Windows' C library (memcpy of 005's media paths) to the C library: so does its start here
+		// the runtime the app ships on maps Windows' C library (memcpy of MiroBex.Droid's media paths) to the C library: so does its start here
 		static HostSession() => System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(typeof(MainActivity).Assembly,
 			(name, assembly, path) => name == "msvcrt.dll" ? System.Runtime.InteropServices.NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
 

@@ -1,4 +1,4 @@
-// Stand-in for the Android host: Bluetooth, location, speech, telephony, and the namespaces 005 names only in its usings.
+// Stand-in for the Android host: Bluetooth, location, speech, telephony, and the namespaces MiroBex.Droid names only in its usings.
 using System;
 using System.Collections.Generic;
 using Android.Content;

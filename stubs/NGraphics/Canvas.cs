@@ -1,4 +1,4 @@
-// Stand-in for the NGraphics canvas (ICanvas, the CanvasEx helpers and a canvas that records what is drawn), written from the calls 008_Whiteboard makes.
+// Stand-in for the NGraphics canvas (ICanvas, the CanvasEx helpers and a canvas that records what is drawn), written from the calls the whiteboard (MiroBex/src/Whiteboard) makes.
 using System.Collections.Generic;
 using System.Linq;
 

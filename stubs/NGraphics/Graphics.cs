@@ -1,4 +1,4 @@
-// Stand-in for NGraphics (points, rectangles, colours, fonts, pens, brushes, path operations), written from the calls 008_Whiteboard makes.
+// Stand-in for NGraphics (points, rectangles, colours, fonts, pens, brushes, path operations), written from the calls the whiteboard (MiroBex/src/Whiteboard) makes.
 using System;
 
 namespace NGraphics

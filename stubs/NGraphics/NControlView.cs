@@ -1,4 +1,4 @@
-// Stand-in for NControl's NControlView (a ContentView that draws on an NGraphics canvas and reports touches), written from the calls 008_Whiteboard makes.
+// Stand-in for NControl's NControlView (a ContentView that draws on an NGraphics canvas and reports touches), written from the calls the whiteboard (MiroBex/src/Whiteboard) makes.
 using System;
 using System.Collections.Generic;
 using NGraphics;

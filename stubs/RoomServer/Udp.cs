@@ -11,7 +11,7 @@ using Base;
 namespace RoomServer
 {
 	/// <summary>
-	/// The scheme of 005's native AesCipher: key = SHA-256(key bytes, secret 58934 as 8 little-endian
+	/// The scheme of MiroBex.Droid's native AesCipher: key = SHA-256(key bytes, secret 58934 as 8 little-endian
 	/// bytes); AES-256-CTR over the region after its first 4 bytes, with the IV nonce (those 4 bytes,
 	/// in clear) and 12 zero bytes.
 	/// </summary>
