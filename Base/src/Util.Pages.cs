@@ -33,7 +33,7 @@ namespace Base
 
 		/// <summary>
 		/// Thread-message codes the room page's views send: 39 is the tap on a view (Notes, Table,
-		/// UrlView and the whiteboard send it as a number), 50 asks App for a quick key.
+		/// UrlView, and the whiteboard as its WB_CLICKED), 50 asks App for a quick key.
 		/// </summary>
 		public enum PublicOpcodes
 		{

@@ -76,11 +76,11 @@ namespace Base
 
         public bool OnVideoFrame(ObjectMsg msg)
         {
-            // Opcodes 108 and 109 use the versioned layout and 24 uses the old fixed layout; any
-            // other opcode is rejected.
-            if (msg.OpCode == 108 || msg.OpCode == 109)
+            // OP_VIDEO_STREAM and OP_VIDEO use the versioned layout and OP_STREAM_FRAME the old
+            // fixed layout; any other opcode is rejected.
+            if (msg.OpCode == OpMessage.OP_VIDEO_STREAM || msg.OpCode == OpMessage.OP_VIDEO)
                 return ReadNewStyleMessage(msg);
-            if (msg.OpCode == 24)
+            if (msg.OpCode == OpMessage.OP_STREAM_FRAME)
                 return ReadOldStyleMessage(msg);
             return false;
         }

@@ -1913,7 +1913,7 @@ namespace MiroBex
 		/// </summary>
 		async public void MessageFromRoom(object sender, ThreadMessage e)
 		{
-			if (e.m_opcode == 50)
+			if (e.m_opcode == (int)PublicOpcodes.POPCODE_RMS_REQ_QUICK_KEY)
 			{
 				ulong newRoomId = (ulong)e.NextMessage();
 				RoomKeyType roomKeyType = (RoomKeyType)e.NextMessage();

@@ -184,7 +184,7 @@ namespace MiroBex
         void OnThumbnailClicked(object s, EventArgs e)
         {
             Logger.DLog("-- OnThumbnailClicked View ---");
-            Util.SendNonThreadMessage(new ThreadMessage(39), listener, this);
+            Util.SendNonThreadMessage(new ThreadMessage((int)Base.Util.PublicOpcodes.POPCODE_MOUSE), listener, this);
         }
 
         public void SetData(Guid dataID, byte[] buf)

@@ -113,9 +113,9 @@ namespace MiroBex
             RemoteVideoView view = GetRemoteVideoView(streamId, userId);
             if (view != null)
             {
-                // Opcodes 108 and 109 carry one extra leading byte before the frame header, so it
-                // is skipped here to keep the header fields aligned for the reads below.
-                if(msg.OpCode == 108 || msg.OpCode == 109) 
+                // OP_VIDEO_STREAM and OP_VIDEO carry one extra leading byte before the frame header,
+                // so it is skipped here to keep the header fields aligned for the reads below.
+                if(msg.OpCode == OpMessage.OP_VIDEO_STREAM || msg.OpCode == OpMessage.OP_VIDEO) 
                     msg.ReadByte();
  
                 //

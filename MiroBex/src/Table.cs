@@ -141,7 +141,7 @@ namespace MiroBex
         private void OnThumbnailClicked(object s, EventArgs e)
         {
             Logger.DLog("-- OnThumbnailClicked View ---");
-            Util.SendNonThreadMessage(new ThreadMessage(39), listener, this);
+            Util.SendNonThreadMessage(new ThreadMessage((int)Base.Util.PublicOpcodes.POPCODE_MOUSE), listener, this);
         }
 
         void OnCloseClicked(object sender, EventArgs e)

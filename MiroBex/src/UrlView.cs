@@ -158,7 +158,7 @@ namespace MiroBex
         private void OnThumbnailClicked(System.Object s, EventArgs e)
         {
             Logger.DLog("-- OnThumbnailClicked View ---");
-            Util.SendNonThreadMessage(new ThreadMessage(39), listener, this);
+            Util.SendNonThreadMessage(new ThreadMessage((int)Base.Util.PublicOpcodes.POPCODE_MOUSE), listener, this);
         }
 
         private void OnCloseClicked(System.Object sender, EventArgs e)
