@@ -105,17 +105,5 @@ namespace Base
 		public const ushort OP_USER_INFO_CHANGED = OpMessage.OP_USER_INFO_CHANGED;
 		public const ushort OP_USER_LOCATION_V2 = OpMessage.OP_LOCATION;
 		public const ushort OP_USER_LOCATION_V3 = OpMessage.OP_LOCATION_MOBILE;
-
-		public enum Opcode : ushort
-		{
-			OP_NETMSG_000 = OpMessage.OP_IS_VALID_LINK,
-			OP_NETMSG_001 = OpMessage.OP_KEEPALIVE,
-			OP_NETMSG_005 = OpMessage.OP_PING,
-			OP_NETMSG_006 = OpMessage.OP_PING_RESPONSE,
-			OP_NETMSG_018 = OpMessage.OP_TIME_SYNC,
-			OP_NETMSG_10C = OpMessage.OP_TIME_SYNC_TYPE_C,
-			OP_NETMSG_10D = OpMessage.OP_TIME_SYNC_TYPE_D,
-			OP_NETMSG_900 = OpMessage.OP_TIME_SYNC_RESPONSE
-		}
 	}
 }

@@ -145,7 +145,7 @@ namespace Base
                 if (!m_serverSide)
                 {
 
-                    ObjectMsg msg = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_000);
+                    ObjectMsg msg = new ObjectMsg(OpMessage.OP_IS_VALID_LINK);
                     SendNetworkMessage(msg);
                     startPingTimer();
                 }
@@ -178,7 +178,7 @@ namespace Base
         {
             if (m_running && !m_serverSide)
             {
-                ObjectMsg msg = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_000);
+                ObjectMsg msg = new ObjectMsg(OpMessage.OP_IS_VALID_LINK);
                 SendNetworkMessage(msg);
             }
             else
@@ -260,8 +260,8 @@ namespace Base
             }
             if (m_running)
             {
-                // OP_NETMSG_005 is finished without the cipher; every other opcode is encrypted.
-                if (msg.OpCode==(ushort)ObjectMsg.Opcode.OP_NETMSG_005)
+                // OP_PING is finished without the cipher; every other opcode is encrypted.
+                if (msg.OpCode==OpMessage.OP_PING)
                 {
                     msg.FinishSend();
                 }
@@ -489,7 +489,7 @@ namespace Base
             {
 
                 {
-                    ObjectMsg msg = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_000);
+                    ObjectMsg msg = new ObjectMsg(OpMessage.OP_IS_VALID_LINK);
                     SendNetworkMessage(msg);
                 }
             }
@@ -532,44 +532,44 @@ namespace Base
                 
                 if (msg.Valid)
                 {
-                    if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_000)
+                    if (msg.OpCode == OpMessage.OP_IS_VALID_LINK)
                     {
                         onValidLink();
                         msg = null;
                     }
-                    else if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_001)
+                    else if (msg.OpCode == OpMessage.OP_KEEPALIVE)
                     {
                         Logger.DLog("TCP Cipher rcvd OP_KEEPALIVE");
                         msg = null;
                     }
-                    else if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_005)
+                    else if (msg.OpCode == OpMessage.OP_PING)
                     {
                         Logger.DLog("TCP Cipher rcvd OP_PING");
                         msg = null;
-                        ObjectMsg pong = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_006);
+                        ObjectMsg pong = new ObjectMsg(OpMessage.OP_PING_RESPONSE);
                         SendNetworkMessage(pong);
 
                     }
                     else
                     {
-                        if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_018)
+                        if (msg.OpCode == OpMessage.OP_TIME_SYNC)
                         {
                             // this is a time sync msg
                             ulong recvClientTime = msg.ReadUInt64();
                             ushort _flags = msg.ReadUInt16();
-                            ObjectMsg syncTime = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_900);
+                            ObjectMsg syncTime = new ObjectMsg(OpMessage.OP_TIME_SYNC_RESPONSE);
                             syncTime.SendUInt64(recvClientTime);
                             syncTime.SendUInt16(_flags);
                             SendNetworkMessage(syncTime);
                             msg.Rewind();
                         }
-                        else if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_10C || msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_10D)
+                        else if (msg.OpCode == OpMessage.OP_TIME_SYNC_TYPE_C || msg.OpCode == OpMessage.OP_TIME_SYNC_TYPE_D)
                         {
                             // this is a time sync msg
                             byte msgType = msg.ReadByte();
                             ulong recvClientTime = msg.ReadUInt64();
                             ushort _flags = msg.ReadUInt16();
-                            ObjectMsg syncTime = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_900);
+                            ObjectMsg syncTime = new ObjectMsg(OpMessage.OP_TIME_SYNC_RESPONSE);
                             syncTime.SendUInt64(recvClientTime);
                             syncTime.SendUInt16(_flags);
                             SendNetworkMessage(syncTime);

@@ -101,8 +101,8 @@ namespace Base
                 return;
             }
             m_cipher.Create(m_encryptionKey);
-            // After a successful connect, ConnectTo posts UDP_PRIV_3, which starts reading and
-            // sends the first ping.
+            // After a successful connect, ConnectTo posts MESSAGE_TYPE_UDP_CONNECTED, which starts
+            // reading and sends the first ping.
             if (!ConnectTo(m_target, m_port))
             {
                 ShutDown();
@@ -159,7 +159,7 @@ namespace Base
                 // Close is called first so the pending receive ends before the thread is stopped.
                 StopThread(5000);
             }
-            else if ((int)Util.MessageType.MESSAGE_TYPE_UDP_PRIV_3 == tmsg.m_opcode)
+            else if ((int)Util.MessageType.MESSAGE_TYPE_UDP_CONNECTED == tmsg.m_opcode)
             {
                 do // try once
                 {
@@ -173,7 +173,7 @@ namespace Base
                     }
                 } while (false);
             }
-            else if ((int)Util.MessageType.MESSAGE_TYPE_UDP_PRIV_0 == tmsg.m_opcode)
+            else if ((int)Util.MessageType.MESSAGE_TYPE_UDP_SEND_PING == tmsg.m_opcode)
             {
                 SendPing();
             }
@@ -238,7 +238,7 @@ namespace Base
             }
             Logger.DLog("UDP socket created. See if we can talk on it.");
 
-            ThreadMessage m = new ThreadMessage((int)Util.MessageType.MESSAGE_TYPE_UDP_PRIV_3);
+            ThreadMessage m = new ThreadMessage((int)Util.MessageType.MESSAGE_TYPE_UDP_CONNECTED);
             PostThreadMessage(m);
 
             return true;
@@ -408,28 +408,28 @@ namespace Base
                 ObjectMsg msg = new ObjectMsg(readQueue.takeData(sizeMsg), sizeMsg, m_cipher);
                 if (msg.Valid)
                 {
-                    // The server pings with OP_NETMSG_005. The pong echoes an 8-byte timestamp
+                    // The server pings with OP_PING. The pong echoes an 8-byte timestamp
                     // when there is one; a timestamp of zero is not echoed.
-                    if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_005)
+                    if (msg.OpCode == OpMessage.OP_PING)
                     {
                         ulong timestamp=0;
                         if(msg.CanReadBytes(8))
                         {
                             timestamp = msg.ReadUInt64();
                         }
-                        ObjectMsg pongMsg = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_006);
+                        ObjectMsg pongMsg = new ObjectMsg(OpMessage.OP_PING_RESPONSE);
                         if (timestamp > 0)
                         {
                             pongMsg.SendUInt64(timestamp);
                         }
                         SendNetworkMessage(pongMsg);
                     }
-                    else if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_006)
+                    else if (msg.OpCode == OpMessage.OP_PING_RESPONSE)
                     {
                         onValidLink();
                         msg = null;
                     }
-                    else if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_001)
+                    else if (msg.OpCode == OpMessage.OP_KEEPALIVE)
                     {
                         msg = null;
                     }
@@ -481,7 +481,7 @@ namespace Base
             {
                 if (isRunning())
                 {
-                    ObjectMsg msg = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_005);
+                    ObjectMsg msg = new ObjectMsg(OpMessage.OP_PING);
                     SendNetworkMessage(msg);
 
                     // The first call creates the repeating timer; later calls run the silence
@@ -515,7 +515,7 @@ namespace Base
         {
             if (isRunning())
             {
-                ThreadMessage m = new ThreadMessage((int)Util.MessageType.MESSAGE_TYPE_UDP_PRIV_0);
+                ThreadMessage m = new ThreadMessage((int)Util.MessageType.MESSAGE_TYPE_UDP_SEND_PING);
                 PostThreadMessage(m);
             }
         }

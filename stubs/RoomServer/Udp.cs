@@ -117,16 +117,16 @@ namespace RoomServer
 				Print("room {0}: {1} has a UDP link from {2}", room.room.id, userId, from);
 			}
 			u.udp = from;
-			if (msg.OpCode == (ushort)ObjectMsg.Opcode.OP_NETMSG_005)
+			if (msg.OpCode == OpMessage.OP_PING)
 			{
-				ObjectMsg pong = new ObjectMsg((ushort)ObjectMsg.Opcode.OP_NETMSG_006);
+				ObjectMsg pong = new ObjectMsg(OpMessage.OP_PING_RESPONSE);
 				if (msg.CanReadBytes(8))
 				{
 					pong.SendUInt64(msg.ReadUInt64());
 				}
 				SendUdp(u, pong);
 			}
-			else if (msg.OpCode != (ushort)ObjectMsg.Opcode.OP_NETMSG_006)
+			else if (msg.OpCode != OpMessage.OP_PING_RESPONSE)
 			{
 				ObjectMsg plain = new ObjectMsg(msg.OpCode);
 				plain.SendBytes(msg, msg.RemainingMessageSize);
