@@ -31,7 +31,7 @@ namespace MiroBex
         Label m_invalidEmailMsg;
         Label m_errorMsg;
         Label m_contactFoundName;
-        Label m_contactFoundCountry;
+        Label m_contactFoundCompany;
         Label m_accountFoundMsg;
         Button m_addButton;
         Button m_yesButton;
@@ -183,7 +183,7 @@ namespace MiroBex
                 IsVisible = false
             };
 
-            m_contactFoundCountry = new Label()
+            m_contactFoundCompany = new Label()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
@@ -258,7 +258,7 @@ namespace MiroBex
                     m_notFoundMsg,
                     contentLayout,
                     m_contactFoundName,
-                    m_contactFoundCountry,
+                    m_contactFoundCompany,
                     m_accountFoundMsg,
                     buttonLayout
                 }
@@ -303,7 +303,7 @@ namespace MiroBex
             m_accountFoundMsg.IsVisible = false;
             m_notFoundMsg.IsVisible = false;
             m_contactFoundName.IsVisible = false;
-            m_contactFoundCountry.IsVisible = false;
+            m_contactFoundCompany.IsVisible = false;
             m_addButton.IsVisible = false;
             m_cancelButton.IsVisible = false;   
         }
@@ -340,7 +340,7 @@ namespace MiroBex
                             m_accountFoundMsg.IsVisible = false;
                             m_notFoundMsg.IsVisible = false;
                             m_contactFoundName.IsVisible = false;
-                            m_contactFoundCountry.IsVisible = false;
+                            m_contactFoundCompany.IsVisible = false;
                             m_addButton.IsVisible = false;
                             m_cancelButton.IsVisible = false;
 
@@ -461,11 +461,11 @@ namespace MiroBex
 
             // The company text is formatted even when empty, but is shown only when the server
             // sent a non-empty company; the e-mail stays in the search entry above.
-            m_contactFoundCountry.Text = string.Format(Resx.AppResources.Label_ContactCompany, aCompany);
+            m_contactFoundCompany.Text = string.Format(Resx.AppResources.Label_ContactCompany, aCompany);
 
             if (aCompany.Length > 0)
             {
-                m_contactFoundCountry.IsVisible = true;
+                m_contactFoundCompany.IsVisible = true;
             }
             m_accountFoundMsg.IsVisible = true;
 
