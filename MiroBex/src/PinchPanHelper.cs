@@ -263,9 +263,22 @@ namespace MiroBex
                 computeAlgo1(v, scaleFactor, e.ScaleOrigin, out newScale, out newOffsetX, out newOffsetY);
 
                 v.Scale = newScale;
-                v.TranslationX = v.TranslationX.Clamp(-(newScale * v.Width * (1.0 - v.AnchorX)) + v.Width * (1.0 - v.AnchorX), newScale * v.Width * v.AnchorX - v.Width * v.AnchorX);
-                v.TranslationY = v.TranslationY.Clamp(-(newScale * v.Height * (1.0 - v.AnchorY)) + v.Height * (1.0 - v.AnchorY), newScale * v.Height * v.AnchorY - v.Height * v.AnchorY);
+                SetPanLimits(v);
+                v.TranslationX = v.TranslationX.Clamp(m_panMinX, m_panMaxX);
+                v.TranslationY = v.TranslationY.Clamp(m_panMinY, m_panMaxY);
             }
+        }
+
+        /// <summary>
+        /// The pan limits follow from the anchor and the current scale; a pan fixes them at its
+        /// start. With scale 2, width 400 and anchor 0.5, x may range from -200 to 200.
+        /// </summary>
+        private void SetPanLimits(View v)
+        {
+            m_panMinX = -(v.Scale * v.Width * (1.0 - v.AnchorX)) + v.Width * (1.0 - v.AnchorX);
+            m_panMaxX = v.Scale * v.Width * v.AnchorX - v.Width * v.AnchorX;
+            m_panMinY = -(v.Scale * v.Height * (1.0 - v.AnchorY)) + v.Height * (1.0 - v.AnchorY);
+            m_panMaxY = v.Scale * v.Height * v.AnchorY - v.Height * v.AnchorY;
         }
 
         /**
@@ -293,12 +306,7 @@ namespace MiroBex
                 m_panStartX = v.TranslationX;
                 m_panStartY = v.TranslationY;
 
-                // The pan limits are fixed at the start of the pan from the anchor and the current
-                // scale. With scale 2, width 400 and anchor 0.5, x may range from -200 to 200.
-                m_panMinX = -(v.Scale * v.Width * (1.0 - v.AnchorX)) + v.Width * (1.0 - v.AnchorX);
-                m_panMaxX = v.Scale * v.Width * v.AnchorX - v.Width * v.AnchorX;
-                m_panMinY = -(v.Scale * v.Height * (1.0 - v.AnchorY)) + v.Height * (1.0 - v.AnchorY);
-                m_panMaxY = v.Scale * v.Height * v.AnchorY - v.Height * v.AnchorY;
+                SetPanLimits(v);
             }
             else if (e.StatusType == GestureStatus.Running)
             {
