@@ -255,11 +255,7 @@ namespace MiroBex
             // The wait flag and timer are cleared before the recording id is checked, so a reply
             // for another recording still cancels the timeout.
             waitingForUrl = false;
-            if ( waitingTimer != null ) {
-                waitingTimer.Stop();
-                waitingTimer.Dispose();
-                waitingTimer = null;
-            }
+            StopWaitingTimer();
             // The reply fields are read in wire order, so these skipped reads cannot be removed or
             // reordered without shifting every later field.
             _msg.ReadUInt64(); // room id
@@ -288,17 +284,22 @@ namespace MiroBex
             waitingForUrlType = LaunchActionType.NONE;
         }
 
-        /// <summary>
-        /// Runs on a timer thread, not the UI thread. If no reply has arrived within the timer's
-        /// 10000 ms, it posts a terminate notice to the room client and drops the pending action.
-        /// </summary>
-        private void OnHostedVideoWait(object source, System.Timers.ElapsedEventArgs e)
+        private void StopWaitingTimer()
         {
             if ( waitingTimer != null ) {
                 waitingTimer.Stop();
                 waitingTimer.Dispose();
                 waitingTimer = null;
             }
+        }
+
+        /// <summary>
+        /// Runs on a timer thread, not the UI thread. If no reply has arrived within the timer's
+        /// 10000 ms, it posts a terminate notice to the room client and drops the pending action.
+        /// </summary>
+        private void OnHostedVideoWait(object source, System.Timers.ElapsedEventArgs e)
+        {
+            StopWaitingTimer();
             // If launchVideo has already handled the reply, this flag is false and nothing is
             // posted.
             if ( waitingForUrl ) {
@@ -346,10 +347,7 @@ namespace MiroBex
                     waitingForUrl = true;
                     waitingForUrlType = LaunchActionType.LAUNCH;
                     // start a timer
-                    if ( waitingTimer != null ) {
-                        waitingTimer.Stop();
-                        waitingTimer.Dispose();
-                    }
+                    StopWaitingTimer();
                     waitingTimer = new System.Timers.Timer(10000);
                     waitingTimer.Elapsed += OnHostedVideoWait;
                     waitingTimer.Start();
@@ -383,10 +381,7 @@ namespace MiroBex
                     waitingForUrl = true;
                     waitingForUrlType = actionType;
                     // start a timer
-                    if ( waitingTimer != null ) {
-                        waitingTimer.Stop();
-                        waitingTimer.Dispose();
-                    }
+                    StopWaitingTimer();
                     waitingTimer = new System.Timers.Timer(10000);
                     waitingTimer.Elapsed += OnHostedVideoWait;
                     waitingTimer.Start();
