@@ -93,7 +93,6 @@ namespace MiroBex.Droid
                             List<Rect> list = new List<Rect>();
                             if (UseGMS == false)
                             {
-                                m_looking_for_faces = true;
                                 android_Detect(bmp, ref list);
                             }
                             FaceListEventArgs args = new FaceListEventArgs();
