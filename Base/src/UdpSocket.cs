@@ -221,7 +221,7 @@ namespace Base
                 m_readState.u = client;
 
             }
-            catch (AuthenticationException e)
+            catch (Exception e)
             {
               
                 Logger.DLog("Exception: {0}", e.Message);
@@ -231,7 +231,7 @@ namespace Base
                 }
                 Logger.DLog("Failed to create UDP socket - closing.");
 
-                client.Close();
+                client?.Close();
                 client = null;
 
                 return false;

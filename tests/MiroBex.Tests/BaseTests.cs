@@ -220,7 +220,7 @@ namespace MiroBex.Tests
 			}
 		}
 
-		private class Receiver : IMessageReceiver
+		internal class Receiver : IMessageReceiver
 		{
 			private BlockingCollection<ThreadMessage> m_messages = new BlockingCollection<ThreadMessage>();
 

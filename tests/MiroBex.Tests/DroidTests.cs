@@ -279,6 +279,10 @@ namespace MiroBex.Tests
 				Until(() => d.Client.HaveUDP(), "UDP link");
 				EchoUntilPlayed();
 				Assert.True(d.Client.HaveUDP());
+				// a link whose server name does not resolve stops and tells its owner
+				BaseTests.Receiver owner = new BaseTests.Receiver();
+				new UdpSocket(owner, new byte[32], 5002, 1004).Connect("no-such-host.invalid", 4444, "udp");
+				Assert.Equal((int)Base.Util.MessageType.MESSAGE_TYPE_ON_UDP_SOCKET_SHUTDOWN, owner.Next().m_opcode);
 			}
 			finally
 			{
