@@ -87,9 +87,7 @@ namespace MiroBex
                 CornerRadius = 44,
             };
 
-            // imageSize, not the length of imageBuf, decides whether a picture is shown. When it
-            // is zero, firstName and lastName must each have at least one character, or indexing
-            // [0] throws.
+            // imageSize, not the length of imageBuf, decides whether a picture is shown.
             if (aBuddy.imageSize > 0)
             {
                 // The factory makes a new MemoryStream on every call, so the image can be loaded
@@ -105,14 +103,14 @@ namespace MiroBex
                 m_contactPicFrame.BackgroundColor = UiUtils.draroroDarkBlue;
 
                 // The initials are the first character of the first name followed by the first
-                // character of the last name, so "Ann Lee" shows "AL".
+                // character of the last name, so "Ann Lee" shows "AL"; an empty name adds none.
                 m_contactPicFrame.Content = new Label
                 {
                     FontSize = Device.GetNamedSize(NamedSize.Title, typeof(Label)),
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalOptions = LayoutOptions.Center,
                     TextColor = Color.White,
-                    Text = string.Format("{0}{1}", aBuddy.firstName[0], aBuddy.lastName[0])
+                    Text = string.Format("{0}{1}", aBuddy.firstName.Substring(0, Math.Min(1, aBuddy.firstName.Length)), aBuddy.lastName.Substring(0, Math.Min(1, aBuddy.lastName.Length)))
                 };
             }
 
@@ -380,11 +378,16 @@ namespace MiroBex
 
         /// <summary>
         /// Each control is null-checked because this also runs from Reload and
-        /// UpdateProfileDetails. A custom presenceString always takes priority. The state-based
-        /// text is used only when it is empty.
+        /// UpdateProfileDetails; once the contact is no longer found, nothing is changed. A custom
+        /// presenceString always takes priority. The state-based text is used only when it is empty.
         /// </summary>
         private void SetPresenceDetails()
         {
+            if (m_buddy == null)
+            {
+                return;
+            }
+
             if (m_statusIcon != null)
             {
                 m_statusIcon.Source = m_buddy.statusIconString;
@@ -446,7 +449,7 @@ namespace MiroBex
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalOptions = LayoutOptions.Center,
                     TextColor = Color.White,
-                    Text = string.Format("{0}{1}", m_buddy.firstName[0], m_buddy.lastName[0])
+                    Text = string.Format("{0}{1}", m_buddy.firstName.Substring(0, Math.Min(1, m_buddy.firstName.Length)), m_buddy.lastName.Substring(0, Math.Min(1, m_buddy.lastName.Length)))
                 };
             }
         }
@@ -482,8 +485,12 @@ namespace MiroBex
             }
 
 
-            // When no client is available, m_buddy stays null here and the dereference below
-            // throws.
+            // When no client is available, m_buddy stays null and the labels are left as they are.
+            if (m_buddy == null)
+            {
+                return;
+            }
+
             if (m_buddyName != null)
             {
                 m_buddyName.Text = m_buddy.displayName;

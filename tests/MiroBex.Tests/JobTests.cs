@@ -211,6 +211,9 @@ namespace MiroBex.Tests
 				app.Back();
 				Assert.DoesNotContain("entryEmailAddress", app.Show());
 				Assert.DoesNotContain("Log out now?", app.Show());
+				// the profile of a contact with a first name only (the field glasses) shows one initial
+				app.Tap("person_white_24.png");
+				Assert.Matches("label +\"F\"", app.WaitFor("buddyName"));
 				Assert.Empty(app.Errors);
 			}
 		}
