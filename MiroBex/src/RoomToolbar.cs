@@ -1070,7 +1070,7 @@ namespace MiroBex
                 return true;
             }
 
-            bool forward = (keyCode == KeyCode.LeftArrow || keyCode == KeyCode.RightArrow);
+            bool forward = (keyCode == KeyCode.RightArrow);
             bool found = false;
 
             int nextIndex = m_tabIndexInFocus;

@@ -409,6 +409,9 @@ namespace MiroBex.Tests
 					app.WaitFor("File: speaker.png");
 					app.Key("right");
 					Assert.Matches("buttonSpeaker +button +\\(File: speaker.png\\) \\(focused\\)", app.Show());
+					app.Key("right");
+					app.Key("left");
+					Assert.Matches("buttonSpeaker +button +\\(File: speaker.png\\) \\(focused\\)", app.Show());
 					app.Key("center");
 					app.WaitFor("speakerOff.png");
 					Assert.Empty(app.Errors);
