@@ -117,15 +117,15 @@ namespace MiroBex
                     {
                         Logger.DLog("visionar screen capture failed - OnScreenDeviceSaveFile not available!");
                     }
-                    // The flag is cleared only on this path. If the capture call throws inside the
-                    // task, the exception reaches the catch below and the flag stays set, which
-                    // blocks later captures.
+                    // If the capture call throws inside the task, the exception reaches the catch
+                    // below, which clears the flag as well, so later captures still run.
                     m_visionImageInProgress = false;
                 });
             }
             catch (Exception e)
             {
                 Logger.DLog("exception displaying vision ar content delayed: {0}", e.ToString());
+                m_visionImageInProgress = false;
             }
         }
 
@@ -497,8 +497,8 @@ namespace MiroBex
                 m_showingSettingsPage = true;
                 m_settings.addView(m_handsUpView);
                 m_settings.addView(m_infoMsgLayout);
-                // The handler is added on every push and never removed here, so each visit adds
-                // one more subscription.
+                // Removed first, so that however often settings open, each close runs it once.
+                m_settings.Disappearing -= onChildPageClosed;
                 m_settings.Disappearing += onChildPageClosed;
                 m_settings.SetNetProtocols(roomClient.HaveUDP(), roomClient.HaveTCP(), roomClient.HaveP2P());
                 m_settings.updatePermissions();
