@@ -75,7 +75,9 @@ namespace MiroBex.Droid
         //note: first param: OSPermission.P_...
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            if (m_getCameraPermissionTask != null && requestCode == 101)
+            // 201 and 202 are the camera and mic checks' own codes, apart from OSPermission's, so a
+            // sequential prompt's answer never goes to a check's task.
+            if (m_getCameraPermissionTask != null && requestCode == 201)
             {
                 Permission result = grantResults.Length > 0 ? grantResults[0] : Permission.Denied;
                 bool bGranted = result == Permission.Granted;
@@ -83,7 +85,7 @@ namespace MiroBex.Droid
                 m_getCameraPermissionTask.SetResult(bGranted);
                 return;
             }
-            if (m_getMicPermissionTask != null && requestCode == 102)
+            if (m_getMicPermissionTask != null && requestCode == 202)
             {
                 Permission result = grantResults.Length > 0 ? grantResults[0] : Permission.Denied;
                 bool bGranted = result == Permission.Granted;
@@ -147,7 +149,7 @@ namespace MiroBex.Droid
             else
             {
                 Logger.DLog("OSPermissions.CheckAndRequestCameraPermission(): camera permission = {0}. request permission... ", permissionStatus);
-                ActivityCompat.RequestPermissions(activity, new[] { Android.Manifest.Permission.Camera }, 101);
+                ActivityCompat.RequestPermissions(activity, new[] { Android.Manifest.Permission.Camera }, 201);
             }
             return m_getCameraPermissionTask.Task;
         }
@@ -178,7 +180,7 @@ namespace MiroBex.Droid
             else
             {
                 Logger.DLog("OSPermissions.GetMicrphonePermission(): RecordAudio permission = {0}. request permission... ", permissionStatus);
-                ActivityCompat.RequestPermissions(activity, new[] { Android.Manifest.Permission.RecordAudio }, 102);
+                ActivityCompat.RequestPermissions(activity, new[] { Android.Manifest.Permission.RecordAudio }, 202);
             }
             return m_getMicPermissionTask.Task;
         }
