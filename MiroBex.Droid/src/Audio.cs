@@ -82,9 +82,11 @@ namespace MiroBex.Droid
 			}
 
 			// Also reached from the finalizer, where the mic, speaker and processor are left alone
-			// and only these references are cleared.
+			// and only these references are cleared; the static one only while it is still this
+			// instance, not a newer one.
 			mRoomClient = null;
-			s_theAudio = null;
+			if (s_theAudio == this)
+				s_theAudio = null;
 		}
 
 		public void Dispose()
